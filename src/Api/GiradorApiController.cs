@@ -1,0 +1,17 @@
+using IoT_Web.Controllers.Maquines;
+using System.Web.Http;
+
+namespace IoT_Web.Controllers.Api
+{
+    public class GiradorApiController : ApiController
+    {
+        private readonly GiradorController GiradorController = new GiradorController();
+
+        [HttpGet]
+        public System.Web.Mvc.ActionResult ObtenirPDF(string nomMaquina, string inici, string final, int torn, int idMaquina, string connexio, string idioma)
+        {
+            var pdP = GiradorController.GenerarPDFAPI(nomMaquina, inici, final, torn, idMaquina, connexio, idioma);
+            return new System.Web.Mvc.FileContentResult(pdP, "application/octet-stream");
+        }
+    }
+}

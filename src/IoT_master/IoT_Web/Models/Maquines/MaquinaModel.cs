@@ -1,0 +1,9 @@
+namespace IoT_Web.Models.Maquines
+{
+    public class MaquinaModel : BaseViewModel
+    {
+        public MaquinaModel()
+        {
+        }
+    }
+}
