@@ -517,7 +517,7 @@ public class Formadora : Maquina
             {
                 QuantitatCaixes = (int)Estats.Last().GetType().GetProperty(magatzemActual).GetValue(Estats.Last()) - (int)Estats.First().GetType().GetProperty(magatzemActual).GetValue(Estats.First()),
                 Id = i,
-                Nom = Idioma.Magatzem + $"{i}"
+                Nom = Recursos.Idioma.Magatzem + $"{i}"
             };
             magatzem.Percentatge = (magatzem.QuantitatCaixes / caixesTotalsMagatzems) * 100;
             magatzem.Color = Constants.LlistaColors[i - 1];
@@ -537,7 +537,7 @@ public class Formadora : Maquina
             {
                 QuantitatCaixes = (int)Estats.Last().GetType().GetProperty(magatzemActual).GetValue(Estats.Last()) - (int)Estats.First().GetType().GetProperty(magatzemActual).GetValue(Estats.First()),
                 Id = i,
-                Nom = Idioma.Magatzem + $"{i}"
+                Nom = Recursos.Idioma.Magatzem + $"{i}"
             };
             magatzemcaja.Percentatge = (magatzemcaja.QuantitatCaixes / caixesTotalsMagatzems) * 100;
             magatzemcaja.Color = Constants.LlistaColors[i - 1];
@@ -622,7 +622,7 @@ public class Formadora : Maquina
                 var alarmaEmmagatzemada = new EstadistiquesAlarma
                 {
                     AlarmaId = 0,
-                    Descripcio = "*" + Idioma.Altres,
+                    Descripcio = "*" + Recursos.Idioma.Altres,
                     Estat = "Altres",
                     Color = "red",
                     Quantitat = Alarmes.Count() - AlarmesFrequents.Sum(e => e.Quantitat),
@@ -664,7 +664,7 @@ public class Formadora : Maquina
         List<int> productesPerMagatzem = new List<int>();
         linecharts.Add(new CreadorPDF.Linechart
         {
-            TitolGrafica = Idioma.Cadencia,
+            TitolGrafica = Recursos.Idioma.Cadencia,
             LlistaLinechart = Cadencies.Select(e => new CreadorPDF.DadesLinechart
             {
                 Inici = e.Inici,
@@ -675,7 +675,7 @@ public class Formadora : Maquina
         });
         linecharts.Add(new CreadorPDF.Linechart
         {
-            TitolGrafica = Idioma.CaixesTotals,
+            TitolGrafica = Recursos.Idioma.CaixesTotals,
             LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart
             {
                 Inici = e.Inici,
@@ -690,7 +690,7 @@ public class Formadora : Maquina
             productesPerMagatzem.Add(ObtenirPropietatReflexion(Estats.Last(), magatzemActual) - ObtenirPropietatReflexion(Estats.First(), magatzemActual));
             linecharts.Add(new CreadorPDF.Linechart
             {
-                TitolGrafica = Idioma.Magatzem + " " + i,
+                TitolGrafica = Recursos.Idioma.Magatzem + " " + i,
                 LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart
                 {
                     Inici = e.Inici,
@@ -726,7 +726,7 @@ public class Formadora : Maquina
         double duradaTotalMilis = durada.TotalMilliseconds;
         float posInicialPDF = 700;
         var llistaPares = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
-        CreadorPDF.AddDadesTableFormadora(documento, Inici, Final, ref posInicialPDF, cb, temps, Idioma.LlistaAlarmes, writer, Estats.Last().CaixesTotals, productesPerMagatzem, Estats.Where(e => e.EstatId == 5).Count(), OeeGeneral, OeeIntern); 
+        CreadorPDF.AddDadesTableFormadora(documento, Inici, Final, ref posInicialPDF, cb, temps, Recursos.Idioma.LlistaAlarmes, writer, Estats.Last().CaixesTotals, productesPerMagatzem, Estats.Where(e => e.EstatId == 5).Count(), OeeGeneral, OeeIntern); 
         #endregion
 
         #region Informació Diagrama barres
@@ -740,7 +740,7 @@ public class Formadora : Maquina
             ProducteId = e.ProducteId,
             Estat = e.Estat,
             EstatId = e.EstatId
-        }).ToList(), documento, Inici, Final, temps, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, Idioma.Producte, writer);
+        }).ToList(), documento, Inici, Final, temps, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, Recursos.Idioma.Producte, writer);
 
         #endregion
 
@@ -781,7 +781,7 @@ public class Formadora : Maquina
             Color = e.Color,
             Percentatge = e.Percentatge
         }).ToList(),
-        documento, Inici, Final, temps, ref posInicialPDF, caixesTotalsPerMagatzem, cb, Idioma.InformacioGeneral, writer); 
+        documento, Inici, Final, temps, ref posInicialPDF, caixesTotalsPerMagatzem, cb, Recursos.Idioma.InformacioGeneral, writer); 
         #endregion
 
         #region Informacio linecharts i barcharts
@@ -811,7 +811,7 @@ public class Formadora : Maquina
         #endregion
         #region Informacio Gràficas i PieCharts
 
-        CreadorPDF.AddBarchart(documento, Inici, Final, temps, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, Idioma.MaquinaEstats, writer);
+        CreadorPDF.AddBarchart(documento, Inici, Final, temps, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, Recursos.Idioma.MaquinaEstats, writer);
         CreadorPDF.AddPiechart(EstatsFrequents.Select(e => new EstadistiquesEstat
         {
             Estat = e.Estat,
@@ -819,10 +819,10 @@ public class Formadora : Maquina
             Duracio = e.Duracio,
             Color = e.Color,
             Percentatge = e.Percentatge
-        }).ToList(), documento, Inici, Final, temps, ref posInicialPDF, cb, Idioma.PercentatgeEstats, writer);
+        }).ToList(), documento, Inici, Final, temps, ref posInicialPDF, cb, Recursos.Idioma.PercentatgeEstats, writer);
 
         CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, documento, Inici, Final, temps, ref posInicialPDF, cb, writer);
-        CreadorPDF.AddAlarmeschart(documento, Inici, Final, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, temps, Idioma.GraficaAlarmes, writer);
+        CreadorPDF.AddAlarmeschart(documento, Inici, Final, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, temps, Recursos.Idioma.GraficaAlarmes, writer);
         CreadorPDF.AddDonutchart(AlarmesFrequents.Select(e => new EstadistiquesAlarma
         {
             Estat = e.Estat,
@@ -831,11 +831,11 @@ public class Formadora : Maquina
             Color = e.Color,
             Percentatge = e.Percentatge,
             Quantitat = e.Quantitat
-        }).ToList(), documento, Inici, Final, temps, ref posInicialPDF, cb, Idioma.PercentatgeAlarmes, writer);
+        }).ToList(), documento, Inici, Final, temps, ref posInicialPDF, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
         #endregion
 
         #region Informació tables
-        CreadorPDF.AddAlarmesTableFormadora(documento, Inici, Final, ref posInicialPDF, cb, temps, Idioma.LlistatAlarmes, writer);
+        CreadorPDF.AddAlarmesTableFormadora(documento, Inici, Final, ref posInicialPDF, cb, temps, Recursos.Idioma.LlistatAlarmes, writer);
         #endregion
 
         #region Tancament i guardat del PDF
@@ -867,7 +867,7 @@ public class Formadora : Maquina
         List<int> productesPerMagatzem = new List<int>();
         linecharts.Add(new CreadorPDF.Linechart
         {
-            TitolGrafica = Idioma.Cadencia,
+            TitolGrafica = Recursos.Idioma.Cadencia,
             LlistaLinechart = Cadencies.Select(e => new CreadorPDF.DadesLinechart
             {
                 Inici = e.Inici,
@@ -878,7 +878,7 @@ public class Formadora : Maquina
         });
         linecharts.Add(new CreadorPDF.Linechart
         {
-            TitolGrafica = Idioma.CaixesTotals,
+            TitolGrafica = Recursos.Idioma.CaixesTotals,
             LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart
             {
                 Inici = e.Inici,
@@ -893,7 +893,7 @@ public class Formadora : Maquina
             productesPerMagatzem.Add(ObtenirPropietatReflexion(Estats.Last(), magatzemActual) - ObtenirPropietatReflexion(Estats.First(), magatzemActual));
             linecharts.Add(new CreadorPDF.Linechart
             {
-                TitolGrafica = Idioma.Magatzem + " " + i,
+                TitolGrafica = Recursos.Idioma.Magatzem + " " + i,
                 LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart
                 {
                     Inici = e.Inici,
@@ -929,7 +929,7 @@ public class Formadora : Maquina
         double duradaTotalMilis = durada.TotalMilliseconds;
         float posInicialPDF = 700;
         var llistaPares = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
-        CreadorPDF.AddDadesTableFormadora(documento, Inici, Final, ref posInicialPDF, cb, temps, Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, productesPerMagatzem, Estats.Where(e => e.EstatId == 5).Count(), OeeGeneral, OeeIntern);
+        CreadorPDF.AddDadesTableFormadora(documento, Inici, Final, ref posInicialPDF, cb, temps, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, productesPerMagatzem, Estats.Where(e => e.EstatId == 5).Count(), OeeGeneral, OeeIntern);
         #endregion
 
         #region Informació Diagrama barres
@@ -943,7 +943,7 @@ public class Formadora : Maquina
             ProducteId = e.ProducteId,
             Estat = e.Estat,
             EstatId = e.EstatId
-        }).ToList(), documento, Inici, Final, temps, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, Idioma.Producte, writer);
+        }).ToList(), documento, Inici, Final, temps, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, Recursos.Idioma.Producte, writer);
 
         #endregion
 
@@ -984,7 +984,7 @@ public class Formadora : Maquina
             Color = e.Color,
             Percentatge = e.Percentatge
         }).ToList(),
-        documento, Inici, Final, temps, ref posInicialPDF, caixesTotalsPerMagatzem, cb, Idioma.InformacioGeneral, writer); 
+        documento, Inici, Final, temps, ref posInicialPDF, caixesTotalsPerMagatzem, cb, Recursos.Idioma.InformacioGeneral, writer); 
         #endregion
 
         #region Informacio linecharts i barcharts
@@ -1006,7 +1006,7 @@ public class Formadora : Maquina
 
         #region Informacio Gràficas i PieCharts
 
-        CreadorPDF.AddBarchart(documento, Inici, Final, temps, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, Idioma.MaquinaEstats, writer);
+        CreadorPDF.AddBarchart(documento, Inici, Final, temps, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, Recursos.Idioma.MaquinaEstats, writer);
         CreadorPDF.AddPiechart(EstatsFrequents.Select(e => new EstadistiquesEstat
         {
             Estat = e.Estat,
@@ -1014,10 +1014,10 @@ public class Formadora : Maquina
             Duracio = e.Duracio,
             Color = e.Color,
             Percentatge = e.Percentatge
-        }).ToList(), documento, Inici, Final, temps, ref posInicialPDF, cb, Idioma.PercentatgeEstats, writer);
+        }).ToList(), documento, Inici, Final, temps, ref posInicialPDF, cb, Recursos.Idioma.PercentatgeEstats, writer);
 
         CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, documento, Inici, Final, temps, ref posInicialPDF, cb, writer);
-        CreadorPDF.AddAlarmeschart(documento, Inici, Final, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, temps, Idioma.GraficaAlarmes, writer);
+        CreadorPDF.AddAlarmeschart(documento, Inici, Final, duradaTotalMilis, ref posInicialPDF, llistaPares, cb, temps, Recursos.Idioma.GraficaAlarmes, writer);
         CreadorPDF.AddDonutchart(AlarmesFrequents.Select(e => new EstadistiquesAlarma
         {
             Estat = e.Estat,
@@ -1026,11 +1026,11 @@ public class Formadora : Maquina
             Color = e.Color,
             Percentatge = e.Percentatge,
             Quantitat = e.Quantitat
-        }).ToList(), documento, Inici, Final, temps, ref posInicialPDF, cb, Idioma.PercentatgeAlarmes, writer);
+        }).ToList(), documento, Inici, Final, temps, ref posInicialPDF, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
         #endregion
 
         #region Informació tables
-        CreadorPDF.AddAlarmesTableFormadora(documento, Inici, Final, ref posInicialPDF, cb, temps, Idioma.LlistatAlarmes, writer);
+        CreadorPDF.AddAlarmesTableFormadora(documento, Inici, Final, ref posInicialPDF, cb, temps, Recursos.Idioma.LlistatAlarmes, writer);
         #endregion
 
         #region Tancament i guardat del PDF
@@ -1052,19 +1052,19 @@ public class Formadora : Maquina
     {
         int pag = 3;
         float posicio = 645;
-        CreadorPDF.AfegirText(cb, 30, Idioma.Index, 250, 720, 0);
+        CreadorPDF.AfegirText(cb, 30, Recursos.Idioma.Index, 250, 720, 0);
         for (int i = 0; i < 8; i++)
         {
             CreadorPDF.AfegirSaltLinia(doc);
         }
         #region Columnes index
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.ResumProduccio, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.ResumProduccio, ref posicio, pag, writer);
         pag++;
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.Producte, ref posicio, pag, writer);
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.InformacioGeneral, ref posicio, pag, writer);
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.Cadencia, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.Producte, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.InformacioGeneral, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.Cadencia, ref posicio, pag, writer);
         pag++;
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.CaixesTotals, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.CaixesTotals, ref posicio, pag, writer);
         for (int i = 1; i <= magatzems; i++)
         {
             if (i == 3)
@@ -1075,16 +1075,16 @@ public class Formadora : Maquina
             {
                 pag++;
             }
-            CreadorPDF.AfegirIndex(cb, doc, Idioma.Magatzem + " " + i, ref posicio, pag, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.Magatzem + " " + i, ref posicio, pag, writer);
         }
         pag++;
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.MaquinaEstats, ref posicio, pag, writer);
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.PercentatgeEstats, ref posicio, pag, writer);
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.GraficaOEE, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.MaquinaEstats, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.PercentatgeEstats, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.GraficaOEE, ref posicio, pag, writer);
         pag++;
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.GraficaAlarmes, ref posicio, pag, writer);
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.PercentatgeAlarmes, ref posicio, pag, writer);
-        CreadorPDF.AfegirIndex(cb, doc, Idioma.LlistatAlarmes, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.GraficaAlarmes, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.PercentatgeAlarmes, ref posicio, pag, writer);
+        CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.LlistatAlarmes, ref posicio, pag, writer);
         #endregion
         doc.NewPage();
     }

@@ -390,7 +390,7 @@ namespace IoT_Web.Maquines
                     EstadistiquesAlarma Altres = new EstadistiquesAlarma
                     {
                         AlarmaId = 0,
-                        Descripcio = "*" + Idioma.Altres,
+                        Descripcio = "*" + Recursos.Idioma.Altres,
                         Estat = "Altres",
                         Color = "red",
                         Quantitat = this.Alarmes.Count() - AlarmesFrequents.Sum(e => e.Quantitat),
@@ -504,7 +504,7 @@ namespace IoT_Web.Maquines
             List<CreadorPDF.Linechart> LlistalinechartsInfo = new List<CreadorPDF.Linechart>();
             LlistalinechartsInfo.Add(new CreadorPDF.Linechart
             {
-                TitolGrafica = Idioma.Cadencia,
+                TitolGrafica = Recursos.Idioma.Cadencia,
                 LlistaLinechart = Cadencies.Select(e => new CreadorPDF.DadesLinechart
                 {
                     Inici = e.Inici,
@@ -515,7 +515,7 @@ namespace IoT_Web.Maquines
             });
             LlistalinechartsInfo.Add(new CreadorPDF.Linechart
             {
-                TitolGrafica = Idioma.CaixesTotals,
+                TitolGrafica = Recursos.Idioma.CaixesTotals,
                 LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart
                 {
                     Inici = e.Inici,
@@ -552,7 +552,7 @@ namespace IoT_Web.Maquines
             List<CreadorPDF.DateTimePair> resultats = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
 
             //Afegim la taula de dades a l'informe
-            CreadorPDF.AddDadesTable(document, Inici, Final, ref valorY, cb, dur, Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), Idioma.CaixesTotals, OeeGeneral, OeeIntern, false);
+            CreadorPDF.AddDadesTable(document, Inici, Final, ref valorY, cb, dur, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, OeeIntern, false);
 
             CreadorPDF.AddBarchart(Estats.Select(e => new Maquina.EstatMaquina
             {
@@ -563,7 +563,7 @@ namespace IoT_Web.Maquines
                 ProducteId = e.ProducteId,
                 Estat = e.Estat,
                 EstatId = e.EstatId
-            }).ToList(), document, Inici, Final, dur, total, ref valorY, resultats, cb, Idioma.Producte, writer);
+            }).ToList(), document, Inici, Final, dur, total, ref valorY, resultats, cb, Recursos.Idioma.Producte, writer);
 
             //Afegim les graphiques de la informacio prescrita
             foreach (CreadorPDF.Linechart linechart in LlistalinechartsInfo)
@@ -571,7 +571,7 @@ namespace IoT_Web.Maquines
                 CreadorPDF.AddLinechart(document, linechart.LlistaLinechart, Inici, Final, dur, true, false, false, total, ref valorY, resultats, cb, linechart.TitolGrafica, writer);
             }
 
-            CreadorPDF.AddBarchart(document, Inici, Final, dur, total, ref valorY, resultats, cb, Idioma.MaquinaEstats, writer);
+            CreadorPDF.AddBarchart(document, Inici, Final, dur, total, ref valorY, resultats, cb, Recursos.Idioma.MaquinaEstats, writer);
             CreadorPDF.AddPiechart(EstatsFrequents.Select(e => new Maquina.EstadistiquesEstat
             {
                 Estat = e.Estat,
@@ -579,11 +579,11 @@ namespace IoT_Web.Maquines
                 Duracio = e.Duracio,
                 Color = e.Color,
                 Percentatge = e.Percentatge
-            }).ToList(), document, Inici, Final, dur, ref valorY, cb, Idioma.PercentatgeEstats, writer);
+            }).ToList(), document, Inici, Final, dur, ref valorY, cb, Recursos.Idioma.PercentatgeEstats, writer);
 
             CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, document, Inici, Final, dur, ref valorY, cb, writer, Estats.Max(e => e.CaixesTotals), (int)Estats.Where(e => e.EstatId == 4).Sum(e => e.Duracio.TotalMinutes), 0, true);
 
-            CreadorPDF.AddAlarmeschart(document, Inici, Final, total, ref valorY, resultats, cb, dur, Idioma.GraficaAlarmes, writer);
+            CreadorPDF.AddAlarmeschart(document, Inici, Final, total, ref valorY, resultats, cb, dur, Recursos.Idioma.GraficaAlarmes, writer);
             CreadorPDF.AddDonutchart(AlarmesFrequents.Select(e => new EstadistiquesAlarma
             {
                 Estat = e.Estat,
@@ -592,9 +592,9 @@ namespace IoT_Web.Maquines
                 Color = e.Color,
                 Percentatge = e.Percentatge,
                 Quantitat = e.Quantitat
-            }).ToList(), document, Inici, Final, dur, ref valorY, cb, Idioma.PercentatgeAlarmes, writer);
+            }).ToList(), document, Inici, Final, dur, ref valorY, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
 
-            CreadorPDF.AddAlarmesTablePnP(document, Inici, Final, ref valorY, cb, dur, Idioma.LlistatAlarmes, writer);
+            CreadorPDF.AddAlarmesTablePnP(document, Inici, Final, ref valorY, cb, dur, Recursos.Idioma.LlistatAlarmes, writer);
 
             document.Close();
 
@@ -621,7 +621,7 @@ namespace IoT_Web.Maquines
             List<CreadorPDF.Linechart> LlistalinechartsInfo = new List<CreadorPDF.Linechart>();
             LlistalinechartsInfo.Add(new CreadorPDF.Linechart
             {
-                TitolGrafica = Idioma.Cadencia,
+                TitolGrafica = Recursos.Idioma.Cadencia,
                 LlistaLinechart = Cadencies.Select(e => new CreadorPDF.DadesLinechart
                 {
                     Inici = e.Inici,
@@ -632,7 +632,7 @@ namespace IoT_Web.Maquines
             });
             LlistalinechartsInfo.Add(new CreadorPDF.Linechart
             {
-                TitolGrafica = Idioma.CaixesTotals,
+                TitolGrafica = Recursos.Idioma.CaixesTotals,
                 LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart
                 {
                     Inici = e.Inici,
@@ -669,7 +669,7 @@ namespace IoT_Web.Maquines
             List<CreadorPDF.DateTimePair> resultats = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
 
             //Afegim la taula de dades a l'informe
-            CreadorPDF.AddDadesTable(document, Inici, Final, ref valorY, cb, dur, Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), CreadorPDF.CaixesTotals, OeeGeneral, OeeIntern, false);
+            CreadorPDF.AddDadesTable(document, Inici, Final, ref valorY, cb, dur, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), CreadorPDF.CaixesTotals, OeeGeneral, OeeIntern, false);
 
             CreadorPDF.AddBarchart(Estats.Select(e => new Maquina.EstatMaquina
             {
@@ -680,7 +680,7 @@ namespace IoT_Web.Maquines
                 ProducteId = e.ProducteId,
                 Estat = e.Estat,
                 EstatId = e.EstatId
-            }).ToList(), document, Inici, Final, dur, total, ref valorY, resultats, cb, Idioma.Producte, writer);
+            }).ToList(), document, Inici, Final, dur, total, ref valorY, resultats, cb, Recursos.Idioma.Producte, writer);
 
             //Afegim les graphiques de la informacio prescrita
             foreach (CreadorPDF.Linechart linechart in LlistalinechartsInfo)
@@ -688,7 +688,7 @@ namespace IoT_Web.Maquines
                 CreadorPDF.AddLinechart(document, linechart.LlistaLinechart, Inici, Final, dur, true, false, false, total, ref valorY, resultats, cb, linechart.TitolGrafica, writer);
             }
 
-            CreadorPDF.AddBarchart(document, Inici, Final, dur, total, ref valorY, resultats, cb, Idioma.MaquinaEstats, writer);
+            CreadorPDF.AddBarchart(document, Inici, Final, dur, total, ref valorY, resultats, cb, Recursos.Idioma.MaquinaEstats, writer);
             CreadorPDF.AddPiechart(EstatsFrequents.Select(e => new Maquina.EstadistiquesEstat
             {
                 Estat = e.Estat,
@@ -696,11 +696,11 @@ namespace IoT_Web.Maquines
                 Duracio = e.Duracio,
                 Color = e.Color,
                 Percentatge = e.Percentatge
-            }).ToList(), document, Inici, Final, dur, ref valorY, cb, Idioma.PercentatgeEstats, writer);
+            }).ToList(), document, Inici, Final, dur, ref valorY, cb, Recursos.Idioma.PercentatgeEstats, writer);
 
             CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, document, Inici, Final, dur, ref valorY, cb, writer, Estats.Max(e => e.CaixesTotals), (int)Estats.Where(e => e.EstatId == 4).Sum(e => e.Duracio.TotalMinutes), 0, true);
 
-            CreadorPDF.AddAlarmeschart(document, Inici, Final, total, ref valorY, resultats, cb, dur, Idioma.GraficaAlarmes, writer);
+            CreadorPDF.AddAlarmeschart(document, Inici, Final, total, ref valorY, resultats, cb, dur, Recursos.Idioma.GraficaAlarmes, writer);
             CreadorPDF.AddDonutchart(AlarmesFrequents.Select(e => new Maquina.EstadistiquesAlarma
             {
                 Estat = e.Estat,
@@ -709,9 +709,9 @@ namespace IoT_Web.Maquines
                 Color = e.Color,
                 Percentatge = e.Percentatge,
                 Quantitat = e.Quantitat
-            }).ToList(), document, Inici, Final, dur, ref valorY, cb, Idioma.PercentatgeAlarmes, writer);
+            }).ToList(), document, Inici, Final, dur, ref valorY, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
 
-            CreadorPDF.AddAlarmesTablePnP(document, Inici, Final, ref valorY, cb, dur, Idioma.LlistatAlarmes, writer);
+            CreadorPDF.AddAlarmesTablePnP(document, Inici, Final, ref valorY, cb, dur, Recursos.Idioma.LlistatAlarmes, writer);
 
             document.Close();
 
@@ -720,7 +720,7 @@ namespace IoT_Web.Maquines
 
         private void CrearIndex(Document doc, PdfContentByte cb, PdfWriter writer)
         {
-            CreadorPDF.AfegirText(cb, 30, Idioma.Index, 250, 720, 0);
+            CreadorPDF.AfegirText(cb, 30, Recursos.Idioma.Index, 250, 720, 0);
 
             float y = 645;
 
@@ -729,16 +729,16 @@ namespace IoT_Web.Maquines
                 CreadorPDF.AfegirSaltLinia(doc);
             }
 
-            CreadorPDF.AfegirIndex(cb, doc, Idioma.ResumProduccio, ref y, 3, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.ResumProduccio, ref y, 3, writer);
             CreadorPDF.AfegirIndex(cb, doc, IoT_Web.CreadorPDF.Producte, ref y, 4, writer);
             CreadorPDF.AfegirIndex(cb, doc, IoT_Web.CreadorPDF.Cadencia, ref y, 4, writer);
-            CreadorPDF.AfegirIndex(cb, doc, Idioma.CaixesTotals, ref y, 4, writer);
-            CreadorPDF.AfegirIndex(cb, doc, Idioma.MaquinaEstats, ref y, 5, writer);
-            CreadorPDF.AfegirIndex(cb, doc, Idioma.PercentatgeEstats, ref y, 5, writer);
-            CreadorPDF.AfegirIndex(cb, doc, Idioma.GraficaOEE, ref y, 5, writer);
-            CreadorPDF.AfegirIndex(cb, doc, Idioma.GraficaAlarmes, ref y, 6, writer);
-            CreadorPDF.AfegirIndex(cb, doc, Idioma.PercentatgeAlarmes, ref y, 6, writer);
-            CreadorPDF.AfegirIndex(cb, doc, Idioma.LlistatAlarmes, ref y, 6, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.CaixesTotals, ref y, 4, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.MaquinaEstats, ref y, 5, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.PercentatgeEstats, ref y, 5, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.GraficaOEE, ref y, 5, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.GraficaAlarmes, ref y, 6, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.PercentatgeAlarmes, ref y, 6, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.LlistatAlarmes, ref y, 6, writer);
 
             doc.NewPage();
         }

@@ -64,8 +64,8 @@ namespace IoT_Web.Maquines
                         //Robots
                         CreadorPDF = new CreadorPDF(item.Estats.ConvertAll(x => (EstatMaquina)x), item.Alarmes.ConvertAll(x => (Alarma)x), item.EstatsFrequents, item.AlarmesFrequents, sc.ObtenirFabrica(), tempsEntreIniciFinal2, item.DadesGeneriques);
                         List<CreadorPDF.Linechart> graficasParams = new List<CreadorPDF.Linechart>();
-                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Idioma.Cadencia, LlistaLinechart = item.Cadencies.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = (int)e.Valor }).ToList() });
-                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Idioma.CaixesTotals, LlistaLinechart = item.Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor =  e.AgafadesTotals}).ToList() });
+                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Recursos.Idioma.Cadencia, LlistaLinechart = item.Cadencies.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = (int)e.Valor }).ToList() });
+                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Recursos.Idioma.CaixesTotals, LlistaLinechart = item.Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor =  e.AgafadesTotals}).ToList() });
 
                         CreadorPDF.CrearPortadaPDF(doc, cb, item.NomTraduit, item.Inici.ToString(), item.Final.ToString(), tempsEntreIniciFinal2, sc.ObtenirFabrica());
 
@@ -84,17 +84,17 @@ namespace IoT_Web.Maquines
 
                         List<CreadorPDF.DateTimePair> PairsPosicions = CreadorPDF.GetDateTimePairs(item.Inici, item.Final, 10);
 
-                        CreadorPDF.AddDadesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Idioma.LlistatAlarmes, writer, item.Estats.Last().AgafadesTotals, item.Estats.Where(e => e.EstatId == 5).Count(), Idioma.CaixesTotals, item.OeeGeneral, item.OeeIntern, false);
-                        CreadorPDF.AddBarchart(item.Estats.Select(e => new EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Idioma.Producte, writer);
+                        CreadorPDF.AddDadesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Recursos.Idioma.LlistatAlarmes, writer, item.Estats.Last().AgafadesTotals, item.Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, item.OeeGeneral, item.OeeIntern, false);
+                        CreadorPDF.AddBarchart(item.Estats.Select(e => new EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Recursos.Idioma.Producte, writer);
                         foreach (var graf in graficasParams)
                         {
                             CreadorPDF.AddLinechart(doc, graf.LlistaLinechart, item.Inici, item.Final, tempsEntreIniciFinal2, true, false, false, totalMilliseconds, ref yTabla, PairsPosicions, cb, graf.TitolGrafica, writer);
                         }
-                        CreadorPDF.AddBarchart(doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Idioma.MaquinaEstats, writer);
-                        CreadorPDF.AddPiechart(item.EstatsFrequents.Select(e => new EstadistiquesEstat { Estat = e.Estat, EstatId = e.EstatId, Duracio = e.Duracio, Color = e.Color, Percentatge = e.Percentatge }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Idioma.PercentatgeEstats, writer);
-                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Idioma.GraficaAlarmes, writer);
-                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Idioma.PercentatgeAlarmes, writer);
-                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Idioma.LlistatAlarmes, writer);
+                        CreadorPDF.AddBarchart(doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Recursos.Idioma.MaquinaEstats, writer);
+                        CreadorPDF.AddPiechart(item.EstatsFrequents.Select(e => new EstadistiquesEstat { Estat = e.Estat, EstatId = e.EstatId, Duracio = e.Duracio, Color = e.Color, Percentatge = e.Percentatge }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Recursos.Idioma.PercentatgeEstats, writer);
+                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Recursos.Idioma.GraficaAlarmes, writer);
+                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
+                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Recursos.Idioma.LlistatAlarmes, writer);
 
                         doc.NewPage();
                     }
@@ -129,8 +129,8 @@ namespace IoT_Web.Maquines
 
                         CreadorPDF = new CreadorPDF(item.Estats.ConvertAll(x => (EstatMaquina)x), item.Alarmes.ConvertAll(x =>(Alarma)x), item.EstatsFrequents, item.AlarmesFrequents, sc.ObtenirFabrica(), tempsEntreIniciFinal2, item.DadesGeneriques);
                         List<CreadorPDF.Linechart> graficasParams = new List<CreadorPDF.Linechart>();
-                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Idioma.Cadencia, LlistaLinechart = item.Cadencies.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = (int)e.Valor }).ToList() });
-                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Idioma.CaixesTotals, LlistaLinechart = item.Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.CaixesTotals }).ToList() });
+                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Recursos.Idioma.Cadencia, LlistaLinechart = item.Cadencies.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = (int)e.Valor }).ToList() });
+                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Recursos.Idioma.CaixesTotals, LlistaLinechart = item.Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.CaixesTotals }).ToList() });
 
                         CreadorPDF.CrearPortadaPDF(doc, cb, item.NomVia + " " + item.NomTraduit, item.Inici.ToString(), item.Final.ToString(), tempsEntreIniciFinal2, sc.ObtenirFabrica());
 
@@ -149,18 +149,18 @@ namespace IoT_Web.Maquines
 
                         List<CreadorPDF.DateTimePair> PairsPosicions = CreadorPDF.GetDateTimePairs(item.Inici, item.Final, 10);
 
-                        CreadorPDF.AddDadesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Idioma.LlistatAlarmes, writer, item.Estats.Last().CaixesTotals, item.Estats.Where(e => e.EstatId == 5).Count(), Idioma.CaixesTotals, item.OeeGeneral, item.OeeIntern, false);
-                        CreadorPDF.AddBarchart(item.Estats.Select(e => new EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Idioma.Mosaic, writer);
+                        CreadorPDF.AddDadesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Recursos.Idioma.LlistatAlarmes, writer, item.Estats.Last().CaixesTotals, item.Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, item.OeeGeneral, item.OeeIntern, false);
+                        CreadorPDF.AddBarchart(item.Estats.Select(e => new EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Recursos.Idioma.Mosaic, writer);
                         foreach (var graf in graficasParams)
                         {
                             CreadorPDF.AddLinechart(doc, graf.LlistaLinechart, item.Inici, item.Final, tempsEntreIniciFinal2, true, false, false, totalMilliseconds, ref yTabla, PairsPosicions, cb, graf.TitolGrafica, writer);
                         }
 
-                        CreadorPDF.AddBarchart(doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Idioma.MaquinaEstats, writer);
-                        CreadorPDF.AddPiechart(item.EstatsFrequents.Select(e => new EstadistiquesEstat { Estat = e.Estat, EstatId = e.EstatId, Duracio = e.Duracio, Color = e.Color, Percentatge = e.Percentatge }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Idioma.PercentatgeEstats, writer);
-                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Idioma.GraficaAlarmes, writer);
-                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Idioma.PercentatgeAlarmes, writer);
-                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Idioma.LlistatAlarmes, writer);
+                        CreadorPDF.AddBarchart(doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Recursos.Idioma.MaquinaEstats, writer);
+                        CreadorPDF.AddPiechart(item.EstatsFrequents.Select(e => new EstadistiquesEstat { Estat = e.Estat, EstatId = e.EstatId, Duracio = e.Duracio, Color = e.Color, Percentatge = e.Percentatge }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Recursos.Idioma.PercentatgeEstats, writer);
+                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Recursos.Idioma.GraficaAlarmes, writer);
+                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
+                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Recursos.Idioma.LlistatAlarmes, writer);
 
                         doc.NewPage();
                     }
@@ -213,10 +213,10 @@ namespace IoT_Web.Maquines
                         cb.EndText();
 
                         List<CreadorPDF.DateTimePair> PairsPosicions = CreadorPDF.GetDateTimePairs(item.Inici, item.Final, 10);
-                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Idioma.GraficaAlarmes, writer);
+                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Recursos.Idioma.GraficaAlarmes, writer);
 
-                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Idioma.PercentatgeAlarmes, writer);
-                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Idioma.LlistatAlarmes, writer);
+                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
+                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Recursos.Idioma.LlistatAlarmes, writer);
 
                         doc.NewPage();
                     }
@@ -269,10 +269,10 @@ namespace IoT_Web.Maquines
                         cb.EndText();
 
                         List<CreadorPDF.DateTimePair> PairsPosicions = CreadorPDF.GetDateTimePairs(item.Inici, item.Final, 10);
-                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Idioma.GraficaAlarmes, writer);
+                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Recursos.Idioma.GraficaAlarmes, writer);
 
-                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Idioma.PercentatgeAlarmes, writer);
-                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Idioma.LlistatAlarmes, writer);
+                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
+                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Recursos.Idioma.LlistatAlarmes, writer);
 
                         doc.NewPage();
                     }
@@ -309,8 +309,8 @@ namespace IoT_Web.Maquines
 
                         CreadorPDF = new CreadorPDF(item.Estats.ConvertAll(x => (EstatMaquina)x), item.Alarmes.ConvertAll(x => (Alarma)x), item.EstatsFrequents, item.AlarmesFrequents, sc.ObtenirFabrica(), tempsEntreIniciFinal2, item.DadesGeneriques);
                         List<CreadorPDF.Linechart> graficasParams = new List<CreadorPDF.Linechart>();
-                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Idioma.Cadencia, LlistaLinechart = item.Cadencies.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = (int)e.Valor }).ToList() });
-                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Idioma.PaletsTotals, LlistaLinechart = item.Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.PaletsTotals }).ToList() });
+                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Recursos.Idioma.Cadencia, LlistaLinechart = item.Cadencies.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = (int)e.Valor }).ToList() });
+                        graficasParams.Add(new CreadorPDF.Linechart { TitolGrafica = Recursos.Idioma.PaletsTotals, LlistaLinechart = item.Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.PaletsTotals }).ToList() });
 
                         CreadorPDF.CrearPortadaPDF(doc, cb, item.NomVia + " " + item.NomTraduit, item.Inici.ToString(), item.Final.ToString(), tempsEntreIniciFinal2, sc.ObtenirFabrica());
 
@@ -329,17 +329,17 @@ namespace IoT_Web.Maquines
 
                         List<CreadorPDF.DateTimePair> PairsPosicions = CreadorPDF.GetDateTimePairs(item.Inici, item.Final, 10);
 
-                        CreadorPDF.AddDadesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Idioma.LlistatAlarmes, writer, item.Estats.Last().PaletsTotals, item.Estats.Where(e => e.EstatId == 5).Count(), Idioma.CaixesTotals, item.OeeGeneral, item.OeeIntern, false);
-                        CreadorPDF.AddBarchart(item.Estats.Select(e => new EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Idioma.Mosaic, writer);
+                        CreadorPDF.AddDadesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Recursos.Idioma.LlistatAlarmes, writer, item.Estats.Last().PaletsTotals, item.Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, item.OeeGeneral, item.OeeIntern, false);
+                        CreadorPDF.AddBarchart(item.Estats.Select(e => new EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Recursos.Idioma.Mosaic, writer);
                         foreach (var graf in graficasParams)
                         {
                             CreadorPDF.AddLinechart(doc, graf.LlistaLinechart, item.Inici, item.Final, tempsEntreIniciFinal2, true, false, false, totalMilliseconds, ref yTabla, PairsPosicions, cb, graf.TitolGrafica, writer);
                         }
-                        CreadorPDF.AddBarchart(doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Idioma.MaquinaEstats, writer);
-                        CreadorPDF.AddPiechart(item.EstatsFrequents.Select(e => new EstadistiquesEstat { Estat = e.Estat, EstatId = e.EstatId, Duracio = e.Duracio, Color = e.Color, Percentatge = e.Percentatge }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Idioma.PercentatgeEstats, writer);
-                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Idioma.GraficaAlarmes, writer);
-                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Idioma.PercentatgeAlarmes, writer);
-                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Idioma.LlistatAlarmes, writer);
+                        CreadorPDF.AddBarchart(doc, item.Inici, item.Final, tempsEntreIniciFinal2, totalMilliseconds, ref yTabla, PairsPosicions, cb, Recursos.Idioma.MaquinaEstats, writer);
+                        CreadorPDF.AddPiechart(item.EstatsFrequents.Select(e => new EstadistiquesEstat { Estat = e.Estat, EstatId = e.EstatId, Duracio = e.Duracio, Color = e.Color, Percentatge = e.Percentatge }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Recursos.Idioma.PercentatgeEstats, writer);
+                        CreadorPDF.AddAlarmeschart(doc, item.Inici, item.Final, totalMilliseconds, ref yTabla, PairsPosicions, cb, tempsEntreIniciFinal2, Recursos.Idioma.GraficaAlarmes, writer);
+                        CreadorPDF.AddDonutchart(item.AlarmesFrequents.Select(e => new EstadistiquesAlarma { Estat = e.Estat, Descripcio = e.Descripcio, AlarmaId = e.AlarmaId, Color = e.Color, Percentatge = e.Percentatge, Quantitat = e.Quantitat }).ToList(), doc, item.Inici, item.Final, tempsEntreIniciFinal2, ref yTabla, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
+                        CreadorPDF.AddAlarmesTable(doc, item.Inici, item.Final, ref yTabla, cb, tempsEntreIniciFinal2, Recursos.Idioma.LlistatAlarmes, writer);
 
                         doc.NewPage();
                     }

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="IoT_Web.MvcApplication" Language="C#" %>
