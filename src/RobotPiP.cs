@@ -8,7 +8,7 @@ using System.Web;
 using System.Data;
 using Newtonsoft.Json;
 using IoT_Web.OEE;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 
 public class RobotPiP: Maquina
 

@@ -42,31 +42,31 @@ namespace IoT_Web.Charts
             this.yAxis = yAxis;
         }
 
-        public GenericChart.GenericChart GetChart()
+        public GenericChart GetChart()
         {
-            Plotly.NET.Title title1 = Plotly.NET.Title.init(Recursos.Idioma.Paletitzador);
-            var config = Plotly.NET.Config.init(null, null, true);
-            var chart = Chart2D.Chart.Scatter<DateTime, double, string>(
+            Plotly.NET.Title title1 = Plotly.NET.Title.init(Recursos.Idioma.Paletitzador, null, null, null, null, null, null, null, null, null, null, null);
+            var config = Plotly.NET.Config.init(null, null, null, null, null, null, null, Responsive: true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
+            var chart = Chart2D_Scatter.Chart.Scatter<DateTime, double, string>(
                 x: xAxis,
                 y: yAxis,
-                mode: Plotly.NET.StyleParam.Mode.Lines_Markers
+                mode: Plotly.NET.StyleParam.Mode.Lines_Markers, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null
             );
-            chart.WithTitle(Recursos.Idioma.Cadencies);
-            chart.WithSize(1080, 600);
-            chart.WithLayout(Plotly.NET.Layout.init<IConvertible>(
-                Font: Plotly.NET.Font.init(Color: Color.fromHex("#ffffff")),
+            chart = Chart.withTitle(Recursos.Idioma.Cadencies, null).Invoke(chart);
+            chart = Chart.withSize(1080.0, 600.0).Invoke(chart);
+            chart = Chart.withLayout(Plotly.NET.Layout.init<IConvertible>(null, null, null, null, null, null,
+                Font: Plotly.NET.Font.init(null, null, Color: Color.fromHex("#ffffff")), null, null,
                 PaperBGColor: Plotly.NET.Color.fromHex("#353c48"),
-                PlotBGColor: Plotly.NET.Color.fromHex("#353c48")
-            ));
-            chart.WithTraceInfo(Name: chartInfo.chartTitle, ShowLegend: true, LegendGroupTitle: title1);
-            chart.WithXAxisStyle(null, null, false, true);
-            chart.WithYAxisStyle(null, null, true, true);
-            chart.WithConfig(config);
+                PlotBGColor: Plotly.NET.Color.fromHex("#353c48"), null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null
+            )).Invoke(chart);
+            chart = Chart.withTraceInfo(Name: chartInfo.chartTitle, null, ShowLegend: true, null, null, LegendGroupTitle: title1).Invoke(chart);
+            chart = Chart.withXAxisStyle<IConvertible, IConvertible, IConvertible>(null, null, null, null, null, null, null, null, null, null, null, ShowLine: true, null, ShowGrid: false, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null).Invoke(chart);
+            chart = Chart.withYAxisStyle<IConvertible, IConvertible, IConvertible>(null, null, null, null, null, null, null, null, null, null, null, ShowLine: true, null, ShowGrid: true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null).Invoke(chart);
+            chart = Chart.withConfig(config).Invoke(chart);
 
             string hoverTemplate = "<b>" + Recursos.Idioma.Hora+ ":</b> %{x|%I:%M:%S}<br><b>" + Recursos.Idioma.Cadencia + ":</b> %{y:.2f}<br><extra></extra>";
             return GenericChart.mapTrace(
                 Trace2DStyle.Scatter<string, string, string, string, string, string, string, string, string, string, string, string, string, string, Plotly.NET.Trace>(
-                    HoverTemplate: hoverTemplate
+                    null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, HoverTemplate: hoverTemplate, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null
                 ),
                 chart
             );

@@ -8,6 +8,7 @@ using System.Linq;
 using Plotly.NET.TraceObjects;
 using Plotly.NET.ConfigObjects;
 using Color = Plotly.NET.Color;
+using IoT_Web.Maquines;
 
 namespace IoT_Web.Charts
 {
@@ -15,7 +16,7 @@ namespace IoT_Web.Charts
     {
         public Transfer Transfer { get; set; }
 
-        public List<GenericChart.GenericChart> Charts { get; set; }
+        public List<GenericChart> Charts { get; set; }
 
         public List<CadenciaAranyaChart> Charts2 { get; set; }
 
@@ -38,7 +39,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            Charts = new List<GenericChart.GenericChart>();
+            Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
 
             ChartInfo chartInfo = new ChartInfo();

@@ -10,7 +10,7 @@ namespace IoT_Web.Charts
     public class ConjuntCadenciesAranyesCharts
     {
         public List<Aranya> aranyes { get; set; }
-        public List<GenericChart.GenericChart> Charts { get; set; }
+        public List<GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
         public ConjuntCadenciesAranyesCharts(List<Aranya> Aranyes)
         {
@@ -22,12 +22,12 @@ namespace IoT_Web.Charts
         }
         public string ObtenirGraficCadenciesConjuntes()
         {
-            GenericChart.GenericChart combination = Plotly.NET.GenericChart.combine(Charts);
+            GenericChart combination = Plotly.NET.GenericChart.combine(Charts);
             return Plotly.NET.GenericChart.toChartHTML(combination);
         }
         private void ConstruirCharts()
         {
-            Charts = new List<GenericChart.GenericChart>();
+            Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
             foreach (var A in aranyes)
             {

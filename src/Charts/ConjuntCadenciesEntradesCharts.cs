@@ -9,7 +9,7 @@ namespace IoT_Web.Charts
     public class ConjuntCadenciesEntradesCharts
     {
         public List<Entrada> Sortides { get; }
-        public List<GenericChart.GenericChart> Charts { get; set; }
+        public List<GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
         public ConjuntCadenciesEntradesCharts(List<Entrada> Sortides)
         {
@@ -30,7 +30,7 @@ namespace IoT_Web.Charts
         }
         private void ConstruirCharts()
         {
-            Charts = new List<GenericChart.GenericChart>();
+            Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
             TimeSpan duradaTotal = Sortides.First().Cadencies.Last().Final - Sortides.First().Cadencies.First().Inici;
             

@@ -8,7 +8,7 @@ using System.Data;
 using Plotly.NET;
 using Plotly.NET.LayoutObjects;
 using System.Drawing;
-using Formadora;
+using static Formadora;
 using System.Web.Hosting;
 
 namespace IoT_Web
@@ -213,8 +213,8 @@ namespace IoT_Web
             startYPieChart = AfegirNovaPaginaSiNecessaria(doc, startYPieChart, cb, DataInici, DataFinal, durationString, 250, writer);
 
             AfegirRectangleExterior(cb, startYPieChart, 10, 210, 575, 230);
-            AfegirPeriode(cb, DataInici, DataFinal, startYPieChart, 582, 5);
-            AfegirTitol(cb, titol, 290, startYPieChart);
+            AfegirPeriode(cb, DataInici, DataFinal, startYPieChart, 582, 5, 0);
+            AfegirTitol(cb, titol, 290, startYPieChart, 0);
 
             double PieRadius = 95;
             double AngleRadTotal = 0;
@@ -226,7 +226,7 @@ namespace IoT_Web
             if (LlistaGrupEstats.Count() == 0 || double.IsNaN(Total))
             {
                 // no hi ha dades
-                AfegirNotificacio(cb, 290, startYPieChart);
+                AfegirNotificacio(cb, 290, startYPieChart, 0);
             }
             else
             {
@@ -325,8 +325,8 @@ namespace IoT_Web
             startYPieChart = AfegirNovaPaginaSiNecessaria(doc, startYPieChart, cb, DataInici, DataFinal, durationString, 250, writer);
 
             AfegirRectangleExterior(cb, startYPieChart, 10, 710, 575, 730);
-            AfegirPeriode(cb, DataInici, DataFinal, startYPieChart, 582, 10);
-            AfegirTitol(cb, titol, 290, startYPieChart);
+            AfegirPeriode(cb, DataInici, DataFinal, startYPieChart, 582, 10, 0);
+            AfegirTitol(cb, titol, 290, startYPieChart, 0);
 
             double PieRadius = 120;
             double AngleRadTotal = 0;
@@ -338,7 +338,7 @@ namespace IoT_Web
             if (ProductesFabricatsFormat.Count() == 0 || double.IsNaN(Percentatge))
             {
                 // no hi ha dades
-                AfegirNotificacio(cb, 290, startYPieChart);
+                AfegirNotificacio(cb, 290, startYPieChart, 0);
             }
             else
             {
@@ -409,8 +409,8 @@ namespace IoT_Web
             startYPieChart = AfegirNovaPaginaSiNecessaria(doc, startYPieChart, cb, DataInici, DataFinal, durationString, 250, writer);
 
             AfegirRectangleExterior(cb, startYPieChart, 10, 210, 575, 230);
-            AfegirPeriode(cb, DataInici, DataFinal, startYPieChart, 582, 10);
-            AfegirTitol(cb, titol, 290, startYPieChart);
+            AfegirPeriode(cb, DataInici, DataFinal, startYPieChart, 582, 10, 0);
+            AfegirTitol(cb, titol, 290, startYPieChart, 0);
 
 
             double PieRadius = 95;
@@ -423,7 +423,7 @@ namespace IoT_Web
             if (LlistaGrupEstats.Count() == 0 || double.IsNaN(Total))
             {
                 // no hi ha dades
-                AfegirNotificacio(cb, 290, startYPieChart);
+                AfegirNotificacio(cb, 290, startYPieChart, 0);
             }
             else
             {
@@ -490,8 +490,8 @@ namespace IoT_Web
             startYPieChart = AfegirNovaPaginaSiNecessaria(doc, startYPieChart, cb, DataInici, DataFinal, durationString, 250, writer);
 
             AfegirRectangleExterior(cb, startYPieChart, 10, 240, 575, 230);
-            AfegirPeriode(cb, DataInici, DataFinal, startYPieChart, 582, -20);
-            AfegirTitol(cb, titol, 290, startYPieChart - 30);
+            AfegirPeriode(cb, DataInici, DataFinal, startYPieChart, 582, -20, 0);
+            AfegirTitol(cb, titol, 290, startYPieChart - 30, 0);
 
 
             double PieRadius = 95;
@@ -504,7 +504,7 @@ namespace IoT_Web
             if (LlistaGrupEstats.Count() == 0 || double.IsNaN(Total))
             {
                 // no hi ha dades
-                AfegirNotificacio(cb, 290, startYPieChart - 30);
+                AfegirNotificacio(cb, 290, startYPieChart - 30, 0);
             }
             else
             {

@@ -1,8 +1,7 @@
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using IoT_Web.Fitxategis;
 using IoT_Web.InfoSessio;
-using Paletitzador;
+using static Paletitzador;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

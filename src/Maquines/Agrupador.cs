@@ -96,7 +96,7 @@ public class Agrupador : Maquina
 
         var listaParesFecha = GetDateTimePairs(Inici, Final, 10);
 
-        CreadorPDF.AddDadesTable(document, Inici, Final, ref y, cb, tempsTotal, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().ProductesTotals, Estats.Where(e => e.EstatId == 5).Count(), IoT_Web.CreadorPDF.ProductesTotals, OeeGeneral, OeeIntern, false);
+        CreadorPDF.AddDadesTable(document, Inici, Final, ref y, cb, tempsTotal, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().ProductesTotals, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.ProductesTotals, OeeGeneral, OeeIntern, false);
         CreadorPDF.AddBarchart(Estats.Select(e => new EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), document, Inici, Final, tempsTotal, horesEntreFechasDouble, ref y, listaParesFecha, cb, Recursos.Idioma.Producte, writer);
         foreach (var grafica in linechartlist)
         {

@@ -578,7 +578,7 @@ public class Girador : IoT_Web.Maquines.Maquina
         List<DateTimePair> Llista = GetDateTimePairs(Inici, Final, 10);
 
         //Addicionem la TABLA A PRIMERA PLANA
-        CreadorPDF.AddDadesTable(doc, Inici, Final, ref coordY, cb, printDuracio, Recursos.Idioma.LlistatAlarmes, pw, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), CreadorPDF.CaixesTotals, OeeGeneral, OeeIntern, false);
+        CreadorPDF.AddDadesTable(doc, Inici, Final, ref coordY, cb, printDuracio, Recursos.Idioma.LlistatAlarmes, pw, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, OeeIntern, false);
 
 
 

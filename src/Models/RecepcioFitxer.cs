@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IoT_Web.Maquines;
-using IoT_Web.Menu;
 
 namespace IoT_Web
 {   

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Web;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 
 namespace IoT_Web
 {

@@ -13,7 +13,7 @@ using IoT_Web.OEE;
 using static IoT_Web.Maquines.Maquina;
 using static IoT_Web.CreadorPDF;
 using static IoT_Web.Constants;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 
 public class Sortida : Maquina{
     public class EstatSortida : EstatMaquina
@@ -115,7 +115,7 @@ public class Sortida : Maquina{
         List<CreadorPDF.DateTimePair> dates = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
 
         //tabla resum
-        CreadorPDF.AddDadesTable(doc, Inici, Final, ref yPosition, cb, duracioStr, Recursos.Idioma.LlistatAlarmes, writer, Estats[Estats.Count - 1].PaletsTotals, Estats.Where(e => e.EstatId == 5).Count(), CreadorPDF.CaixesTotals, OeeGeneral, OeeIntern, false);
+        CreadorPDF.AddDadesTable(doc, Inici, Final, ref yPosition, cb, duracioStr, Recursos.Idioma.LlistatAlarmes, writer, Estats[Estats.Count - 1].PaletsTotals, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, OeeIntern, false);
         //Gràfic estats
         CreadorPDF.AddBarchart(Estats.Select(e => new Maquina.EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), doc, Inici, Final, duracioStr, duracio_mseg, ref yPosition, dates, cb, Recursos.Idioma.Producte, writer);
         foreach (var Linechart in datesLinechartExtra)

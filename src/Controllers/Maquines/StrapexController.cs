@@ -3,6 +3,7 @@ using System.Web;
 using System.Web.Mvc;
 using IoT_Web.Models;
 using IoT_Web.Models.Maquines;
+using IoT_Web.Maquines;
 
 namespace IoT_Web.Controllers.Maquines
 {

@@ -3,8 +3,7 @@ using iTextSharp.text.pdf;
 using IoT_Web;
 using IoT_Web.Controllers.Settings;
 using IoT_Web.Maquines;
-using IoT_Web.Models.HomeModel;
-using IoT_Web.Repositories.Settings;
+using static IoT_Web.Models.HomeModel;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -447,7 +446,7 @@ public partial class Paletitzador : Maquina
         var maxmin = maquina.DataMaxima;
         if (maxmin > DateTime.Now.AddDays(-1))
         {
-            maquina.ObtenirInfoMaquina();
+            maquina.ObtenirInfoMaquina(0);
             if (maquina.Estats.Count() > 0)
             {
                 var maquinaEscullida = new InformacioMaquina24Hores { Nom = maquina.Nom };

@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 
-using iTextSharp.awt.geom;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 
 using IoT_Web.Maquines;
-using IoT_Web.Maquines.Maquina;
+using static IoT_Web.Maquines.Maquina;
 using IoT_Web.OEE;
-using Bases;
+using static Bases;
 using System.Linq;
 
 namespace IoT_Web

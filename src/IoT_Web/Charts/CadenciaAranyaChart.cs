@@ -44,46 +44,46 @@ namespace IoT_Web.Charts
             this.xAxis = new List<DateTime>();
             this.xAxis.Add(DateTime.Now);
         }
-        public GenericChart.GenericChart GetChart()
+        public GenericChart GetChart()
         {
-            Title title = Title.init(Recursos.Idioma.Aranyes);
+            Title title = Title.init(Recursos.Idioma.Aranyes, null, null, null, null, null, null, null, null, null, null, null);
 
-            var config = Config.init(null, null, true);
-            var chart = Chart2D.Chart.Scatter<DateTime, double, string>(xAxis, yAxis, StyleParam.Mode.Lines_Markers);
-            chart.WithTitle(Recursos.Idioma.Cadencies);
-            chart.WithSize(1080, 600);
-            chart.WithLayout(Plotly.NET.Layout.init<IConvertible>(PaperBGColor: Plotly.NET.Color.fromHex("#353c48"), Font: Plotly.NET.Font.init(null, null, Plotly.NET.Color.fromHex("#ffffff")), PlotBGColor: Plotly.NET.Color.fromHex("#353c48")));
-            chart.WithTraceInfo(chartInfo.chartTitle, ShowLegend: true, LegendGroupTitle: title);
-            chart.WithXAxisStyle<IConvertible, IConvertible, IConvertible, IConvertible>(null, ShowGrid: false, ShowLine: true);
-            chart.WithYAxisStyle<IConvertible, IConvertible, IConvertible, IConvertible>(null, ShowGrid: true, ShowLine: true);
-            chart.WithConfig(config);
+            var config = Config.init(null, null, null, null, null, null, null, Responsive: true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
+            var chart = Chart2D_Scatter.Chart.Scatter<DateTime, double, string>(xAxis, yAxis, StyleParam.Mode.Lines_Markers, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
+            chart = Chart.withTitle(Recursos.Idioma.Cadencies, null).Invoke(chart);
+            chart = Chart.withSize(1080.0, 600.0).Invoke(chart);
+            chart = Chart.withLayout(Plotly.NET.Layout.init<IConvertible>(null, null, null, null, null, null, Font: Plotly.NET.Font.init(null, null, Plotly.NET.Color.fromHex("#ffffff")), null, null, PaperBGColor: Plotly.NET.Color.fromHex("#353c48"), PlotBGColor: Plotly.NET.Color.fromHex("#353c48"), null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null)).Invoke(chart);
+            chart = Chart.withTraceInfo(chartInfo.chartTitle, null, ShowLegend: true, null, null, LegendGroupTitle: title).Invoke(chart);
+            chart = Chart.withXAxisStyle<IConvertible, IConvertible, IConvertible>(null, null, null, null, null, null, null, null, null, null, null, ShowLine: true, null, ShowGrid: false, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null).Invoke(chart);
+            chart = Chart.withYAxisStyle<IConvertible, IConvertible, IConvertible>(null, null, null, null, null, null, null, null, null, null, null, ShowLine: true, null, ShowGrid: true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null).Invoke(chart);
+            chart = Chart.withConfig(config).Invoke(chart);
 
             string hovertemplate = "<b>" + Recursos.Idioma.Hora + ":</b> %{x|%I:%M:%S}<br>" +
                       "<b>" + Recursos.Idioma.Cadencia + ":</b> %{y:.2f}<br>" +
                       "<extra></extra>";
             return GenericChart.mapTrace(
-                Trace2DStyle.Scatter<string, string, string, string, string, string, string, string, string, string, string, string, string, string, Trace>(HoverTemplate: hovertemplate), chart);
+                Trace2DStyle.Scatter<string, string, string, string, string, string, string, string, string, string, string, string, string, string, Trace>(null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, HoverTemplate: hovertemplate, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null), chart);
 
         }
-        public GenericChart.GenericChart GetChart2()
+        public GenericChart GetChart2()
         {
-            Title title = Title.init(Recursos.Idioma.Aranyes);
+            Title title = Title.init(Recursos.Idioma.Aranyes, null, null, null, null, null, null, null, null, null, null, null);
 
-            var config = Config.init(null, null, true);
-            var chart = Chart2D.Chart.Scatter<string, double, string>(xAxis2, yAxis, StyleParam.Mode.Lines_Markers);
-            chart.WithTitle(Recursos.Idioma.Cadencies);
-            chart.WithSize(1080, 600);
-            chart.WithLayout(Plotly.NET.Layout.init<IConvertible>(PaperBGColor: Plotly.NET.Color.fromHex("#353c48"), Font: Plotly.NET.Font.init(null, null, Plotly.NET.Color.fromHex("#ffffff")), PlotBGColor: Plotly.NET.Color.fromHex("#353c48")));
-            chart.WithTraceInfo(chartInfo.chartTitle, ShowLegend: true, LegendGroupTitle: title);
-            chart.WithXAxisStyle<IConvertible, IConvertible, IConvertible, IConvertible>(null, ShowGrid: false, ShowLine: true);
-            chart.WithYAxisStyle<IConvertible, IConvertible, IConvertible, IConvertible>(null, ShowGrid: true, ShowLine: true);
-            chart.WithConfig(config);
+            var config = Config.init(null, null, null, null, null, null, null, Responsive: true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
+            var chart = Chart2D_Scatter.Chart.Scatter<string, double, string>(xAxis2, yAxis, StyleParam.Mode.Lines_Markers, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
+            chart = Chart.withTitle(Recursos.Idioma.Cadencies, null).Invoke(chart);
+            chart = Chart.withSize(1080.0, 600.0).Invoke(chart);
+            chart = Chart.withLayout(Plotly.NET.Layout.init<IConvertible>(null, null, null, null, null, null, Font: Plotly.NET.Font.init(null, null, Plotly.NET.Color.fromHex("#ffffff")), null, null, PaperBGColor: Plotly.NET.Color.fromHex("#353c48"), PlotBGColor: Plotly.NET.Color.fromHex("#353c48"), null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null)).Invoke(chart);
+            chart = Chart.withTraceInfo(chartInfo.chartTitle, null, ShowLegend: true, null, null, LegendGroupTitle: title).Invoke(chart);
+            chart = Chart.withXAxisStyle<IConvertible, IConvertible, IConvertible>(null, null, null, null, null, null, null, null, null, null, null, ShowLine: true, null, ShowGrid: false, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null).Invoke(chart);
+            chart = Chart.withYAxisStyle<IConvertible, IConvertible, IConvertible>(null, null, null, null, null, null, null, null, null, null, null, ShowLine: true, null, ShowGrid: true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null).Invoke(chart);
+            chart = Chart.withConfig(config).Invoke(chart);
 
             string hovertemplate = "<b>" + Recursos.Idioma.Hora + ":</b> %{x|%I:%M:%S}<br>" +
                       "<b>" + Recursos.Idioma.Cadencia + ":</b> %{y:.2f}<br>" +
                       "<extra></extra>";
             return GenericChart.mapTrace(
-                Trace2DStyle.Scatter<string, string, string, string, string, string, string, string, string, string, string, string, string, string, Trace>(HoverTemplate: hovertemplate), chart);
+                Trace2DStyle.Scatter<string, string, string, string, string, string, string, string, string, string, string, string, string, string, Trace>(null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, HoverTemplate: hovertemplate, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null), chart);
 
         }
     }

@@ -45,28 +45,28 @@ namespace IoT_Web.Charts
             this.yAxis = yAxis;
         }
 
-        public Plotly.NET.GenericChart.GenericChart GetChart()
+        public Plotly.NET.GenericChart GetChart()
         {
-            Title title = Title.init(Recursos.Idioma.Linies);
+            Title title = Title.init(Recursos.Idioma.Linies, null, null, null, null, null, null, null, null, null, null, null);
 
-            Config chartConfig = Config.init(Responsive: true);
+            Config chartConfig = Config.init(null, null, null, null, null, null, null, Responsive: true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
 
-            var chart = Chart2D.Chart.Scatter<DateTime, double, string>(this.xAxis, this.yAxis, StyleParam.Mode.Lines_Markers);
-            chart.WithTitle(Recursos.Idioma.Cadencies);
-            chart.WithSize(1080, 600);
-            chart.WithLayout(Layout.init<IConvertible>(
-                    Font: Font.init(Color: Color.fromHex("#ffffff"), Size: null, Family: null),
-                    Paper_bgcolor: Color.fromHex("#353c48"),
-                    Plot_bgcolor: Color.fromHex("#353c48")));
-            chart.WithTraceInfo(Name: this.chartInfo.chartTitle, ShowLegend: true, LegendGroupTitle: title);
-            chart.WithXAxisStyle(null, ShowGrid: false, ShowLine: true);
-            chart.WithYAxisStyle(null, ShowGrid: true, ShowLine: true);
-            chart.WithConfig(chartConfig);
+            var chart = Chart2D_Scatter.Chart.Scatter<DateTime, double, string>(this.xAxis, this.yAxis, StyleParam.Mode.Lines_Markers, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null);
+            chart = Chart.withTitle(Recursos.Idioma.Cadencies, null).Invoke(chart);
+            chart = Chart.withSize(1080.0, 600.0).Invoke(chart);
+            chart = Chart.withLayout(Layout.init<IConvertible>(null, null, null, null, null, null,
+                    Font: Font.init(Color: Color.fromHex("#ffffff"), Size: null, Family: null), null, null,
+                    PaperBGColor: Color.fromHex("#353c48"),
+                    PlotBGColor: Color.fromHex("#353c48"), null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null)).Invoke(chart);
+            chart = Chart.withTraceInfo(Name: this.chartInfo.chartTitle, null, ShowLegend: true, null, null, LegendGroupTitle: title).Invoke(chart);
+            chart = Chart.withXAxisStyle<IConvertible, IConvertible, IConvertible>(null, null, null, null, null, null, null, null, null, null, null, ShowLine: true, null, ShowGrid: false, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null).Invoke(chart);
+            chart = Chart.withYAxisStyle<IConvertible, IConvertible, IConvertible>(null, null, null, null, null, null, null, null, null, null, null, ShowLine: true, null, ShowGrid: true, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null).Invoke(chart);
+            chart = Chart.withConfig(chartConfig).Invoke(chart);
 
             string hoverTemplate = $"<b>{Recursos.Idioma.Hora}:</b> %{{x|%I:%M:%S}}<br><b>{Recursos.Idioma.Cadencia}:</b> %{{y:.2f}}<br><extra></extra>";
 
             return GenericChart.mapTrace(
-                Trace2DStyle.Scatter<string, string, string, string, string, string, string, string, string, string, string, string, string, string, Trace>(HoverTemplate: hoverTemplate),
+                Trace2DStyle.Scatter<string, string, string, string, string, string, string, string, string, string, string, string, string, string, Trace>(null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, HoverTemplate: hoverTemplate, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null),
                 chart);
         }
     }

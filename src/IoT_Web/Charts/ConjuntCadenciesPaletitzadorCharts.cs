@@ -11,7 +11,7 @@ namespace IoT_Web.Charts
         public List<Entrada> Entrades { get; }
         public List<Sortida> Sortides { get; }
         public List<Apilador> Apiladors { get; }
-        public List<Plotly.NET.GenericChart.GenericChart> Charts { get; set; }
+        public List<Plotly.NET.GenericChart> Charts { get; set; }
         public List<CadenciaPaletitzadorChart> Charts2 { get; set; }
 
         public ConjuntCadenciesPaletitzadorCharts(List<Robot> Robots,
@@ -37,7 +37,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            Charts = new List<Plotly.NET.GenericChart.GenericChart>();
+            Charts = new List<Plotly.NET.GenericChart>();
             Charts2 = new List<CadenciaPaletitzadorChart>();
             foreach (Robot r in Robots)
             {

@@ -9,7 +9,7 @@ namespace IoT_Web.Charts
     public class ConjuntCadenciesRobotCharts
     {
         public List<Robot> Robots { get; }
-        public List<Plotly.NET.GenericChart.GenericChart> Charts { get; set; }
+        public List<Plotly.NET.GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
 
         public ConjuntCadenciesRobotCharts(List<Robot> Robots)
@@ -34,7 +34,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            Charts = new List<Plotly.NET.GenericChart.GenericChart>();
+            Charts = new List<Plotly.NET.GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
             var horaString = false;
             if (Robots.Count() > 0)

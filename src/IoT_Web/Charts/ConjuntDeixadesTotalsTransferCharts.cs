@@ -1,8 +1,8 @@
-using Plotly.NET.ChartGrid;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using IoT_Web.Maquines;
 
 namespace IoT_Web.Charts
 {
@@ -16,7 +16,7 @@ namespace IoT_Web.Charts
         }
 
         public Transfer Transfer { get; set; }
-        public List<Plotly.NET.GenericChart.GenericChart> Charts { get; set; }
+        public List<Plotly.NET.GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
 
         public ConjuntDeixadesTotalsTransferCharts(Transfer Transfer)
@@ -35,7 +35,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            this.Charts = new List<Plotly.NET.GenericChart.GenericChart>();
+            this.Charts = new List<Plotly.NET.GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
 
             ChartInfo chartInfo = new ChartInfo();

@@ -1,4 +1,3 @@
-using Plotly.NET.ChartGrid;
 
 using System;
 using System.Collections.Generic;
@@ -16,7 +15,7 @@ namespace IoT_Web.Charts
         }
 
         public Aranya Aranya { get; set; }
-        public List<Plotly.NET.GenericChart.GenericChart> Charts { get; set; }
+        public List<Plotly.NET.GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
 
         public ConjuntProductesAranyaCharts(Aranya aranya)
@@ -30,7 +29,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            this.Charts = new List<Plotly.NET.GenericChart.GenericChart>();
+            this.Charts = new List<Plotly.NET.GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
             ChartInfo chartInfo = new ChartInfo();
 

@@ -1,6 +1,5 @@
 using IoT_Web.Maquines;
 
-using Plotly.NET.ChartGrid;
 
 using System;
 using System.Collections.Generic;
@@ -20,7 +19,7 @@ namespace IoT_Web.Charts
 
         public LiniaGeneral LiniaGeneral { get; set; }
         public List<Maquina.EstatMaquina> EstatsRebuig { get; set; }
-        public List<Plotly.NET.GenericChart.GenericChart> Charts { get; set; }
+        public List<Plotly.NET.GenericChart> Charts { get; set; }
         public List<CadenciaLiniaChart> Charts2 { get; set; }
         private DateTime Inici { get; set; }
 
@@ -34,7 +33,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            this.Charts = new List<Plotly.NET.GenericChart.GenericChart>();
+            this.Charts = new List<Plotly.NET.GenericChart>();
             Charts2 = new List<CadenciaLiniaChart>();
             ChartInfo chartInfo = new ChartInfo();
 

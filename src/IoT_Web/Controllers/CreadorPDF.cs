@@ -6,6 +6,7 @@ using System.Web;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using IoT_Web.Charts;
+using static IoT_Web.Maquines.Maquina;
 
 namespace IoT_Web
 {

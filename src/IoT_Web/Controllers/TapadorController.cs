@@ -5,8 +5,8 @@ using iTextSharp.text.pdf;
 using System.Web;
 using System.Web.Mvc;
 using WMS_UI.Dades.ImplementacioBDDLocal;
-using static IoT_Web.Models.Tools.TreballaKpi;
 using IoT_Web.Models;
+using IoT_Web.Maquines;
 
 namespace IoT_Web.Controllers
 {

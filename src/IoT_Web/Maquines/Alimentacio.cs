@@ -1408,7 +1408,7 @@ public class Alimentacio : IoT_Web.Maquines.Maquina
     private void CrearIndex(Document doc, PdfContentByte cb, PdfWriter writer, int magatzems)
     {
         int capItem = 3;
-        CreadorPDF.AfegirText(cb, 30, Recursos.Idioma.Index, 250, 720);
+        CreadorPDF.AfegirText(cb, 30, Recursos.Idioma.Index, 250, 720, 0);
 
         float saltPosicio = 645;
 

@@ -4,7 +4,7 @@ using IoT_Web;
 using IoT_Web.Controllers;
 using IoT_Web.Controllers.Settings;
 using IoT_Web.Maquines;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 using IoT_Web.OEE;
 using Newtonsoft.Json;
 using Recursos;

@@ -1,6 +1,6 @@
 using IoT_Web.Charts;
 using IoT_Web.Models;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 using IoT_Web.OEE;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -670,7 +670,7 @@ namespace IoT_Web.Maquines
             var DateTimePairs = IoT_Web.CreadorPDF.GetDateTimePairs(Inici, Final, 10);
 
             CreadorPDF.AddDadesTable(doc, Inici, Final, ref y, cb, temps, Recursos.Idioma.LlistatAlarmes, writer
-                , 0, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, OEEIntern: OeeIntern, llauCadencia: false);
+                , 0, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, oeeIntern: OeeIntern, check: false);
             CreadorPDF.AddBarchart(Estats.Select(e => new EstatMaquina() { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), doc, Inici, Final, temps, duracioTotalSec, ref y, DateTimePairs, cb, Recursos.Idioma.Producte, writer);
             foreach (var lineChart in listCharts)
             {
@@ -738,7 +738,7 @@ namespace IoT_Web.Maquines
             var DateTimePairs = IoT_Web.CreadorPDF.GetDateTimePairs(Inici, Final, 10);
 
             CreadorPDF.AddDadesTable(doc, Inici, Final, ref y, cb, temps, Recursos.Idioma.LlistatAlarmes, writer
-                , 0, Estats.Where(e => e.EstatId == 5).Count(), IoT_Web.CreadorPDF.CaixesTotals, OeeGeneral, OEEIntern: OeeIntern, llauCadencia: false);
+                , 0, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, oeeIntern: OeeIntern, check: false);
             CreadorPDF.AddBarchart(Estats.Select(e => new EstatMaquina() { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), doc, Inici, Final, temps, duracioTotalSec, ref y, DateTimePairs, cb, Recursos.Idioma.Producte, writer);
             foreach (var lineChart in listCharts)
             {

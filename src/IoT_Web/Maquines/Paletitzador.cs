@@ -1,8 +1,6 @@
-using Funcions;
 using IoT_Web;
 using IoT_Web.InfoSessio;
 using IoT_Web.Maquines;
-using IoT_Web.Utilitat;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -186,6 +184,7 @@ public partial class Paletitzador : Maquina
                     if (a.Alarmes.Count() > 0)
                     {
                         TimeSpan tempsAux = TimeSpan.Zero;
+                        string duracio = string.Empty;
 
                         foreach (Alarma alarma in a.Alarmes)
                         {
@@ -193,7 +192,7 @@ public partial class Paletitzador : Maquina
 
                             tempsAux += alarma.Duracio;
 
-                            CreadorPDF.Duracio += alarma.Duracio.ToString();
+                            duracio += alarma.Duracio.ToString();
                         }
 
                         AlarmesTotals objAux = new AlarmesTotals()

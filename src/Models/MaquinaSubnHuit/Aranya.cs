@@ -1,5 +1,6 @@
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using IoT_Web;
 using IoT_Web.Controllers;
 using IoT_Web.Controllers.Settings;
 using IoT_Web.InfoSessio;
@@ -16,7 +17,6 @@ using System.Security.Policy;
 using System.Web.Mvc;
 using static IoT_Web.CreadorPDF;
 using static IoT_Web.Models.HomeModel;
-using static IoT_Web.Models.OEEModel;
 
 public class Aranya : IoT_Web.Maquines.Maquina
 {
@@ -125,7 +125,7 @@ public class Aranya : IoT_Web.Maquines.Maquina
 
         var pairs = IoT_Web.CreadorPDF.GetDateTimePairs(Inici, Final, 10);
 
-        CreadorPDF.AddDadesTable(document, Inici, Final, ref altura_grafica, cb, tempsProduccioTotal, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().ProductesTotals, Estats.Count(e => e.EstatId == 5), IoT_Web.CreadorPDF.ProductesTotals, OeeGeneral, OeeIntern);
+        CreadorPDF.AddDadesTable(document, Inici, Final, ref altura_grafica, cb, tempsProduccioTotal, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().ProductesTotals, Estats.Count(e => e.EstatId == 5), Recursos.Idioma.ProductesTotals, OeeGeneral, OeeIntern);
         CreadorPDF.AddBarchart(Estats.Select(e => new EstatMaquina() { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), document, Inici, Final, tempsProduccioTotal, temps, ref altura_grafica, pairs, cb, Recursos.Idioma.Producte, writer);
 
         foreach (var grafica in llistaLinechart)
@@ -140,7 +140,7 @@ public class Aranya : IoT_Web.Maquines.Maquina
         CreadorPDF.AddPiechart(EstatsFrequents.Select(e => new EstadistiquesEstat() { Estat = e.Estat, EstatId = e.EstatId, Duracio = e.Duracio, Color = e.Color, Percentatge = e.Percentatge }).ToList(), document, Inici, Final, tempsProduccioTotal, ref altura_grafica, cb, Recursos.Idioma.PercentatgeEstats, writer);
 
         //Gràfica OEE
-        CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, document, Inici, Final, tempsProduccioTotal, ref altura_grafica, cb, writer, Estats.Max(e => e.ProductesTotals), (int)Estats.Where(e => e.EstatId == 4).Sum(e => e.Duracio.TotalMinutes), Estats.Max(e => e.RebuigTotal) - Estats.Min(x => x.RebuigTotal));
+        CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, document, Inici, Final, tempsProduccioTotal, ref altura_grafica, cb, writer, Estats.Max(e => e.ProductesTotals), (int)Estats.Where(e => e.EstatId == 4).Sum(e => e.Duracio.TotalMinutes), Estats.Max(e => e.RebuigTotal) - Estats.Min(x => x.RebuigTotal), false);
 
         CreadorPDF.AddAlarmeschart(document, Inici, Final, temps, ref altura_grafica, pairs, cb, tempsProduccioTotal, Recursos.Idioma.GraficaAlarmes, writer);
 
@@ -536,7 +536,7 @@ public class Aranya : IoT_Web.Maquines.Maquina
         CreadorPDF.AddPiechart(EstatsFrequents.Select(e => new EstadistiquesEstat() { Estat = e.Estat, EstatId = e.EstatId, Duracio = e.Duracio, Color = e.Color, Percentatge = e.Percentatge }).ToList(), document, Inici, Final, tempsProduccioTotal, ref altura_grafica, cb, Recursos.Idioma.PercentatgeEstats, writer);
 
         //Gràfica OEE
-        CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, document, Inici, Final, tempsProduccioTotal, ref altura_grafica, cb, writer, Estats.Max(e => e.ProductesTotals), (int)Estats.Where(e => e.EstatId == 4).Sum(e => e.Duracio.TotalMinutes), Estats.Max(e => e.RebuigTotal) - Estats.Min(x => x.RebuigTotal));
+        CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, document, Inici, Final, tempsProduccioTotal, ref altura_grafica, cb, writer, Estats.Max(e => e.ProductesTotals), (int)Estats.Where(e => e.EstatId == 4).Sum(e => e.Duracio.TotalMinutes), Estats.Max(e => e.RebuigTotal) - Estats.Min(x => x.RebuigTotal), false);
 
         CreadorPDF.AddAlarmeschart(document, Inici, Final, temps, ref altura_grafica, pairs, cb, tempsProduccioTotal, Recursos.Idioma.GraficaAlarmes, writer);
 

@@ -8,7 +8,7 @@ using System.Linq;
 using IoT_Web;
 using IoT_Web.Maquines;
 using static IoT_Web.Maquines.Maquina;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 using IoT_Web.OEE;
 using IoT_Web.Controllers.Settings;
 using System.Web.Mvc;
@@ -566,7 +566,7 @@ public class Apilador : Maquina
 
         //RESUM
 
-        CreadorPDF.AddDadesTable(document, Inici, Final, ref y, cb, durada, Recursos.Idioma.LlistatAlarmes, pdfwriter, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), CreadorPDF.CaixesTotals, OeeGeneral, OeeIntern, false);
+        CreadorPDF.AddDadesTable(document, Inici, Final, ref y, cb, durada, Recursos.Idioma.LlistatAlarmes, pdfwriter, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, OeeIntern, false);
 
         //GRAFICAS
         CreadorPDF.AddBarchart(Estats.Select(e => new EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), document, Inici, Final, durada, duradaTotal, ref y, dateTimePairs, cb, Recursos.Idioma.Producte, pdfwriter);
@@ -574,7 +574,7 @@ public class Apilador : Maquina
         {
             CreadorPDF.AddLinechart(document, linechart.LlistaLinechart, Inici, Final, durada, true, false, false, duradaTotal, ref y, dateTimePairs, cb, linechart.TitolGrafica, pdfwriter);
         }
-        CreadorPDF.AddBarchart(document, Inici, Final, durada, duradaTotal, ref y, dateTimePairs, cb, CreadorPDF.MaquinaEstats, pdfwriter);
+        CreadorPDF.AddBarchart(document, Inici, Final, durada, duradaTotal, ref y, dateTimePairs, cb, Recursos.Idioma.MaquinaEstats, pdfwriter);
         CreadorPDF.AddPiechart(EstatsFrequents.Select(e => new EstadistiquesEstat { Estat = e.Estat, EstatId = e.EstatId, Duracio = e.Duracio, Color = e.Color, Percentatge = e.Percentatge }).ToList(), document, Inici, Final, durada, ref y, cb, Recursos.Idioma.PercentatgeEstats, pdfwriter);
         CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, document, Inici, Final, durada, ref y, cb, pdfwriter);
         CreadorPDF.AddAlarmeschart(document, Inici, Final, duradaTotal, ref y, dateTimePairs, cb, durada, Recursos.Idioma.GraficaAlarmes, pdfwriter);

@@ -1,11 +1,9 @@
-using Constants;
-using IoT_Web.Maquines.Maquina;
+using static IoT_Web.Constants;
+using static IoT_Web.Maquines.Maquina;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity.ModelConfiguration.Configuration;
 using System.Linq;
-using static IoT_Web.Charts.ChartTrends;
 using static IoT_Web.Charts.ConjuntCadenciesTransferCharts;
 
 namespace IoT_Web.Charts
@@ -13,7 +11,7 @@ namespace IoT_Web.Charts
     public class ConjuntCadenciesSortidesCharts
     {
         public List<Sortida> Sortides { get; }
-        public List<Plotly.NET.GenericChart.GenericChart> Charts { get; set; }
+        public List<Plotly.NET.GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
 
         public ConjuntCadenciesSortidesCharts(List<Sortida> Sortides)
@@ -35,7 +33,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            this.Charts = new List<Plotly.NET.GenericChart.GenericChart>();
+            this.Charts = new List<Plotly.NET.GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
 
             //per aconseguir el rang del grafic

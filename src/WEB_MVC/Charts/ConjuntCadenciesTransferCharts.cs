@@ -1,10 +1,10 @@
-using Constants;
-using IoT_Web.Maquines.Maquina;
+using static IoT_Web.Constants;
+using static IoT_Web.Maquines.Maquina;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static IoT_Web.Charts.ChartTrends;
+using IoT_Web.Maquines;
 
 namespace IoT_Web.Charts
 {
@@ -12,7 +12,7 @@ namespace IoT_Web.Charts
     {
         public Transfer Transfer { get; set; }
 
-        public List<Plotly.NET.GenericChart.GenericChart> Charts { get; set; }
+        public List<Plotly.NET.GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
 
         public ConjuntCadenciesTransferCharts(Transfer Transfer)
@@ -31,7 +31,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            this.Charts = new List<Plotly.NET.GenericChart.GenericChart>();
+            this.Charts = new List<Plotly.NET.GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
 
             ChartInfo chartData = new ChartInfo();

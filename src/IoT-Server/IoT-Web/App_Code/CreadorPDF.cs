@@ -1,4 +1,4 @@
-using IoT_Web.Maquines.Maquina;
+using static IoT_Web.Maquines.Maquina;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System;

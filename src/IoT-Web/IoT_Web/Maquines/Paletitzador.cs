@@ -5,9 +5,9 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
+using IoT_Web;
+using IoT_Web.Maquines;
 
-namespace IoT_Web.Maquines
-{
     public partial class Paletitzador : Maquina
     {
         #region Robots
@@ -787,4 +787,3 @@ namespace IoT_Web.Maquines
         }
         #endregion
     }
-}

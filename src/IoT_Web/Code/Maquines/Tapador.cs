@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using IoT_Web.Recursos;
 using Newtonsoft.Json;
 using System.Linq;
 using IoT_Web.Models;
@@ -669,7 +668,7 @@ namespace IoT_Web.Maquines
             List<CreadorPDF.DateTimePair> resultats = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
 
             //Afegim la taula de dades a l'informe
-            CreadorPDF.AddDadesTable(document, Inici, Final, ref valorY, cb, dur, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), CreadorPDF.CaixesTotals, OeeGeneral, OeeIntern, false);
+            CreadorPDF.AddDadesTable(document, Inici, Final, ref valorY, cb, dur, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, OeeIntern, false);
 
             CreadorPDF.AddBarchart(Estats.Select(e => new Maquina.EstatMaquina
             {
@@ -730,8 +729,8 @@ namespace IoT_Web.Maquines
             }
 
             CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.ResumProduccio, ref y, 3, writer);
-            CreadorPDF.AfegirIndex(cb, doc, IoT_Web.CreadorPDF.Producte, ref y, 4, writer);
-            CreadorPDF.AfegirIndex(cb, doc, IoT_Web.CreadorPDF.Cadencia, ref y, 4, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.Producte, ref y, 4, writer);
+            CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.Cadencia, ref y, 4, writer);
             CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.CaixesTotals, ref y, 4, writer);
             CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.MaquinaEstats, ref y, 5, writer);
             CreadorPDF.AfegirIndex(cb, doc, Recursos.Idioma.PercentatgeEstats, ref y, 5, writer);

@@ -1,6 +1,5 @@
 using IoT_Web.Models.Axxon;
 using IoT_Web.Models.Maquines;
-using IoT_Web.Service.Controllers;
 using System;
 using System.Data.SqlClient;
 using System.Drawing.Text;

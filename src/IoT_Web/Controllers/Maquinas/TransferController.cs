@@ -3,6 +3,7 @@ using System;
 using System.Drawing.Text;
 using System.Web.Http;
 using System.Web.Mvc;
+using IoT_Web.Maquines;
 
 public class TransferController : Controller
     {

@@ -194,7 +194,7 @@ using System.Web.Mvc;
             //Obtenim el nom traduït de la màquina mitjançant el seu codi
             string[] nom = nomMaquina.Split('_');
             string codi = nom[1].Trim();
-            v.NomTraduit = ObtenirNomTraduitMaquina(1010, codi, InfoSessio.Sessio.getLanguageCurrentUser());
+            v.NomTraduit = ObtenirNomTraduitMaquina(1010, codi, IoT_Web.InfoSessio.Sessio.getLanguageCurrentUser());
             //Definim un nou filtre amb la nova data
             Via.Filtre filtre = new Via.Filtre(inici, final, inici, final, torn);
             ///Tot amb la finalitat de recuperar el nou interval
@@ -241,7 +241,7 @@ using System.Web.Mvc;
             //Obtenim el nom traduït de la màquina mitjançant el seu codi
             string[] nom = nomMaquina.Split('_');
             string codi = nom[1].Trim();
-            v.NomTraduit = ObtenirNomTraduitMaquina(1010, codi, InfoSessio.Sessio.getLanguageCurrentUser());
+            v.NomTraduit = ObtenirNomTraduitMaquina(1010, codi, IoT_Web.InfoSessio.Sessio.getLanguageCurrentUser());
 
             //Definim un nou filtre amb la nova data
             Via.Filtre filtre = new Via.Filtre(inici, final, inici, final, torn);
@@ -274,7 +274,7 @@ using System.Web.Mvc;
 
             string language = Language;
 
-            string connexio = InfoSessio.Sessio.GetConnexio();
+            string connexio = IoT_Web.InfoSessio.Sessio.GetConnexio();
 
             string sql = $"SELECT {new SqlCommandBuilder().QuoteIdentifier(language)} FROM CFG_SubMaquines WHERE Nom LIKE @nom AND Tipus LIKE @tipus";
 
@@ -302,7 +302,7 @@ using System.Web.Mvc;
 
             int viaId = 0;
 
-            string connexio = InfoSessio.Sessio.GetConnexio();
+            string connexio = IoT_Web.InfoSessio.Sessio.GetConnexio();
 
             string sql = $"SELECT MaquinaVia FROM CFG_SubMaquines WHERE Id = {idMaquina}";
 

@@ -1,7 +1,7 @@
 using IoT_Web;
 using IoT_Web.Maquines;
 using IoT_Web.OEE;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -765,7 +765,7 @@ public class Entrada : Maquina
 
         List<CreadorPDF.DateTimePair> intervalsTemps = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
         CreadorPDF.AddDadesTable(document, Inici, Final, ref pageactual, cb, tempsTotalPasat, Recursos.Idioma.LlistatAlarmes, writer,
-            Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), CreadorPDF.CaixesTotals, OeeGeneral, OeeIntern, false);
+            Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, OeeIntern, false);
 
         CreadorPDF.AddBarchart(Estats.Select(e => new EstatMaquina { Inici = e.Inici, Duracio = e.Duracio, Final = e.Final, Color = e.ColorProducte, ProducteId = e.ProducteId, Estat = e.Estat, EstatId = e.EstatId }).ToList(), document, (DateTime)Inici, (DateTime)Final, tempsTotalPasat, previousLength, ref pageactual, intervalsTemps, cb, Recursos.Idioma.Producte, writer);
 

@@ -5,6 +5,7 @@ using iTextSharp.text.pdf;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static Recursos.Idioma;
 
 namespace IoT_Web
 {

@@ -12,7 +12,7 @@ using iTextSharp.text.pdf;
 using static IoT_Web.Maquines.Maquina;
 using IoT_Web.Controllers.Settings;
 using System.Drawing;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 using IoT_Web.OEE;
 using System.Security.Policy;
 
@@ -576,7 +576,7 @@ namespace IoT_Web.Maquines
 
             List<CreadorPDF.DateTimePair> llistaHores = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
 
-            CreadorPDF.AddDadesTable(doc, Inici, Final, ref linea, cb, duradaString, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), CreadorPDF.CaixesTotals, OeeGeneral, OeeIntern, false);
+            CreadorPDF.AddDadesTable(doc, Inici, Final, ref linea, cb, duradaString, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().CaixesTotals, Estats.Where(e => e.EstatId == 5).Count(), Recursos.Idioma.CaixesTotals, OeeGeneral, OeeIntern, false);
 
             //Gràfica de Producte
 

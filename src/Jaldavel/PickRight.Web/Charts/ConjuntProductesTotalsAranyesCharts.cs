@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using Plotly.NET;
 using Plotly.NET.LayoutObjects;
-using IoT_Web.Extensions;
 
 namespace IoT_Web.Charts
 {
@@ -12,7 +11,7 @@ namespace IoT_Web.Charts
     {
         public List<Aranya> aranyes { get; set; }
 
-        public List<GenericChart.GenericChart> Charts { get; set; }
+        public List<GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
 
         public ConjuntProductesTotalsAranyesCharts(List<Aranya> aranyes)
@@ -25,7 +24,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            Charts = new List<GenericChart.GenericChart>();
+            Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
             foreach (Aranya aranya in aranyes)
             {

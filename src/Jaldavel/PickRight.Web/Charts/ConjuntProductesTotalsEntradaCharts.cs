@@ -5,7 +5,6 @@ using System.Web;
 
 using Plotly.NET;
 using Plotly.NET.LayoutObjects;
-using IoT_Web.Extensions;
 
 namespace IoT_Web.Charts
 {
@@ -13,7 +12,7 @@ namespace IoT_Web.Charts
     {
         public Entrada Entrada { get; set; }
 
-        public List<GenericChart.GenericChart> Charts { get; set; }
+        public List<GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
 
         public ConjuntProductesTotalsEntradaCharts(Entrada Entrada)
@@ -26,7 +25,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            Charts = new List<GenericChart.GenericChart>();
+            Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
             ChartInfo chartInfo = new ChartInfo();
             chartInfo.chartTitle = Recursos.Idioma.PaletsTotals;

@@ -5,7 +5,6 @@ using System.Web;
 
 using Plotly.NET;
 using Plotly.NET.LayoutObjects;
-using IoT_Web.Extensions;
 
 namespace IoT_Web.Charts
 {
@@ -13,7 +12,7 @@ namespace IoT_Web.Charts
     {
         public List<Entrada> Entrades { get; set; }
 
-        public List<GenericChart.GenericChart> Charts { get; set; }
+        public List<GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
 
         public ConjuntProductesTotalsEntradesCharts(List<Entrada> Entrades)
@@ -29,7 +28,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            Charts = new List<GenericChart.GenericChart>();
+            Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
             List<CaixaTotalPayload> caixes = new List<CaixaTotalPayload>();
             List<List<CaixaTotalPayload>> caixesEachI = ConstruirProductesLlista(Entrades);

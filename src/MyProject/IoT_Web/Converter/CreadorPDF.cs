@@ -1,6 +1,5 @@
 using IoT_Web.InfoSessio;
 using IoT_Web.OEE;
-using IoT_Web.Resources.Recursos;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.draw;

@@ -1,19 +1,20 @@
-using IoT_Web.Maquines.Maquina;
-using IoT_Web.Recursos;
+using static IoT_Web.Maquines.Maquina;
+using Recursos;
 using Plotly.NET;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using static IoT_Web.Charts.ConjuntCadenciesLiniaCharts;
+using IoT_Web.Maquines;
 
 namespace IoT_Web.Charts
 {
     public class ConjuntCadenciesLiniaCharts
     {
         public LiniaGeneral Linia { get; set; }
-        public List<GenericChart.GenericChart> Charts { get; set; }
+        public List<GenericChart> Charts { get; set; }
         public List<CadenciaLiniaChart> Charts2 { get; set; }
-        public List<GenericChart.GenericChart> ChartsInfeed { get; set; }
+        public List<GenericChart> ChartsInfeed { get; set; }
         public List<CadenciaLiniaChart> Charts2Infeed { get; set; }
         public ConjuntProductesTotalsStrapexCharts ChartCadencies { get; set; } = new ConjuntProductesTotalsStrapexCharts();
         private DateTime Inici { get; set; }
@@ -26,9 +27,9 @@ namespace IoT_Web.Charts
             this.Linia = Linia;
             this.Inici = inici;
             this.Final = final;
-            Charts = new List<GenericChart.GenericChart>();
+            Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaLiniaChart>();
-            ChartsInfeed = new List<GenericChart.GenericChart>();
+            ChartsInfeed = new List<GenericChart>();
             Charts2Infeed = new List<CadenciaLiniaChart>();
             var cadenciesStrapex = new List<Cadencia>();
             var cadenciesInfeed = new List<Cadencia>();
@@ -77,7 +78,7 @@ namespace IoT_Web.Charts
 
         public string ObtenirGraficCadenciesConjuntes()
         {
-            GenericChart.GenericChart combined = GenericChart.combine(Charts);
+            GenericChart combined = GenericChart.combine(Charts);
             var o = GenericChart.toChartHTML(combined);
             return o;
         }
@@ -99,7 +100,7 @@ namespace IoT_Web.Charts
             }
             return Dates;
         }
-        private void ConstruirCharts(List<Cadencia> cadenciesPerHora, string nomMaquina, List<GenericChart.GenericChart> charts, List<CadenciaLiniaChart> charts2)
+        private void ConstruirCharts(List<Cadencia> cadenciesPerHora, string nomMaquina, List<GenericChart> charts, List<CadenciaLiniaChart> charts2)
         {
             ChartInfo chartInfo = new ChartInfo
             {

@@ -10,7 +10,7 @@ namespace IoT_Web.Charts
     public class ConjuntCadenciesLiniesCharts
     {
         public List<Linia> Linies { get; set; }
-        public List<GenericChart.GenericChart> Charts { get; set; }
+        public List<GenericChart> Charts { get; set; }
         public List<CadenciaLiniaChart> Charts2 { get; set; }
 
         public ConjuntCadenciesLiniesCharts(List<Linia> linies)
@@ -24,7 +24,7 @@ namespace IoT_Web.Charts
 
         public string ObtenirGraficCadenciesConjuntes()
         {
-            GenericChart.GenericChart combined = GenericChart.combine(Charts);
+            GenericChart combined = GenericChart.combine(Charts);
             var o = GenericChart.toChartHTML(combined);
             return o;
         }
@@ -167,7 +167,7 @@ namespace IoT_Web.Charts
 
         private void ConstruirCharts()
         {
-            Charts = new List<GenericChart.GenericChart>();
+            Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaLiniaChart>();
             foreach (var linia in Linies)
             {

@@ -2,6 +2,7 @@ using IoT_Web.Models.Maquines;
 using System;
 using System.Web;
 using System.Web.Mvc;
+using IoT_Web.Maquines;
 
 namespace IoT_Web.Controllers.Maquines
 {

@@ -9,7 +9,6 @@ using static IoT_Web.Maquines.Maquina;
 using Bitmap = System.Drawing.Bitmap;
 using iTextSharp.text;
 using System.Web.UI;
-using static IoT_Web.Metodes;
 
 namespace IoT_Web
 {

@@ -1,3 +1,4 @@
+using Plotly.NET;
 using static Plotly.NET.GenericChart;
 using System;
 using System.Collections.Generic;

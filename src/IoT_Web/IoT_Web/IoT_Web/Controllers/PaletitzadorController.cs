@@ -7,6 +7,7 @@ using System.Web;
 using System.Web.Mvc;
 using IoT_Web.InfoSessio;
 using IoT_Web.Models.Maquines;
+using IoT_Web;
 
 public class PaletitzadorController : Controller
 {

@@ -2,6 +2,7 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using IoT_Web.Models.Maquines;
+using IoT_Web;
 
 public class RobotController : Controller
 {

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Web;
+using static Recursos.Idioma;
 
 namespace IoT_Web
 {

@@ -12,7 +12,7 @@ using System.Data;
 using IoT_Web.Maquines;
 using System.IO;
 using IoT_Web.Controllers.Settings;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 using Recursos;
 using IoT_Web.InfoSessio;
 
@@ -699,7 +699,7 @@ public class Bases : MaquinaVisio
 
         CreadorPDF.AfegirSaltLinia(doc);
 
-        CreadorPDF.AfegirText(cb, 12, CreadorPDF.Cadencia, 80, 480, 0);
+        CreadorPDF.AfegirText(cb, 12, Recursos.Idioma.Cadencia, 80, 480, 0);
         CreadorPDF.AfegirReferenciaPagina(doc, Idioma.Pagina + " 4", 4, writer);
 
         CreadorPDF.AfegirSaltLinia(doc);

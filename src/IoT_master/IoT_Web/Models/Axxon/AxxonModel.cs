@@ -1,4 +1,3 @@
-using Axxon;
 using IoT_Web.InfoSessio;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,10 +1,9 @@
-using Axxon;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
 using IoT_Web.InfoSessio;
 using IoT_Web.Charts;
-using IoT_Web.Axxon;
+using IoT_Web.Maquines;
 
 
 namespace IoT_Web.Models.Maquines

@@ -1,5 +1,3 @@
-using Axxon;
-using IoT_Web.Axxon;
 using IoT_Web.InfoSessio;
 using Newtonsoft.Json;
 

@@ -1,4 +1,3 @@
-using Axxon;
 using IoT_Web.Charts;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,3 @@
-using Axxon;
 using Newtonsoft.Json;
 
 namespace IoT_Web.Models.Maquines

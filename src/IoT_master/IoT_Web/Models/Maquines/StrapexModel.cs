@@ -1,5 +1,5 @@
-using Axxon;
 using Newtonsoft.Json;
+using IoT_Web.Maquines;
 
 
 namespace IoT_Web.Models.Maquines

@@ -1,6 +1,6 @@
-using Axxon;
 using Newtonsoft.Json;
 using IoT_Web.Charts;
+using IoT_Web.Maquines;
 
 namespace IoT_Web.Models.Maquines
 {

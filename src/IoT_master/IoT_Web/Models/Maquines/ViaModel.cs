@@ -1,9 +1,7 @@
-using Axxon;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using IoT_Web.Axxon;
 using IoT_Web.InfoSessio;
 using System;
 using IoT_Web.Charts;

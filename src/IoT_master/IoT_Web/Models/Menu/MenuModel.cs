@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using LiniaModel;
+using IoT_Web.Models.LiniaModel;
 
 namespace IoT_Web.Models.Menu
 {  

@@ -2,31 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IoT_Web.Models;
-using IoT_Web.Resources.Recursos;
 using System.Web;
 using System.IO;
-using IoT_Web.Controllers.IoT;
 using IoT_Web.Controllers.Settings;
 using iTextSharp.text.pdf;
 using iTextSharp.text;
-using IoT_Web.Maquines.VT80;
-using static IoT_Web.Maquines.Paletitzador;
+using static Paletitzador;
 using Plotly.NET;
 using Plotly.NET.LayoutObjects;
-using IoT_Web.Controllers.Overview;
 using Newtonsoft.Json;
 using System.Drawing;
 using System.Security.Cryptography;
-using IoT_Web.Controllers.Analytics;
 using static IoT_Web.Maquines.Maquina;
-using static IoT_Web.Overview;
 using System.Web.Mvc;
 using IoT_Web.Controllers;
-using Alerta = IoT_Web.Models.Alerta;
 using System.Web.UI;
+using IoT_Web;
+using IoT_Web.Maquines;
 
-namespace IoT_Web.Maquines
-{
     public partial class Paletitzador : Maquina
     {
         #region PDF
@@ -370,4 +363,3 @@ namespace IoT_Web.Maquines
         }
         #endregion
     }
-}

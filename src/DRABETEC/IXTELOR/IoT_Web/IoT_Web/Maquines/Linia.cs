@@ -7,12 +7,13 @@ using System.Linq;
 using System.Web;
 using IoT_Web.Controllers.Settings;
 using IoT_Web.InfoSessio;
-using IoT_Web.Models.HomeModel;
+using static IoT_Web.Models.HomeModel;
 using IoT_Web.OEE;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Newtonsoft.Json;
 using static IoT_Web.Constants;
+using IoT_Web.Maquines;
 
 namespace IoT_Web
 {
@@ -435,7 +436,7 @@ namespace IoT_Web
             var fragmentsTemps = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
 
 
-            CreadorPDF.AddDadesTable(doc, Inici, Final, ref height, cb, duracio, CreadorPDF.LlistatAlarmes, writer, Estats.Last().ProductesTotals, Estats.Max(e => e.RebuigTotal), Recursos.Idioma.CaixesTotals,
+            CreadorPDF.AddDadesTable(doc, Inici, Final, ref height, cb, duracio, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().ProductesTotals, Estats.Max(e => e.RebuigTotal), Recursos.Idioma.CaixesTotals,
                 OeeGeneral, OeeIntern, false);
 
 
