@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+using System.Threading;
 using System.Web;
 using System.Web.Http;
 using System.Web.Mvc;
@@ -21,6 +24,13 @@ namespace IoT_Web
                 name: "Default",
                 url: "{controller}/{action}/{id}",
                 defaults: new { controller = "Home", action = "Index", id = UrlParameter.Optional });
+        }
+
+        protected void Application_AcquireRequestState(object sender, EventArgs e)
+        {
+            // Les pàgines es mostren en l'idioma de l'usuari connectat (AspNetUsers.Language)
+            if (Request.IsAuthenticated)
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo(InfoSessio.Sessio.getLanguageCurrentUser());
         }
     }
 }

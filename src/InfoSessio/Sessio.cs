@@ -27,7 +27,7 @@ namespace IoT_Web.InfoSessio
         /// <summary>
         ///     Idioma que es fa servir quan no se'n pot saber cap altre
         /// </summary>
-        private const string IdiomaPerDefecte = "en";
+        private const string IdiomaPerDefecte = "ca";
 
         private static HttpSessionState SessioHttp => HttpContext.Current?.Session;
 
@@ -159,6 +159,11 @@ namespace IoT_Web.InfoSessio
         public void SetPosicioBotons(string json)
         {
             Desar(ClauPosicioBotons, json);
+        }
+
+        public string GetPosicioBotons()
+        {
+            return Llegir(ClauPosicioBotons);
         }
 
         /// <summary>

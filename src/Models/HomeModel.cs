@@ -1,7 +1,18 @@
+using System.Collections.Generic;
+
 namespace IoT_Web.Models
 {
+    /// <summary>
+    ///     Model del sinòptic de la línia: cada màquina amb la seva informació de les darreres 24 hores
+    /// </summary>
     public class HomeModel
     {
+        public List<LiniaModel.Maquina> LlistaMaquines { get; set; } = new List<LiniaModel.Maquina>();
+
+        public List<InformacioMaquina24Hores> LlistaInformacio { get; set; } = new List<InformacioMaquina24Hores>();
+
+        public List<PosicioBotons> LlistaBotons { get; set; } = new List<PosicioBotons>();
+
         /// <summary>
         ///     Resum de l'estat d'una màquina en les darreres 24 hores
         /// </summary>

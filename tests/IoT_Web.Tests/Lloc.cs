@@ -13,7 +13,8 @@ namespace IoT_Web.Tests
     public class Lloc : IDisposable
     {
         public const string Adreca = "http://127.0.0.1:8080";
-        public const string Usuaris = "Data Source=127.0.0.1,14330;Initial Catalog=IoT_Usuaris;User ID=iot;Password=iot;";
+        public const string ServidorSql = "127.0.0.1,14330";
+        public const string Usuaris = "Data Source=" + ServidorSql + ";Initial Catalog=IoT_Usuaris;User ID=iot;Password=iot;";
         public static readonly string Arrel = TrobarArrel();
 
         public Lloc()

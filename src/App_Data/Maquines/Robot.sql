@@ -1,0 +1,29 @@
+-- Taules pròpies d'una màquina de tipus Robot (CFG_SubMaquines.Tipus 5), a la base de dades de la fàbrica.
+-- La variable Nom és el nom de la màquina (CFG_Maquines.Nom, o el que en fa el codi per a una submàquina),
+-- que dona nom a les seves taules: [$(Nom)], [$(Nom)_Cadencies].
+-- Submàquina d'un paletitzador: Nom és <paletitzador>_<via>_<robot> (vista de la via) o <paletitzador>_<robot> (informe PDF del paletitzador).
+-- Els textos d'InfoId i AlarmaId són a Info_Robots_Info i Info_Robots_Alarmes.
+-- S'executa un cop per màquina, per exemple: sqlcmd -S 127.0.0.1,14330 -d Fabrica1 -v Nom="Paletitzador1_Via1_Robot1" -i Maquines/Robot.sql
+
+-- Un registre per estat de la màquina (EstatId: Info_Estats). AgafadesTotals: comptador d'agafades; ProducteId: codi del producte
+CREATE TABLE [$(Nom)] (
+    [Inici] datetime NOT NULL PRIMARY KEY,
+    [Duracio] time NOT NULL,
+    [Final] datetime NOT NULL,
+    [EstatId] tinyint NOT NULL,
+    [InfoId] smallint NOT NULL,
+    [AlarmaId] smallint NOT NULL,
+    [AgafadesTotals] int NOT NULL,
+    [ProducteId] smallint NULL,
+    [Magatzem] tinyint NULL,
+    [EnllacVideo] nvarchar(255) NULL
+);
+GO
+
+-- Cadència de la màquina a cada instant
+CREATE TABLE [$(Nom)_Cadencies] (
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Inici] datetime NOT NULL,
+    [Cadencia] float NULL
+);
+GO

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace IoT_Web.Tests
+{
+    // What a factory's administrator adds before a user signs in: a user, a factory with its database and lines,
+    // machines with their own tables (src/App_Data/Maquines/<Tipus>.sql). Then a browser that signs in as the user
+    // and chooses the factory and the line, as a person does.
+    public static class Dades
+    {
+        public static string Connexio(string baseDades) =>
+            "Data Source=" + Lloc.ServidorSql + ";Initial Catalog=" + baseDades + ";User ID=iot;Password=iot;";
+
+        public static void CrearUsuari(string email, string idioma = "ca")
+        {
+            if (Lloc.Sql(Lloc.Usuaris, "SELECT Id FROM AspNetUsers WHERE Email = @e", ("@e", email)).Count == 0)
+                Lloc.Sql(Lloc.Usuaris, "INSERT INTO AspNetUsers (Id, Email, UserName, Language) VALUES (@id, @e, @e, @l)",
+                    ("@id", Guid.NewGuid().ToString()), ("@e", email), ("@l", idioma));
+        }
+
+        // Returns the factory database's connection string.
+        public static string CrearFabrica(string email, string nom, params string[] linies)
+        {
+            CrearUsuari(email);
+            var connexio = Connexio(nom);
+            var id = Convert.ToInt32(Lloc.Sql(Lloc.Usuaris, "SELECT ISNULL(MAX(Id), 0) + 1 FROM Fabriques")[0][0]);
+            Lloc.Sql(Lloc.Usuaris, "INSERT INTO Fabriques (Id, Nom, ConnexioBd, Multilinia, Continent, X, Y) VALUES (@id, @nom, @c, @m, 'Europa', 10, 20)",
+                ("@id", id), ("@nom", nom), ("@c", connexio), ("@m", linies.Length > 1));
+            var usuari = (string)Lloc.Sql(Lloc.Usuaris, "SELECT Id FROM AspNetUsers WHERE Email = @e", ("@e", email))[0][0];
+            Lloc.Sql(Lloc.Usuaris, "INSERT INTO UsuarisFabriques (UserId, FabricaId) VALUES (@u, @f)", ("@u", usuari), ("@f", id));
+            for (int i = 0; i < linies.Length; i++)
+                Lloc.Sql(connexio, "INSERT INTO CFG_Linies (Id, Nom, IpAxxon, NomServidorAxxon) VALUES (@id, @nom, '127.0.0.1:8081', 'Servidor1')",
+                    ("@id", i + 1), ("@nom", linies[i]));
+            return connexio;
+        }
+
+        public static void CrearMaquina(string connexio, int id, string nom, string tipus, int linia = 1, bool conjunt = false,
+            string cameres = null, int? magatzems = null)
+        {
+            var idTipus = Lloc.Sql(Lloc.Usuaris, "SELECT Id FROM Tipus_Maquines WHERE Nom = @n", ("@n", tipus))[0][0];
+            Lloc.Sql(connexio, "INSERT INTO CFG_Maquines (Id, Nom, Linia, Tipus, Conjunt, Magatzems, Cameres, ca, es, en) VALUES (@id, @nom, @l, @t, @c, @m, @cam, @nom, @nom, @nom)",
+                ("@id", id), ("@nom", nom), ("@l", linia), ("@t", idTipus), ("@c", conjunt), ("@m", magatzems), ("@cam", cameres));
+            CrearTaules(connexio, nom, tipus);
+        }
+
+        public static void CrearSubMaquina(string connexio, int id, string nom, string tipus, int pare)
+        {
+            var idTipus = Lloc.Sql(Lloc.Usuaris, "SELECT Id FROM Tipus_Maquines WHERE Nom = @n", ("@n", tipus))[0][0];
+            Lloc.Sql(connexio, "INSERT INTO CFG_SubMaquines (Id, Nom, Tipus, MaquinaPare, MaquinaMXP, ca, es, en) VALUES (@id, @nom, @t, @p, @p, @nom, @nom, @nom)",
+                ("@id", id), ("@nom", nom), ("@t", idTipus), ("@p", pare));
+            CrearTaules(connexio, nom, tipus);
+        }
+
+        // The machine's own tables, from its type's script with $(Nom) set to the machine's name.
+        public static void CrearTaules(string connexio, string nom, string tipus)
+        {
+            var script = File.ReadAllText(Path.Combine(Lloc.Arrel, "src", "App_Data", "Maquines", tipus + ".sql")).Replace("$(Nom)", nom);
+            foreach (var lot in Regex.Split(script, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                if (lot.Split('\n').Any(l => l.Trim().Length > 0 && !l.Trim().StartsWith("--"))) Lloc.Sql(connexio, lot);
+        }
+
+        // A browser signed in as the user, with the factory and the line chosen.
+        public static async Task<HttpClient> Entrar(string email, string fabrica, int linia = 1)
+        {
+            var navegador = Lloc.Navegador();
+            var entrada = await navegador.PostAsync("/Account/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "email", email } }));
+            Assert.Equal(302, (int)entrada.StatusCode);
+            await navegador.GetStringAsync("/Settings/GoToMachine?company=" + Uri.EscapeDataString(fabrica));
+            var menu = await navegador.GetAsync("/Settings/GoToMenu?linia=" + linia);
+            Assert.Equal(302, (int)menu.StatusCode);
+            return navegador;
+        }
+
+        // The period as the dashboards' forms send it (the site's culture, ca-ES).
+        public static string Data(DateTime data) => data.ToString("dd/MM/yyyy HH:mm:ss");
+    }
+}
