@@ -1201,6 +1201,7 @@ namespace IoT_Web.Maquines
                 }
 
                 CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(idioma);
+                CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture;
             }
         }
 
