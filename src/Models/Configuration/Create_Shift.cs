@@ -11,9 +11,9 @@ namespace IoT_Web.Models
 
         public string Name { get; set; }
 
-        public TimeSpan BeginTime { get; set; }
+        public TimeSpan? BeginTime { get; set; }
 
-        public TimeSpan EndTime { get; set; }
+        public TimeSpan? EndTime { get; set; }
 
         public string BeginTimeString { get; set; }
 

@@ -204,7 +204,7 @@ namespace IoT_Web.Controllers.Configuration
         public ActionResult Edit(int id)
         {
 
-            var torn = LlistaTorns.Where(s => s.ID == id).FirstOrDefault<Create_Shift>();
+            var torn = ActualShifts().Where(s => s.ID == id).FirstOrDefault<Create_Shift>();
             return View();
         }
 
@@ -264,6 +264,7 @@ namespace IoT_Web.Controllers.Configuration
 
                     if (reader.Read())
                     {
+                        model.Id = (int)reader["Id"];
                         if(reader[idioma] != DBNull.Value)
                         {
                            model.Nom = (string)reader[idioma];
@@ -719,6 +720,7 @@ namespace IoT_Web.Controllers.Configuration
                         DiaVacances diaFestiu = new DiaVacances();
                         //Data
                         diaFestiu.diaVacances = (DateTime)reader["Data"];
+                        diaFestiu.Id = (int)reader["Id"];
                         list.Add(diaFestiu);
                     }
                 }
