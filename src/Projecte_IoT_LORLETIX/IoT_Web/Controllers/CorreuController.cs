@@ -176,6 +176,8 @@ namespace IoT_Web.Controllers.Correu
         [HttpPost]
         public ActionResult ActualitzarCorreu(Models.CorreuElectronic model)
         {
+            ViewBag.List = ObtenirLlistaSubMaquines();
+            ViewBag.List2 = ObtenirLlistaIdiomes();
             try
             {
                 model.DiaSetmana = InserirDiesSetmana(model);
