@@ -66,15 +66,57 @@ namespace IoT_Web.Tests
         }
 
         // A browser signed in as the user, with the factory and the line chosen.
-        public static async Task<HttpClient> Entrar(string email, string fabrica, int linia = 1)
+        public static async Task<HttpClient> Entrar(string email, string fabrica, int linia = 1, System.Net.CookieContainer galetes = null)
         {
-            var navegador = Lloc.Navegador();
+            var navegador = Lloc.Navegador(galetes);
             var entrada = await navegador.PostAsync("/Account/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "email", email } }));
             Assert.Equal(302, (int)entrada.StatusCode);
             await navegador.GetStringAsync("/Settings/GoToMachine?company=" + Uri.EscapeDataString(fabrica));
             var menu = await navegador.GetAsync("/Settings/GoToMenu?linia=" + linia);
             Assert.Equal(302, (int)menu.StatusCode);
             return navegador;
+        }
+
+        // A row of a machine's state table: Inici, Duracio, Final, EstatId, InfoId, AlarmaId and the type's own columns.
+        public static void Estat(string connexio, string taula, DateTime inici, TimeSpan durada, int estat, int alarma,
+            params (string columna, object valor)[] altres)
+        {
+            var valors = new List<(string, object)> { ("Inici", inici), ("Duracio", durada), ("Final", inici + durada),
+                ("EstatId", estat), ("InfoId", estat == 4 ? 1 : 0), ("AlarmaId", alarma) };
+            valors.AddRange(altres);
+            Lloc.Sql(connexio, "INSERT INTO [" + taula + "] (" + string.Join(", ", valors.Select(v => "[" + v.Item1 + "]")) + ") VALUES (" +
+                string.Join(", ", valors.Select(v => "@" + v.Item1)) + ")", valors.Select(v => ("@" + v.Item1, v.Item2)).ToArray());
+        }
+
+        public static void Cadencia(string connexio, string maquina, DateTime inici, double valor) =>
+            Lloc.Sql(connexio, "INSERT INTO [" + maquina + "_Cadencies] (Inici, Cadencia) VALUES (@i, @c)", ("@i", inici), ("@c", valor));
+
+        // A shift on every day of the week; returns its Id (the torn of the period form).
+        public static int Torn(string connexio, string nom, TimeSpan inici, TimeSpan final)
+        {
+            Lloc.Sql(connexio, "INSERT INTO CFG_Torns (Nom, Inici, Final, Dilluns, Dimarts, Dimecres, Dijous, Divendres, Dissabte, Diumenge) VALUES (@n, @i, @f, 1, 1, 1, 1, 1, 1, 1)",
+                ("@n", nom), ("@i", inici), ("@f", final));
+            return Convert.ToInt32(Lloc.Sql(connexio, "SELECT MAX(Id) FROM CFG_Torns")[0][0]);
+        }
+
+        // Query string of a dashboard's period form (partial and PDF).
+        public static string Periode(string nom, int id, DateTime inici, DateTime final, int torn = 0) =>
+            "nomMaquina=" + nom + "&idMaquina=" + id + "&inici=" + Uri.EscapeDataString(Data(inici)) + "&final=" + Uri.EscapeDataString(Data(final)) +
+            "&torn=" + torn + "&iniciAnt=" + Uri.EscapeDataString(Data(inici)) + "&finalAnt=" + Uri.EscapeDataString(Data(final));
+
+        // Text of the first element of a page with that class.
+        public static string Valor(string html, string classe) =>
+            System.Net.WebUtility.HtmlDecode(Regex.Match(html, "class=\"" + classe + "\"[^>]*>([^<]*)<").Groups[1].Value);
+
+        // Text of every page of a PDF: the strings its pages show (the reports use the standard fonts, WinAnsi),
+        // one line per string.
+        public static string TextPdf(byte[] pdf)
+        {
+            var reader = new iTextSharp.text.pdf.PdfReader(pdf);
+            var latin1 = System.Text.Encoding.GetEncoding("ISO-8859-1");
+            var text = string.Join("\n", Enumerable.Range(1, reader.NumberOfPages).Select(n => latin1.GetString(reader.GetPageContent(n))));
+            return string.Join("\n", Regex.Matches(text, @"\(((?:\\.|[^\\)])*)\)").Cast<Match>().Select(m => Regex.Replace(m.Groups[1].Value,
+                @"\\([0-7]{1,3}|.)", e => char.IsDigit(e.Groups[1].Value[0]) ? ((char)Convert.ToInt32(e.Groups[1].Value, 8)).ToString() : e.Groups[1].Value)));
         }
 
         // The period as the dashboards' forms send it (the site's culture, ca-ES).
