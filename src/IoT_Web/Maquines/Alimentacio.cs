@@ -447,8 +447,8 @@ public class Alimentacio : IoT_Web.Maquines.Maquina
            "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND " +
            "(Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
            "Final <= Convert(datetime, '" + temp.ToString("yyyy-MM-dd HH:mm:ss") +
-           "', 120))) " + "SELECT *, cast(Inici as time)[temps] FROM CTE WHERE [temps] < '"
-           + iniciTorn.ToString() + "' AND [temps] > '" + finalTorn.ToString() + "'";
+           "', 120))) " + "SELECT *, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '"
+           + iniciTorn.ToString() + "' AND [temps] <= '" + finalTorn.ToString() + "'";
         }
         else
         {
@@ -937,7 +937,7 @@ public class Alimentacio : IoT_Web.Maquines.Maquina
                 Duracio = e.Duracio,
                 Final = e.Final,
                 ProducteId = e.ProducteId,
-                Producte = e.Producte,
+                Producte = e.Producte ?? e.ProducteId,
                 EnllacVideo = EnllacAxxonBase + e.Inici.AddSeconds(-30).ToString("yyyy;MM;dd;HH;mm;ss"),
                 Visible = true,
 
