@@ -154,7 +154,7 @@ namespace IoT_Web
         return
             "WITH CTE AS (" +
             "SELECT Duracio, Inici, Final, EstatId, InfoId, Magatzem, " +
-            "AlarmaId, EnllacVideo, ProducteId, " +
+            "AlarmaId, EnllacVideo, ProducteId, AgafadesTotals, " +
             "cast(Inici as time)[temps] FROM " + NomTaula() + " WHERE " +
             "(Inici >= Convert(datetime, '" +
             Inici.ToString("yyyy-MM-dd HH:mm:ss") +
@@ -165,7 +165,7 @@ namespace IoT_Web
             "Final <= Convert(datetime, '" +
             Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) " +
             "SELECT Duracio, Inici, Final, EstatId, InfoId, Magatzem, " +
-            "AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, " +
+            "AlarmaId, EnllacVideo, ProducteId, AgafadesTotals, " +
             "cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + horesTorns.ToString() +
             "' AND [temps] <= '" + fiTorn.ToString() + "'";
       }
