@@ -12,7 +12,8 @@ namespace IoT_Web.InfoSessio
 {
     /// <summary>
     ///     Informació de la sessió de l'usuari connectat: fàbrica, connexió a la base de dades de la fàbrica,
-    ///     línia escollida i idioma. Fora d'una petició amb sessió (Web API) retorna valors per defecte.
+    ///     línia escollida i idioma. Fora d'una petició amb sessió (Web API) retorna el que s'hi ha desat en la mateixa
+    ///     petició o valors per defecte.
     /// </summary>
     public class Sessio
     {
@@ -33,13 +34,14 @@ namespace IoT_Web.InfoSessio
 
         private static string Llegir(string clau)
         {
-            return SessioHttp?[clau] as string;
+            return SessioHttp?[clau] as string ?? HttpContext.Current?.Items[clau] as string;
         }
 
         private static void Desar(string clau, object valor)
         {
             var sessio = SessioHttp;
             if (sessio != null) sessio[clau] = valor;
+            else if (HttpContext.Current != null) HttpContext.Current.Items[clau] = valor;
         }
 
         /// <summary>

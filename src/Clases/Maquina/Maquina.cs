@@ -1185,6 +1185,7 @@ namespace IoT_Web.Maquines
         public void EstablirParametres(string connexio, string idioma)
         {
             if (connexio != null) ConexioStr = connexio;
+            if (connexio != null) sessio.SetConnexio(connexio);
 
             if (connexio != null)
             {
