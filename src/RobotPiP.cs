@@ -166,10 +166,10 @@ public class RobotPiP: Maquina
             TimeSpan horaFinal;
             TimeSpan horaInici = sessio.IntervalTorn(torn,out horaFinal);
 
-            return "WITH CTE AS (SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, Magatzem, CaixaId, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, CaixesTotals, CaixesTotals_1, CaixesTotals_2, CaixesTotals_3, CaixesTotals_4, " +
+            return "WITH CTE AS (SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, Magatzem, CaixaId, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, CaixesTotals, CaixesTotals_1, CaixesTotals_2, CaixesTotals_3, CaixesTotals_4, " +
                 "cast(Inici as time)[temps] FROM " +taula+" WHERE (Inici >= Convert(datetime, '"+Inici.ToString("yyyy-MM-dd HH:mm:ss")+"', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))"+
                 " AND (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss")+"', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) "+
-                "SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, Magatzem, CaixaId, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, CaixesTotals, CaixesTotals_1, CaixesTotals_2, CaixesTotals_3, CaixesTotals_4, cast(Inici as time)[temps] "+
+                "SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, Magatzem, CaixaId, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, CaixesTotals, CaixesTotals_1, CaixesTotals_2, CaixesTotals_3, CaixesTotals_4, cast(Inici as time)[temps] "+
                 "FROM CTE WHERE [temps] >= '"+horaInici.ToString()+"' AND [temps] <= '"+horaFinal.ToString()+"'";
         }
     }

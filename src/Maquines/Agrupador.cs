@@ -174,7 +174,7 @@ public class Agrupador : Maquina
             TimeSpan iniciTorn = sessio.IntervalTorn(torn, out TimeSpan finalTorn);
 
             return
-                $"WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM {Nom} WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) " + $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '{iniciTorn.ToString()}' AND [temps] <= '{finalTorn.ToString()}'";
+                $"WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, ProductesTotals, RebuigTotal, ProducteId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM {Nom} WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) " + $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, ProductesTotals, RebuigTotal, ProducteId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '{iniciTorn.ToString()}' AND [temps] <= '{finalTorn.ToString()}'";
         }
         return $"SELECT * FROM {Nom} WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
     }
@@ -260,6 +260,8 @@ public class Agrupador : Maquina
                     estat.Producte = InfosProductes[estat.ProducteId].Nom;
                     estat.ColorProducte = InfosProductes[estat.ProducteId].Color;
                 }
+                else
+                    estat.Producte = estat.ProducteId;
 
                 if (Estats.Count() > 0)
                 {

@@ -29,6 +29,7 @@ namespace IoT_Web
             this.LlistaGrupEstats = _LlistaGrupEstats;
             this.Client = _Client;
             this.DurationString = _DurationString;
+            this.DadesGenerals = new DadesGenerals { ProductesFabricats = new Dictionary<string, InformacioProducte>() };
         }
         public void AfegirSaltLinia(Document doc)
         {

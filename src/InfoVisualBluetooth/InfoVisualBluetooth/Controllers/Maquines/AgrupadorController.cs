@@ -84,6 +84,7 @@ namespace IoT_Web.Controllers.Maquines
 
             agrupadorAct.ObtenirIntervalDB();
             agrupadorAct.ObtenirInfoMaquina(torn);
+            agrupadorAct.GenerarPDF();
             return new EmptyResult();
         }
     }

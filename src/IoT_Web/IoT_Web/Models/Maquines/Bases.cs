@@ -56,13 +56,13 @@ public class Bases : MaquinaVisio
             TimeSpan horaInici = sessio.IntervalTorn(torn, out TimeSpan horaFinal);
 
             return "WITH CTE AS (SELECT  Inici, Duracio, Final, EstatVisio, EstatRebutjador, EstatMaquina, Cadencia, "
-                + "ProjecteId, ProductesTotals, ProducteId_1, ProducteId_2, ProducteId_3, "
-                + "ProducteId_4, ProducteId_5, ProducteId_6, ProducteId_7, ProducteId_8, cast(Inici as time)[temps] FROM "
+                + "ProjecteId, ProductesTotals, Producte_1, Producte_2, Producte_3, "
+                + "Producte_4, Producte_5, Producte_6, Producte_7, Producte_8, cast(Inici as time)[temps] FROM "
                 + NomTaula() + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND "
                 + "(Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '"
                 + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) "
-                + "SELECT Inici, Duracio, Final, EstatVisio, EstatRebutjador, EstatMaquina, Cadencia, ProjecteId, ProductesTotals, ProducteId_1, ProducteId_2, ProducteId_3, "
-                + "ProducteId_4, ProducteId_5, ProducteId_6, ProducteId_7, ProducteId_8, cast(Inici as time)[temps] FROM CTE "
+                + "SELECT Inici, Duracio, Final, EstatVisio, EstatRebutjador, EstatMaquina, Cadencia, ProjecteId, ProductesTotals, Producte_1, Producte_2, Producte_3, "
+                + "Producte_4, Producte_5, Producte_6, Producte_7, Producte_8, cast(Inici as time)[temps] FROM CTE "
                 + "WHERE [temps] >= '" + horaInici.ToString() + "' AND [temps] <= '" + horaFinal.ToString() + "'";
         }
 
