@@ -29,7 +29,7 @@ namespace IoT_Web.Charts
         {
             Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
-            foreach (var A in aranyes)
+            foreach (var A in aranyes.Where(a => a.Cadencies.Count > 0))
             {
                 ChartInfo info = new ChartInfo()
                 {

@@ -26,7 +26,7 @@ namespace IoT_Web.Charts
         {
             Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
-            foreach (Aranya aranya in aranyes)
+            foreach (Aranya aranya in aranyes.Where(a => a.Estats.Count > 0))
             {
                 ChartInfo chartInfo = new ChartInfo();
                 chartInfo.chartTitle = aranya.NomTraduit;

@@ -127,7 +127,8 @@ namespace IoT_Web.Controllers.Maquines
         {
             LiniaGeneral LiniaGeneral = new LiniaGeneral() { IdMaquina = idMaquina, Nom = nomMaquina, IniciStr = inici, FinalStr = final,  TipusMaquina = "LiniaGeneral" };
             LiniaGeneral.ObtenirIntervalDB();
-            
+            LiniaGeneral.ObtenirPropietatsMaquina();
+            LiniaGeneral.ObtenirInfoMaquina(new Linia.Filtre(inici, final, inici, final, torn));
 
             LiniaGeneral.GenerarPDF();
             return new EmptyResult();

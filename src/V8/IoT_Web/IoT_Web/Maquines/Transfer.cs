@@ -102,11 +102,11 @@ namespace IoT_Web.Maquines
             {
                 TimeSpan sincronitzacioInici = sessio.IntervalTorn(torn, out TimeSpan sincronitzacioFinal);
                 return $"WITH CTE AS (" +
-                    $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] " +
+                    $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, AgafadesSimples, DeixadesSimples, AgafadesDobles, DeixadesDobles, Maniobres, PaletsTotals, cast(Inici as time)[temps] " +
                     $"FROM {taula} " +
                     $"WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) " +
                     $"AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) " +
-                    $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE " +
+                    $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, AgafadesSimples, DeixadesSimples, AgafadesDobles, DeixadesDobles, Maniobres, PaletsTotals, cast(Inici as time)[temps] FROM CTE " +
                     $"WHERE [temps] >= '{sincronitzacioInici.ToString()}' AND [temps] <= '{sincronitzacioFinal.ToString()}'";
             }
 

@@ -120,7 +120,7 @@ namespace IoT_Web
             if (torn != 0)
             {
                 TimeSpan diferenciaTorn = sessio.IntervalTorn(torn, out TimeSpan diferenciaTornFinal);
-                return "WITH CTE AS (SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, cast(Inici as time)[temps] FROM " + Nom + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + diferenciaTorn.ToString() + "' AND [temps] <= '" + diferenciaTornFinal.ToString() + "'";
+                return "WITH CTE AS (SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, CaixesTotals, cast(Inici as time)[temps] FROM " + Nom + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, CaixesTotals, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + diferenciaTorn.ToString() + "' AND [temps] <= '" + diferenciaTornFinal.ToString() + "'";
 
             }
             return "SELECT * FROM " + Nom + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) ORDER BY Inici";
@@ -260,7 +260,7 @@ namespace IoT_Web
                     Duracio = alarma.Duracio,
                     Final = alarma.Final,
                     ProducteId = alarma.ProducteId,
-                    Producte = alarma.Producte,
+                    Producte = alarma.Producte ?? alarma.ProducteId,
                     EnllacVideo = EnllacAxxonBase + alarma.Inici.AddSeconds(-30).ToString("yyyy;MM;dd;HH;mm;ss"),
                     Visible = true
                 };
