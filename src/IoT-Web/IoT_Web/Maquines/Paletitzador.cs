@@ -457,6 +457,7 @@ using IoT_Web.Maquines;
             string nomVia = ObtenirNomVia(Apilador.IdVia);
             Apilador.NomVia = nomVia;
             Apilador.Nom = nomMaquina + "_" + nomVia + "_" + Apilador.Nom;
+            Apilador.ObtenirIntervalDB();
             if (check)
             {
                 Apilador.ComprovarInterval();
