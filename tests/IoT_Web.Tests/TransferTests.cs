@@ -75,14 +75,17 @@ namespace IoT_Web.Tests
         }
 
         [Fact]
-        public async Task ElPdfNoTeInformeDeTransfer()
+        public async Task ElPdfEsUnAdjuntAmbElsPaletsDelPeriode()
         {
             Crear("F_TransferPdf");
             var navegador = await Dades.Entrar("transfer@F_TransferPdf.example", "F_TransferPdf");
 
             var resposta = await navegador.GetAsync("/Transfer/GenerarPDF?" + Dades.Periode("Transfer1", 1, Ahir, Ahir.AddHours(23)));
-            Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
-            Assert.Empty(await resposta.Content.ReadAsByteArrayAsync());
+            Assert.Equal("application/pdf", resposta.Content.Headers.ContentType.MediaType);
+            Assert.Contains("attachment;filename=Informe_Transfer1_", resposta.Content.Headers.ToString());
+            var text = Dades.TextPdf(await resposta.Content.ReadAsByteArrayAsync());
+            Assert.Contains("Transfer1", text);
+            Assert.Contains("Palets totals: 90", text);
         }
 
         [Fact]

@@ -124,6 +124,7 @@ public class TransferController : Controller
             t.ComprovarInterval();
             //Obtenim l'estat i informació de la màquina
             t.ObtenirInfoMaquina(torn);
+            t.GenerarPDF();
 
             return new EmptyResult();
         }

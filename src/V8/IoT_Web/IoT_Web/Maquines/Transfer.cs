@@ -94,6 +94,60 @@ namespace IoT_Web.Maquines
             AssignarColorProducte(Estats.GroupBy(e => e.ProducteId).Select(g => g.Key).ToList());
             foreach (var estat in Estats) estat.ColorProducte = InfosProductes[estat.ProducteId].Color;
         }
+        public void GenerarPDF()
+        {
+            IoT_Web.Controllers.Settings.SettingsController settings = new IoT_Web.Controllers.Settings.SettingsController();
+            System.IO.MemoryStream stream = new System.IO.MemoryStream();
+            iTextSharp.text.Document doc = new iTextSharp.text.Document(iTextSharp.text.PageSize.A4);
+            iTextSharp.text.pdf.PdfWriter writer = iTextSharp.text.pdf.PdfWriter.GetInstance(doc, stream);
+            TimeSpan duracio = Final - Inici;
+            string duracioStr = duracio.Days.ToString() + "d " + duracio.Hours.ToString() + "h " + duracio.Minutes.ToString() + "m " + duracio.Seconds.ToString() + "s";
+            CreadorPDF = new CreadorPDF(Estats.ConvertAll<EstatMaquina>(x => x), Alarmes, EstatsFrequents, AlarmesFrequents, settings.ObtenirFabrica(), duracioStr, DadesGeneriques);
+            List<CreadorPDF.Linechart> grafiques = new List<CreadorPDF.Linechart>() {
+                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.Cadencia, LlistaLinechart = Cadencies.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = (int)e.Valor }).ToList() },
+                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.PaletsTotals, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.PaletsTotals }).ToList() },
+                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.AgafadesSimples, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Agafades_Simples }).ToList() },
+                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.DeixadesSimples, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Deixades_Simples }).ToList() },
+                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.AgafadesDobles, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Agafades_Dobles }).ToList() },
+                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.DeixadesDobles, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Deixades_Dobles }).ToList() },
+                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.Maniobres, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Maniobres }).ToList() }
+            };
+
+            doc.Open();
+            doc.AddAuthor("Drabetec");
+            iTextSharp.text.pdf.PdfContentByte cb = writer.DirectContent;
+
+            //Portada
+            CreadorPDF.CrearPortadaPDF(doc, cb, NomTraduit, Inici.ToString(), Final.ToString(), duracioStr, settings.ObtenirFabrica());
+            //Capçalera
+            CreadorPDF.AddLogoText(doc, Inici, Final, duracioStr, cb, writer);
+
+            double duracio_mseg = duracio.TotalMilliseconds;
+            float yPosition = 700;
+            //nom màquina
+            cb.SetRGBColorFill(0, 0, 0);
+            cb.SetFontAndSize(iTextSharp.text.pdf.BaseFont.CreateFont(), 20);
+            cb.BeginText();
+            cb.ShowTextAligned(iTextSharp.text.Element.ALIGN_CENTER, NomTraduit, 290, 730, 0);
+            cb.EndText();
+            List<CreadorPDF.DateTimePair> dates = CreadorPDF.GetDateTimePairs(Inici, Final, 10);
+
+            //tabla resum
+            CreadorPDF.AddDadesTable(doc, Inici, Final, ref yPosition, cb, duracioStr, Recursos.Idioma.LlistatAlarmes, writer, Estats.Last().PaletsTotals, Estats.Count(e => e.EstatId == 5), Recursos.Idioma.PaletsTotals, OeeGeneral, OeeIntern, false);
+            foreach (var grafica in grafiques)
+            {
+                CreadorPDF.AddLinechart(doc, grafica.LlistaLinechart, Inici, Final, duracioStr, true, false, false, duracio_mseg, ref yPosition, dates, cb, grafica.TitolGrafica, writer);
+            }
+            CreadorPDF.AddBarchart(doc, Inici, Final, duracioStr, duracio_mseg, ref yPosition, dates, cb, Recursos.Idioma.MaquinaEstats, writer);
+            CreadorPDF.AddPiechart(EstatsFrequents, doc, Inici, Final, duracioStr, ref yPosition, cb, Recursos.Idioma.PercentatgeEstats, writer);
+            CreadorPDF.AddOEEchart(OeeGeneral, OeeIntern, doc, Inici, Final, duracioStr, ref yPosition, cb, writer);
+            CreadorPDF.AddAlarmeschart(doc, Inici, Final, duracio_mseg, ref yPosition, dates, cb, duracioStr, Recursos.Idioma.GraficaAlarmes, writer);
+            CreadorPDF.AddDonutchart(AlarmesFrequents, doc, Inici, Final, duracioStr, ref yPosition, cb, Recursos.Idioma.PercentatgeAlarmes, writer);
+            CreadorPDF.AddAlarmesTable(doc, Inici, Final, ref yPosition, cb, duracioStr, Recursos.Idioma.LlistatAlarmes, writer);
+
+            doc.Close();
+            CreadorPDF.GuardarPDF(stream.ToArray(), NomTraduit, Inici.ToString(), Final.ToString());
+        }
         #region Obtenir informacio
         private string CrearQuery(int torn)
         {
