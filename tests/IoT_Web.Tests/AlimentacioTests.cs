@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -9,19 +8,15 @@ namespace IoT_Web.Tests
     [Collection("Lloc")]
     public class AlimentacioTests
     {
-        static readonly DateTime Ahir = DateTime.Today.AddDays(-1);
+        static readonly DateTime Ahir = Dades.Ahir;
 
         // Two infeeds: Alimentacio1 over yesterday's two shifts (500 + 250 boxes, 15 unread by scanner 1, one jam alarm),
         // Alimentacio2 with a row nine days before its last day (80 boxes on its last day).
         static string Crear(string fabrica)
         {
-            var connexio = Dades.CrearFabrica("alimentacio@" + fabrica + ".example", fabrica, "Linia 1");
-            Dades.CrearMaquina(connexio, 1, "Alimentacio1", "Alimentacio");
-            Dades.CrearMaquina(connexio, 2, "Alimentacio2", "Alimentacio");
+            var connexio = Dades.CrearFabricaDelTipus("Alimentacio", fabrica);
             Lloc.Sql(connexio, "INSERT INTO Info_Alimentacio1_Alarmes (Id, grup_ca, grup_es, grup_en, ca, es, en) VALUES (9, 'Cinta', 'Cinta', 'Belt', 'Caixa encallada', 'Caja atascada', 'Box jammed')");
             Lloc.Sql(connexio, "INSERT INTO Info_Alimentacio1_Escaners (ID, Nom) VALUES (1, 'Escaner A')");
-            Dades.Torn(connexio, "Mati", TimeSpan.FromHours(6), TimeSpan.FromHours(14));
-            Dades.Torn(connexio, "Tarda", TimeSpan.FromHours(14), TimeSpan.FromHours(22));
             void Estat(string nom, double hora, double hores, int estat, int alarma, bool noLlegit, int l1, int l2, int noLlegits, int llegits) =>
                 Dades.Estat(connexio, nom, Ahir.AddHours(hora), TimeSpan.FromHours(hores), estat, alarma, ("ScannerNoRead_1", noLlegit),
                     ("ScannerNoRead_2", false), ("ScannerNoRead_3", false), ("ScannerNoRead_4", false), ("CaixesTotals_L1", l1), ("CaixesTotals_L2", l2),
@@ -43,75 +38,34 @@ namespace IoT_Web.Tests
         [Fact]
         public async Task LaPaginaMostraElDarrerDiaDeCadaMaquina()
         {
-            Crear("F_AlimentacioPagina");
-            var navegador = await Dades.Entrar("alimentacio@F_AlimentacioPagina.example", "F_AlimentacioPagina");
-
-            var pagina = await navegador.GetStringAsync("/Alimentacio/AlimentacioBaseView?nomMaquina=Alimentacio1&idMaquina=1");
-            Assert.Contains("<h1>Alimentacio1</h1>", pagina);
-            Assert.Contains("action=\"/Alimentacio/AlimentacioPartial\"", pagina);
-            Assert.Equal("750", Dades.Valor(pagina, "caixes-totals"));
-            Assert.Equal("500", Dades.Valor(pagina, "caixes-l1"));
-            Assert.Equal("250", Dades.Valor(pagina, "caixes-l2"));
-            Assert.Equal("1", Dades.Valor(pagina, "numero-alarmes"));
-            Assert.Equal("15/min", Dades.Valor(pagina, "cadencia-mitja"));
+            var navegador = await Dades.Entrar("F_AlimentacioPagina", Crear);
+            var pagina = await Dades.Pagina(navegador, "Alimentacio");
+            Dades.Xifres(pagina, ("caixes-totals", "750"), ("caixes-l1", "500"), ("caixes-l2", "250"), ("numero-alarmes", "1"), ("cadencia-mitja", "15/min"));
             Assert.Contains("<tr data-escaner=\"1\"><td>No llegits Escaner A</td><td class=\"caixes\">15</td>", pagina);
             Assert.Contains("Caixa encallada", pagina);
-
-            var segona = await navegador.GetStringAsync("/Alimentacio/AlimentacioBaseView?nomMaquina=Alimentacio2&idMaquina=2");
-            Assert.Equal("80", Dades.Valor(segona, "caixes-totals"));
+            Dades.Xifres(await Dades.Pagina(navegador, "Alimentacio", 2), ("caixes-totals", "80"));
         }
 
         [Fact]
         public async Task LaParcialMostraElPeriodeIElTornDemanats()
         {
-            Crear("F_AlimentacioParcial");
-            var navegador = await Dades.Entrar("alimentacio@F_AlimentacioParcial.example", "F_AlimentacioParcial");
-            async Task<string> Parcial(double inici, double final, int torn) => await navegador.GetStringAsync(
-                "/Alimentacio/AlimentacioPartial?" + Dades.Periode("Alimentacio1", 1, Ahir.AddHours(inici), Ahir.AddHours(final), torn));
-
-            Assert.Equal("150", Dades.Valor(await Parcial(9, 12, 0), "caixes-totals"));
-            var mati = await Parcial(0, 23, 1);
-            Assert.Equal("450", Dades.Valor(mati, "caixes-totals"));
-            Assert.Equal("1", Dades.Valor(mati, "numero-alarmes"));
-            var tarda = await Parcial(0, 23, 2);
-            Assert.Equal("300", Dades.Valor(tarda, "caixes-totals"));
-            Assert.Equal("0", Dades.Valor(tarda, "numero-alarmes"));
+            var navegador = await Dades.Entrar("F_AlimentacioParcial", Crear);
+            Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Alimentacio", inici, final, torn);
+            Dades.Xifres(await Parcial(9, 12), ("caixes-totals", "150"));
+            Dades.Xifres(await Parcial(0, 23, 1), ("caixes-totals", "450"), ("numero-alarmes", "1"));
+            Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "300"), ("numero-alarmes", "0"));
         }
 
         [Fact]
-        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode()
-        {
-            Crear("F_AlimentacioPdf");
-            var navegador = await Dades.Entrar("alimentacio@F_AlimentacioPdf.example", "F_AlimentacioPdf");
-
-            var resposta = await navegador.GetAsync("/Alimentacio/GenerarPDF?" + Dades.Periode("Alimentacio1", 1, Ahir, Ahir.AddHours(23)));
-            Assert.Equal("application/pdf", resposta.Content.Headers.ContentType.MediaType);
-            Assert.Contains("attachment;filename=Informe_Alimentacio1_", resposta.Content.Headers.ToString());
-            var text = Dades.TextPdf(await resposta.Content.ReadAsByteArrayAsync());
-            Assert.Contains("Alimentacio1", text);
-            Assert.Contains("Caixes totals: 750", text);
-            Assert.Contains("Magatzem 1 : 15", text);
-        }
+        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode() =>
+            await Dades.Pdf(await Dades.Entrar("F_AlimentacioPdf", Crear), "Alimentacio", "Caixes totals: 750", "Magatzem 1 : 15");
 
         [Fact]
         public async Task PeriodesSenseFilesAbansDeLaPrimeraOMesLlargsDeSetDies()
         {
-            var connexio = Crear("F_AlimentacioLimits");
-            Dades.CrearMaquina(connexio, 3, "Alimentacio3", "Alimentacio");
-            var navegador = await Dades.Entrar("alimentacio@F_AlimentacioLimits.example", "F_AlimentacioLimits");
-            var ca = new CultureInfo("ca-ES");
-
-            Assert.Contains("class=\"sense-dades\"", await navegador.GetStringAsync("/Alimentacio/AlimentacioBaseView?nomMaquina=Alimentacio3&idMaquina=3"));
-            Assert.Contains("class=\"sense-dades\"", await navegador.GetStringAsync(
-                "/Alimentacio/AlimentacioPartial?" + Dades.Periode("Alimentacio1", 1, Ahir.AddHours(20), Ahir.AddHours(22))));
-
-            var abans = await navegador.GetStringAsync("/Alimentacio/AlimentacioPartial?" + Dades.Periode("Alimentacio1", 1, Ahir.AddDays(-1), Ahir.AddHours(12)));
-            Assert.StartsWith(Ahir.AddHours(6).ToString(ca) + " ", Dades.Valor(abans, "periode-dades"));
-            Assert.Equal("150", Dades.Valor(abans, "caixes-totals"));
-
-            var llarg = await navegador.GetStringAsync("/Alimentacio/AlimentacioPartial?" + Dades.Periode("Alimentacio2", 2, Ahir.AddDays(-12), Ahir.AddDays(1)));
-            Assert.StartsWith(DateTime.Now.AddDays(-7).ToString("d", ca) + " ", Dades.Valor(llarg, "periode-dades"));
-            Assert.Equal("80", Dades.Valor(llarg, "caixes-totals"));
+            var (abans, llarg) = await Dades.Limits("Alimentacio", Crear, 3, (1, 20, 22), 12);
+            Dades.Xifres(abans, ("caixes-totals", "150"));
+            Dades.Xifres(llarg, ("caixes-totals", "80"));
         }
     }
 }

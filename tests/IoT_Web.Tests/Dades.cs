@@ -121,5 +121,84 @@ namespace IoT_Web.Tests
 
         // The period as the dashboards' forms send it (the site's culture, ca-ES).
         public static string Data(DateTime data) => data.ToString("dd/MM/yyyy HH:mm:ss");
+
+        // Yesterday, the day of the machine tests' rows.
+        public static readonly DateTime Ahir = DateTime.Today.AddDays(-1);
+
+        // A factory of one line for a machine type's tests, with the machines <tipus>1 and <tipus>2 (ids 1 and 2, the erectors
+        // with <magatzems1> and <magatzems> stores) and the shifts Mati (6 to 14 h, id 1) and Tarda (14 to 22 h, id 2).
+        public static string CrearFabricaDelTipus(string tipus, string fabrica, int? magatzems1 = null, int? magatzems = null)
+        {
+            var connexio = CrearFabrica("usuari@" + fabrica + ".example", fabrica, "Linia 1");
+            CrearMaquina(connexio, 1, tipus + "1", tipus, magatzems: magatzems1);
+            CrearMaquina(connexio, 2, tipus + "2", tipus, magatzems: magatzems);
+            Torn(connexio, "Mati", TimeSpan.FromHours(6), TimeSpan.FromHours(14));
+            Torn(connexio, "Tarda", TimeSpan.FromHours(14), TimeSpan.FromHours(22));
+            return connexio;
+        }
+
+        // A browser signed in to the factory that <crear> makes (its user: usuari@<fabrica>.example).
+        public static Task<HttpClient> Entrar(string fabrica, Func<string, string> crear, System.Net.CookieContainer galetes = null)
+        {
+            crear(fabrica);
+            return Entrar("usuari@" + fabrica + ".example", fabrica, galetes: galetes);
+        }
+
+        // The cookies of a period chosen before: yesterday from 0 to 23 h.
+        public static System.Net.CookieContainer GaletesAhir()
+        {
+            var galetes = new System.Net.CookieContainer();
+            galetes.Add(new Uri(Lloc.Adreca), new System.Net.Cookie("inici", Data(Ahir)));
+            galetes.Add(new Uri(Lloc.Adreca), new System.Net.Cookie("final", Data(Ahir.AddHours(23))));
+            return galetes;
+        }
+
+        // The dashboard of <tipus><id> (its last day of rows), with its title and its period form.
+        public static async Task<string> Pagina(HttpClient navegador, string tipus, int id = 1)
+        {
+            var pagina = await navegador.GetStringAsync("/" + tipus + "/" + tipus + "BaseView?nomMaquina=" + tipus + id + "&idMaquina=" + id);
+            Assert.Contains("<h1>" + tipus + id + "</h1>", pagina);
+            Assert.Contains("action=\"/" + tipus + "/" + tipus + "Partial\"", pagina);
+            return pagina;
+        }
+
+        // The partial of <tipus><id> from <inici> to <final> hours of yesterday, in the shift <torn> (0: all).
+        public static Task<string> Parcial(HttpClient navegador, string tipus, double inici, double final, int torn = 0, int id = 1) =>
+            navegador.GetStringAsync("/" + tipus + "/" + tipus + "Partial?" + Periode(tipus + id, id, Ahir.AddHours(inici), Ahir.AddHours(final), torn));
+
+        // The figures a page shows: the text of the first element of each class.
+        public static void Xifres(string html, params (string classe, string valor)[] xifres)
+        {
+            foreach (var (classe, valor) in xifres) Assert.Equal(valor, Valor(html, classe));
+        }
+
+        // The PDF report of <tipus>1 over yesterday, a file named after the machine, shows its name and <textos>.
+        public static async Task Pdf(HttpClient navegador, string tipus, params string[] textos)
+        {
+            var resposta = await navegador.GetAsync("/" + tipus + "/GenerarPDF?" + Periode(tipus + "1", 1, Ahir, Ahir.AddHours(23)));
+            Assert.Equal("application/pdf", resposta.Content.Headers.ContentType.MediaType);
+            Assert.StartsWith("attachment;filename=Informe_" + tipus + "1_", string.Join(";", resposta.Content.Headers.GetValues("Content-Disposition")));
+            var text = TextPdf(await resposta.Content.ReadAsByteArrayAsync());
+            foreach (var t in textos.Prepend(tipus + "1")) Assert.Contains(t, text);
+        }
+
+        // The limits of a period (Maquina.ComprovarInterval) on the factory F_<tipus>Limits that <crear> makes: the page of
+        // <tipus><buida>, a machine without rows, and the partial of a period without rows say so; a period from the day
+        // before yesterday to <fins> h starts at the first row of <tipus>1 (<primera> h); thirteen days of <tipus>2 keep
+        // the last seven. Returns those two partials.
+        public static async Task<(string abans, string llarg)> Limits(string tipus, Func<string, string> crear, int buida,
+            (int id, double inici, double final) senseFiles, double fins, double primera = 6, int? magatzems = null)
+        {
+            var fabrica = "F_" + tipus + "Limits";
+            var navegador = await Entrar(fabrica, f => { var c = crear(f); CrearMaquina(c, buida, tipus + buida, tipus, magatzems: magatzems); return c; });
+            var ca = new System.Globalization.CultureInfo("ca-ES");
+            Assert.Contains("class=\"sense-dades\"", await Pagina(navegador, tipus, buida));
+            Assert.Contains("class=\"sense-dades\"", await Parcial(navegador, tipus, senseFiles.inici, senseFiles.final, id: senseFiles.id));
+            var abans = await Parcial(navegador, tipus, -24, fins);
+            Assert.StartsWith(Ahir.AddHours(primera).ToString(ca) + " ", Valor(abans, "periode-dades"));
+            var llarg = await Parcial(navegador, tipus, -12 * 24, 24, id: 2);
+            Assert.StartsWith(DateTime.Now.AddDays(-7).ToString("d", ca) + " ", Valor(llarg, "periode-dades"));
+            return (abans, llarg);
+        }
     }
 }

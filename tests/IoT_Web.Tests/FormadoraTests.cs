@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -9,20 +8,16 @@ namespace IoT_Web.Tests
     [Collection("Lloc")]
     public class FormadoraTests
     {
-        static readonly DateTime Ahir = DateTime.Today.AddDays(-1);
+        static readonly DateTime Ahir = Dades.Ahir;
 
         // Two erectors: Formadora1 with two stores over yesterday's two shifts (700 boxes: 360 from store 1, 340 from store 2),
         // Formadora2 with one store and a row nine days before its last day (80 boxes on its last day).
         static string Crear(string fabrica)
         {
-            var connexio = Dades.CrearFabrica("formadora@" + fabrica + ".example", fabrica, "Linia 1");
-            Dades.CrearMaquina(connexio, 1, "Formadora1", "Formadora", magatzems: 2);
-            Dades.CrearMaquina(connexio, 2, "Formadora2", "Formadora", magatzems: 1);
+            var connexio = Dades.CrearFabricaDelTipus("Formadora", fabrica, 2, 1);
             Lloc.Sql(connexio, "INSERT INTO Info_Formadores_Alarmes (Id, grup_ca, grup_es, grup_en, ca, es, en) VALUES (3, 'Cartro', 'Carton', 'Board', 'Falta cartro', 'Falta carton', 'Board missing')");
             Lloc.Sql(connexio, "INSERT INTO Info_Formadora1_Productes (Id, nom) VALUES (1, 'Caixa A')");
             Lloc.Sql(connexio, "INSERT INTO Info_Formadora1_Productes (Id, nom) VALUES (2, 'Caixa B')");
-            Dades.Torn(connexio, "Mati", TimeSpan.FromHours(6), TimeSpan.FromHours(14));
-            Dades.Torn(connexio, "Tarda", TimeSpan.FromHours(14), TimeSpan.FromHours(22));
             void Estat(string nom, double hora, double hores, int estat, int alarma, int magatzem, int caixa, int caixes, int caixes1, int caixes2) =>
                 Dades.Estat(connexio, nom, Ahir.AddHours(hora), TimeSpan.FromHours(hores), estat, alarma, ("Magatzem", magatzem), ("CaixaId", caixa),
                     ("ProducteId_1", caixa), ("CaixesTotals", caixes), ("CaixesTotals_1", caixes1), ("CaixesTotals_2", caixes2));
@@ -42,77 +37,39 @@ namespace IoT_Web.Tests
         [Fact]
         public async Task LaPaginaMostraElDarrerDiaDeCadaMaquinaIelsSeusMagatzems()
         {
-            Crear("F_FormadoraPagina");
-            var navegador = await Dades.Entrar("formadora@F_FormadoraPagina.example", "F_FormadoraPagina");
-
-            var pagina = await navegador.GetStringAsync("/Formadora/FormadoraBaseView?nomMaquina=Formadora1&idMaquina=1");
-            Assert.Contains("<h1>Formadora1</h1>", pagina);
-            Assert.Contains("action=\"/Formadora/FormadoraPartial\"", pagina);
-            Assert.Equal("700", Dades.Valor(pagina, "caixes-totals"));
-            Assert.Equal("1", Dades.Valor(pagina, "canvis-format"));
-            Assert.Equal("1", Dades.Valor(pagina, "numero-alarmes"));
+            var navegador = await Dades.Entrar("F_FormadoraPagina", Crear);
+            var pagina = await Dades.Pagina(navegador, "Formadora");
+            Dades.Xifres(pagina, ("caixes-totals", "700"), ("canvis-format", "1"), ("numero-alarmes", "1"));
             Assert.Contains("<tr data-magatzem=\"1\"><td>Magatzem1</td><td class=\"caixes-magatzem\">360</td>", pagina);
             Assert.Contains("<tr data-magatzem=\"2\"><td>Magatzem2</td><td class=\"caixes-magatzem\">340</td>", pagina);
             Assert.Contains("<td>Caixa B</td><td class=\"quantitat\">500</td>", pagina);
             Assert.Contains("Falta cartro", pagina);
 
-            var segona = await navegador.GetStringAsync("/Formadora/FormadoraBaseView?nomMaquina=Formadora2&idMaquina=2");
-            Assert.Equal("80", Dades.Valor(segona, "caixes-totals"));
+            var segona = await Dades.Pagina(navegador, "Formadora", 2);
+            Dades.Xifres(segona, ("caixes-totals", "80"));
             Assert.DoesNotContain("data-magatzem=\"2\"", segona);
         }
 
         [Fact]
         public async Task LaParcialMostraElPeriodeIElTornDemanats()
         {
-            Crear("F_FormadoraParcial");
-            var navegador = await Dades.Entrar("formadora@F_FormadoraParcial.example", "F_FormadoraParcial");
-            async Task<string> Parcial(double inici, double final, int torn) => await navegador.GetStringAsync(
-                "/Formadora/FormadoraPartial?" + Dades.Periode("Formadora1", 1, Ahir.AddHours(inici), Ahir.AddHours(final), torn));
-
-            Assert.Equal("200", Dades.Valor(await Parcial(9, 12, 0), "caixes-totals"));
-            var mati = await Parcial(0, 23, 1);
-            Assert.Equal("400", Dades.Valor(mati, "caixes-totals"));
-            Assert.Equal("240", Dades.Valor(mati, "caixes-magatzem"));
-            var tarda = await Parcial(0, 23, 2);
-            Assert.Equal("300", Dades.Valor(tarda, "caixes-totals"));
-            Assert.Equal("0", Dades.Valor(tarda, "numero-alarmes"));
-            Assert.Equal("1", Dades.Valor(tarda, "canvis-format"));
+            var navegador = await Dades.Entrar("F_FormadoraParcial", Crear);
+            Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Formadora", inici, final, torn);
+            Dades.Xifres(await Parcial(9, 12), ("caixes-totals", "200"));
+            Dades.Xifres(await Parcial(0, 23, 1), ("caixes-totals", "400"), ("caixes-magatzem", "240"));
+            Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "300"), ("numero-alarmes", "0"), ("canvis-format", "1"));
         }
 
         [Fact]
-        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode()
-        {
-            Crear("F_FormadoraPdf");
-            var navegador = await Dades.Entrar("formadora@F_FormadoraPdf.example", "F_FormadoraPdf");
-
-            var resposta = await navegador.GetAsync("/Formadora/GenerarPDF?" + Dades.Periode("Formadora1", 1, Ahir, Ahir.AddHours(23)));
-            Assert.Equal("application/pdf", resposta.Content.Headers.ContentType.MediaType);
-            Assert.Contains("attachment;filename=Informe_Formadora1_", resposta.Content.Headers.ToString());
-            var text = Dades.TextPdf(await resposta.Content.ReadAsByteArrayAsync());
-            Assert.Contains("Formadora1", text);
-            Assert.Contains("Caixes totals: 700", text);
-            Assert.Contains("Magatzem 2 : 340", text);
-        }
+        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode() =>
+            await Dades.Pdf(await Dades.Entrar("F_FormadoraPdf", Crear), "Formadora", "Caixes totals: 700", "Magatzem 2 : 340");
 
         [Fact]
         public async Task PeriodesSenseFilesAbansDeLaPrimeraOMesLlargsDeSetDies()
         {
-            var connexio = Crear("F_FormadoraLimits");
-            Dades.CrearMaquina(connexio, 3, "Formadora3", "Formadora", magatzems: 1);
-            var navegador = await Dades.Entrar("formadora@F_FormadoraLimits.example", "F_FormadoraLimits");
-            var ca = new CultureInfo("ca-ES");
-
-            Assert.Contains("class=\"sense-dades\"", await navegador.GetStringAsync("/Formadora/FormadoraBaseView?nomMaquina=Formadora3&idMaquina=3"));
-            Assert.Contains("class=\"sense-dades\"", await navegador.GetStringAsync(
-                "/Formadora/FormadoraPartial?" + Dades.Periode("Formadora1", 1, Ahir.AddHours(20), Ahir.AddHours(22))));
-
-            var abans = await navegador.GetStringAsync("/Formadora/FormadoraPartial?" + Dades.Periode("Formadora1", 1, Ahir.AddDays(-1), Ahir.AddHours(12)));
-            Assert.StartsWith(Ahir.AddHours(6).ToString(ca) + " ", Dades.Valor(abans, "periode-dades"));
-            Assert.Equal("200", Dades.Valor(abans, "caixes-totals"));
-
-            var llarg = await navegador.GetStringAsync("/Formadora/FormadoraPartial?" + Dades.Periode("Formadora2", 2, Ahir.AddDays(-12), Ahir.AddDays(1)));
-            Assert.StartsWith(DateTime.Now.AddDays(-7).ToString("d", ca) + " ", Dades.Valor(llarg, "periode-dades"));
-            Assert.Equal("80", Dades.Valor(llarg, "caixes-totals"));
+            var (abans, llarg) = await Dades.Limits("Formadora", Crear, 3, (1, 20, 22), 12, magatzems: 1);
+            Dades.Xifres(abans, ("caixes-totals", "200"));
+            Dades.Xifres(llarg, ("caixes-totals", "80"));
         }
     }
 }

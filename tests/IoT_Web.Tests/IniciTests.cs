@@ -50,6 +50,7 @@ namespace IoT_Web.Tests
             Assert.Contains("<dd class=\"estat\">Aturat</dd>", sinoptic);
             Assert.DoesNotContain("Entrada2", sinoptic);
             Assert.Contains("/Tancadora/TancadoraBaseView?nomMaquina=Tancadora1&amp;idMaquina=1", sinoptic);
+            Assert.Contains("<h1>Tancadora1</h1>", await navegador.GetStringAsync("/Tancadora/TancadoraBaseView?nomMaquina=Tancadora1&idMaquina=1"));
         }
 
         [Fact]

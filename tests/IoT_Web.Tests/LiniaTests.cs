@@ -1,6 +1,4 @@
 using System;
-using System.Globalization;
-using System.Net;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -10,7 +8,7 @@ namespace IoT_Web.Tests
     [Collection("Lloc")]
     public class LiniaTests
     {
-        static readonly DateTime Ahir = DateTime.Today.AddDays(-1);
+        static readonly DateTime Ahir = Dades.Ahir;
         static readonly int[] Hores = { 8, 9, 10, 11, 12, 15, 16, 17 };
         static int Estat(int h) => h == 10 || h == 16 ? 2 : h == 12 ? 1 : 4;
         static int Alarma(int h) => h == 10 || h == 16 ? 7 : 0;
@@ -39,14 +37,10 @@ namespace IoT_Web.Tests
         // (Conjunt) with its infeed and strapex.
         static string Crear(string fabrica)
         {
-            var connexio = Dades.CrearFabrica("linia@" + fabrica + ".example", fabrica, "Linia 1");
-            Dades.CrearMaquina(connexio, 1, "Linia1", "Linia");
-            Dades.CrearMaquina(connexio, 2, "Linia2", "Linia");
+            var connexio = Dades.CrearFabricaDelTipus("Linia", fabrica);
             Dades.CrearMaquina(connexio, 3, "Linies", "Linia", conjunt: true);
             InfeedIStrapex(connexio, "Linies", 3, 1, 1);
             Lloc.Sql(connexio, "INSERT INTO Info_Linies_Alarmes (Id, grup_ca, grup_es, grup_en, ca, es, en) VALUES (7, 'Cinta', 'Cinta', 'Belt', 'Cinta aturada', 'Cinta parada', 'Belt stopped')");
-            Dades.Torn(connexio, "Mati", TimeSpan.FromHours(6), TimeSpan.FromHours(14));
-            Dades.Torn(connexio, "Tarda", TimeSpan.FromHours(14), TimeSpan.FromHours(22));
             foreach (var (nom, k) in new[] { ("Linia1", 1), ("Linia2", 2), ("Linies", 1) })
                 foreach (var h in Hores)
                 {
@@ -60,59 +54,34 @@ namespace IoT_Web.Tests
         [Fact]
         public async Task LaPaginaMostraElDarrerDiaDeCadaLinia()
         {
-            Crear("F_LiniaPagina");
-            var navegador = await Dades.Entrar("linia@F_LiniaPagina.example", "F_LiniaPagina");
-
-            var pagina = await navegador.GetStringAsync("/Linia/LiniaBaseView?nomMaquina=Linia1&idMaquina=1");
-            Assert.Contains("<h1>Linia1</h1>", pagina);
-            Assert.Contains("action=\"/Linia/LiniaPartial\"", pagina);
-            Assert.Equal("170", Dades.Valor(pagina, "productes-totals"));
-            Assert.Equal("2", Dades.Valor(pagina, "numero-alarmes"));
+            var navegador = await Dades.Entrar("F_LiniaPagina", Crear);
+            var pagina = await Dades.Pagina(navegador, "Linia");
+            Dades.Xifres(pagina, ("productes-totals", "170"), ("numero-alarmes", "2"));
             Assert.Contains("<tr data-estat=\"2\"><td>Aturat</td><td>02:00:00</td>", pagina);
             Assert.Contains("Cinta aturada", pagina);
-
-            Assert.Equal("340", Dades.Valor(await navegador.GetStringAsync("/Linia/LiniaBaseView?nomMaquina=Linia2&idMaquina=2"), "productes-totals"));
+            Dades.Xifres(await Dades.Pagina(navegador, "Linia", 2), ("productes-totals", "340"));
         }
 
         [Fact]
         public async Task LaParcialMostraElPeriodeIElTornDemanats()
         {
-            Crear("F_LiniaParcial");
-            var navegador = await Dades.Entrar("linia@F_LiniaParcial.example", "F_LiniaParcial");
-            async Task<string> Parcial(double inici, double final, int torn) => await navegador.GetStringAsync(
-                "/Linia/LiniaPartial?" + Dades.Periode("Linia1", 1, Ahir.AddHours(inici), Ahir.AddHours(final), torn));
-
-            Assert.Equal("100", Dades.Valor(await Parcial(9.5, 11.5, 0), "productes-totals"));
-            var mati = await Parcial(0, 23, 1);
-            Assert.Equal("120", Dades.Valor(mati, "productes-totals"));
-            Assert.Equal("1", Dades.Valor(mati, "numero-alarmes"));
+            var navegador = await Dades.Entrar("F_LiniaParcial", Crear);
+            Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Linia", inici, final, torn);
+            Dades.Xifres(await Parcial(9.5, 11.5), ("productes-totals", "100"));
+            Dades.Xifres(await Parcial(0, 23, 1), ("productes-totals", "120"), ("numero-alarmes", "1"));
             var tarda = await Parcial(0, 23, 2);
-            Assert.Equal("170", Dades.Valor(tarda, "productes-totals"));
+            Dades.Xifres(tarda, ("productes-totals", "170"));
             Assert.Contains("<tr data-estat=\"4\"><td>Funcionament</td><td>02:00:00</td>", tarda);
         }
 
         [Fact]
-        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode()
-        {
-            Crear("F_LiniaPdf");
-            var navegador = await Dades.Entrar("linia@F_LiniaPdf.example", "F_LiniaPdf");
-
-            var resposta = await navegador.GetAsync("/Linia/GenerarPDF?" + Dades.Periode("Linia1", 1, Ahir, Ahir.AddHours(23)));
-            Assert.Equal("application/pdf", resposta.Content.Headers.ContentType.MediaType);
-            Assert.Contains("attachment;filename=Informe_Linia1_", resposta.Content.Headers.ToString());
-            var text = Dades.TextPdf(await resposta.Content.ReadAsByteArrayAsync());
-            Assert.Contains("Linia1", text);
-            Assert.Contains("Caixes totals: 170", text);
-        }
+        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode() =>
+            await Dades.Pdf(await Dades.Entrar("F_LiniaPdf", Crear), "Linia", "Caixes totals: 170");
 
         [Fact]
         public async Task LaPaginaDelConjuntSumaLAlimentacioIElStrapex()
         {
-            Crear("F_LiniaConjunt");
-            var galetes = new CookieContainer();
-            galetes.Add(new Uri(Lloc.Adreca), new Cookie("inici", Dades.Data(Ahir)));
-            galetes.Add(new Uri(Lloc.Adreca), new Cookie("final", Dades.Data(Ahir.AddHours(23))));
-            var navegador = await Dades.Entrar("linia@F_LiniaConjunt.example", "F_LiniaConjunt", galetes: galetes);
+            var navegador = await Dades.Entrar("F_LiniaConjunt", Crear, Dades.GaletesAhir());
 
             var pagina = await navegador.GetStringAsync("/Linia/LiniaParentBaseView?nomMaquina=Linies&idMaquina=3");
             Assert.Contains("action=\"/Linia/LiniaParentPartial\"", pagina);
@@ -131,23 +100,10 @@ namespace IoT_Web.Tests
         [Fact]
         public async Task PeriodesSenseFilesAbansDeLaPrimeraOMesLlargsDeSetDies()
         {
-            var connexio = Crear("F_LiniaLimits");
-            Dades.CrearMaquina(connexio, 4, "Linia3", "Linia");
-            var navegador = await Dades.Entrar("linia@F_LiniaLimits.example", "F_LiniaLimits");
-            var ca = new CultureInfo("ca-ES");
-
-            Assert.Contains("class=\"sense-dades\"", await navegador.GetStringAsync("/Linia/LiniaBaseView?nomMaquina=Linia3&idMaquina=4"));
-            Assert.Contains("class=\"sense-dades\"", await navegador.GetStringAsync(
-                "/Linia/LiniaPartial?" + Dades.Periode("Linia1", 1, Ahir.AddHours(20), Ahir.AddHours(22))));
-
-            var abans = await navegador.GetStringAsync("/Linia/LiniaPartial?" + Dades.Periode("Linia1", 1, Ahir.AddDays(-1), Ahir.AddHours(23)));
-            Assert.StartsWith(Ahir.AddHours(8).ToString(ca) + " ", Dades.Valor(abans, "periode-dades"));
-            Assert.Equal("2", Dades.Valor(abans, "numero-alarmes"));
-
-            var llarg = await navegador.GetStringAsync("/Linia/LiniaPartial?" + Dades.Periode("Linia2", 2, Ahir.AddDays(-12), Ahir.AddDays(1)));
-            Assert.StartsWith(DateTime.Now.AddDays(-7).ToString("d", ca) + " ", Dades.Valor(llarg, "periode-dades"));
-            Assert.DoesNotContain(Ahir.AddDays(-9).ToString("d", ca), llarg);
-            Assert.Equal("2", Dades.Valor(llarg, "numero-alarmes"));
+            var (abans, llarg) = await Dades.Limits("Linia", Crear, 4, (1, 20, 22), 23, 8);
+            Dades.Xifres(abans, ("numero-alarmes", "2"));
+            Assert.DoesNotContain(Ahir.AddDays(-9).ToString("d", new System.Globalization.CultureInfo("ca-ES")), llarg);
+            Dades.Xifres(llarg, ("numero-alarmes", "2"));
         }
     }
 }

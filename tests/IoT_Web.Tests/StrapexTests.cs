@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -9,18 +8,14 @@ namespace IoT_Web.Tests
     [Collection("Lloc")]
     public class StrapexTests
     {
-        static readonly DateTime Ahir = DateTime.Today.AddDays(-1);
+        static readonly DateTime Ahir = Dades.Ahir;
 
         // Two strapping machines: Strapex1 over yesterday's two shifts (900 boxes, 8 rejected, two alarms, 45 min of
         // strapper error, a format change), Strapex2 with a row nine days before its last day (80 boxes on its last day).
         static string Crear(string fabrica)
         {
-            var connexio = Dades.CrearFabrica("strapex@" + fabrica + ".example", fabrica, "Linia 1");
-            Dades.CrearMaquina(connexio, 1, "Strapex1", "Strapex");
-            Dades.CrearMaquina(connexio, 2, "Strapex2", "Strapex");
+            var connexio = Dades.CrearFabricaDelTipus("Strapex", fabrica);
             Lloc.Sql(connexio, "INSERT INTO Info_Strapex1_Alarmes (Id, grup_ca, grup_es, grup_en, ca, es, en) VALUES (12, 'Fleix', 'Fleje', 'Strap', 'Falta fleix', 'Falta fleje', 'Strap missing')");
-            Dades.Torn(connexio, "Mati", TimeSpan.FromHours(6), TimeSpan.FromHours(14));
-            Dades.Torn(connexio, "Tarda", TimeSpan.FromHours(14), TimeSpan.FromHours(22));
             void E(string nom, double hora, double hores, int estat, int alarma, int caixes, int rebuig, bool error = false) =>
                 Dades.Estat(connexio, nom, Ahir.AddHours(hora), TimeSpan.FromHours(hores), estat, alarma, ("RebuigId", 0), ("WarningId", 0),
                     ("CaixesTotals", caixes), ("RebuigTotal", rebuig), ("Strappex_Error", error));
@@ -43,80 +38,34 @@ namespace IoT_Web.Tests
         [Fact]
         public async Task LaPaginaMostraElDarrerDiaDeCadaMaquina()
         {
-            Crear("F_StrapexPagina");
-            var navegador = await Dades.Entrar("strapex@F_StrapexPagina.example", "F_StrapexPagina");
-
-            var pagina = await navegador.GetStringAsync("/Strapex/StrapexBaseView?nomMaquina=Strapex1&idMaquina=1");
-            Assert.Contains("<h1>Strapex1</h1>", pagina);
-            Assert.Contains("action=\"/Strapex/StrapexPartial\"", pagina);
-            Assert.Equal("900", Dades.Valor(pagina, "caixes-totals"));
-            Assert.Equal("8", Dades.Valor(pagina, "rebuig-totals"));
-            Assert.Equal("2", Dades.Valor(pagina, "numero-alarmes"));
-            Assert.Equal("1", Dades.Valor(pagina, "canvis-format"));
-            Assert.Equal("00:45:00", Dades.Valor(pagina, "strappex-error"));
+            var navegador = await Dades.Entrar("F_StrapexPagina", Crear);
+            var pagina = await Dades.Pagina(navegador, "Strapex");
+            Dades.Xifres(pagina, ("caixes-totals", "900"), ("rebuig-totals", "8"), ("numero-alarmes", "2"), ("canvis-format", "1"), ("strappex-error", "00:45:00"));
             Assert.Contains("Falta fleix", pagina);
             Assert.Contains("Plotly.newPlot", pagina);
-
-            var segona = await navegador.GetStringAsync("/Strapex/StrapexBaseView?nomMaquina=Strapex2&idMaquina=2");
-            Assert.Equal("80", Dades.Valor(segona, "caixes-totals"));
+            Dades.Xifres(await Dades.Pagina(navegador, "Strapex", 2), ("caixes-totals", "80"));
         }
 
         [Fact]
         public async Task LaParcialMostraElPeriodeIElTornDemanats()
         {
-            Crear("F_StrapexParcial");
-            var navegador = await Dades.Entrar("strapex@F_StrapexParcial.example", "F_StrapexParcial");
-            async Task<string> Parcial(double inici, double final, int torn) => await navegador.GetStringAsync(
-                "/Strapex/StrapexPartial?" + Dades.Periode("Strapex1", 1, Ahir.AddHours(inici), Ahir.AddHours(final), torn));
-
-            var periode = await Parcial(8, 20.5, 0);
-            Assert.Equal("800", Dades.Valor(periode, "caixes-totals"));
-            Assert.Equal("7", Dades.Valor(periode, "rebuig-totals"));
-            var mati = await Parcial(0, 23, 1);
-            Assert.Equal("300", Dades.Valor(mati, "caixes-totals"));
-            Assert.Equal("1", Dades.Valor(mati, "numero-alarmes"));
-            var tarda = await Parcial(0, 23, 2);
-            Assert.Equal("100", Dades.Valor(tarda, "caixes-totals"));
-            Assert.Equal("1", Dades.Valor(tarda, "rebuig-totals"));
-            Assert.Equal("00:15:00", Dades.Valor(tarda, "strappex-error"));
+            var navegador = await Dades.Entrar("F_StrapexParcial", Crear);
+            Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Strapex", inici, final, torn);
+            Dades.Xifres(await Parcial(8, 20.5), ("caixes-totals", "800"), ("rebuig-totals", "7"));
+            Dades.Xifres(await Parcial(0, 23, 1), ("caixes-totals", "300"), ("numero-alarmes", "1"));
+            Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "100"), ("rebuig-totals", "1"), ("strappex-error", "00:15:00"));
         }
 
         [Fact]
-        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode()
-        {
-            Crear("F_StrapexPdf");
-            var navegador = await Dades.Entrar("strapex@F_StrapexPdf.example", "F_StrapexPdf");
-
-            var resposta = await navegador.GetAsync("/Strapex/GenerarPDF?" + Dades.Periode("Strapex1", 1, Ahir, Ahir.AddHours(23)));
-            Assert.Equal("application/pdf", resposta.Content.Headers.ContentType.MediaType);
-            Assert.StartsWith("attachment", string.Join(";", resposta.Content.Headers.GetValues("Content-Disposition")));
-            var text = Dades.TextPdf(await resposta.Content.ReadAsByteArrayAsync());
-            Assert.Contains("Strapex1", text);
-            Assert.Contains("Caixes totals: 900", text);
-            Assert.Contains("Canvis de format : 1", text);
-        }
+        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode() =>
+            await Dades.Pdf(await Dades.Entrar("F_StrapexPdf", Crear), "Strapex", "Caixes totals: 900", "Canvis de format : 1");
 
         [Fact]
         public async Task PeriodesSenseFilesAbansDeLaPrimeraOMesLlargsDeSetDies()
         {
-            var connexio = Crear("F_StrapexLimits");
-            Dades.CrearMaquina(connexio, 3, "Strapex3", "Strapex");
-            var navegador = await Dades.Entrar("strapex@F_StrapexLimits.example", "F_StrapexLimits");
-            var ca = new CultureInfo("ca-ES");
-
-            Assert.Contains("class=\"sense-dades\"", await navegador.GetStringAsync("/Strapex/StrapexBaseView?nomMaquina=Strapex3&idMaquina=3"));
-            Assert.Contains("class=\"sense-dades\"", await navegador.GetStringAsync(
-                "/Strapex/StrapexPartial?" + Dades.Periode("Strapex2", 2, Ahir.AddDays(-5), Ahir.AddDays(-4))));
-
-            // Abans de la primera fila: el període comença a la primera fila
-            var abans = await navegador.GetStringAsync("/Strapex/StrapexPartial?" + Dades.Periode("Strapex1", 1, Ahir.AddDays(-1), Ahir.AddHours(13.5)));
-            Assert.StartsWith(Ahir.AddHours(6).ToString(ca) + " ", Dades.Valor(abans, "periode-dades"));
-            Assert.Equal("300", Dades.Valor(abans, "caixes-totals"));
-
-            // Més de set dies: els darrers set dies, sense la fila antiga
-            var llarg = await navegador.GetStringAsync("/Strapex/StrapexPartial?" + Dades.Periode("Strapex2", 2, Ahir.AddDays(-12), Ahir.AddDays(1)));
-            Assert.StartsWith(DateTime.Now.AddDays(-7).ToString("d", ca) + " ", Dades.Valor(llarg, "periode-dades"));
-            Assert.Equal("80", Dades.Valor(llarg, "caixes-totals"));
+            var (abans, llarg) = await Dades.Limits("Strapex", Crear, 3, (2, -5 * 24, -4 * 24), 13.5);
+            Dades.Xifres(abans, ("caixes-totals", "300"));
+            Dades.Xifres(llarg, ("caixes-totals", "80"));
         }
     }
 }
