@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using IoT_Web.InfoSessio;
 using IoT_Web.OEE;
 using Xunit;
@@ -6,6 +7,7 @@ using Xunit;
 namespace IoT_Web.Tests
 {
     // The rules of the types every machine shares: OEE, and the session where there is none (Web API calls).
+    [Collection("Lloc")]
     public class ReglesTests
     {
         static ResultOEE Oee(double duracio, double disponible, double execucioMinuts, int productes, int rebutjats, double capacitat)
@@ -49,6 +51,25 @@ namespace IoT_Web.Tests
             Assert.Equal("", sessio.GetCameresMaquina("Entrada1"));
             Assert.Equal(TimeSpan.Zero, sessio.IntervalTorn(1, out var final));
             Assert.Equal(new TimeSpan(23, 59, 59), final);
+        }
+
+        [Fact]
+        public void UnTornDeNitAcabaAbansDeComencar()
+        {
+            var connexio = Dades.CrearFabrica("nit@regles.example", "F_ReglesNit", "Linia 1");
+            var nit = Dades.Torn(connexio, "Nit", TimeSpan.FromHours(22), TimeSpan.FromHours(6));
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(null));
+            try
+            {
+                var sessio = new Sessio();
+                sessio.SetConnexio(connexio);
+                Assert.Equal(TimeSpan.FromHours(22), sessio.IntervalTorn(nit, out var final));
+                Assert.Equal(TimeSpan.FromHours(6), final);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
     }
 }
