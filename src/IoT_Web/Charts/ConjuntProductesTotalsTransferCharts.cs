@@ -7,13 +7,6 @@ namespace IoT_Web.Charts
 {
     public class ConjuntProductesTotalsTransferCharts
     {
-        private class ProductesTotalsPayload
-        {
-            public DateTime dataInici { get; set; }
-            public DateTime dataFinal { get; set; }
-            public double productesTotals { get; set; }
-        }
-
         public Transfer Transfer { get; set; }
         public List<Plotly.NET.GenericChart> Charts { get; set; }
         public List<CadenciaAranyaChart> Charts2 { get; set; }
@@ -21,79 +14,35 @@ namespace IoT_Web.Charts
         public ConjuntProductesTotalsTransferCharts(Transfer Transfer)
         {
             this.Transfer = Transfer;
-            bool crearCharts = false;
             if (this.Transfer.Estats.Count() > 0)
-            {
-                crearCharts = true;
-            }
-            if (crearCharts)
             {
                 ConstruirCharts();
             }
         }
 
+        /// <summary>
+        /// Palets fets cada hora, des del primer estat fins al final de l'últim, al primer estat de l'hora.
+        /// </summary>
         private void ConstruirCharts()
         {
-            this.Charts = new List<Plotly.NET.GenericChart>();
-            Charts2 = new List<CadenciaAranyaChart>();
+            List<DateTime> xAxisValues = new List<DateTime>();
+            List<double> yAxisValues = new List<double>();
+            for (DateTime dataInterval = Transfer.Estats[0].Inici; dataInterval < Transfer.Estats.Last().Final; dataInterval = dataInterval.AddHours(1))
+            {
+                DateTime dataFinalInterval = dataInterval.AddHours(1);
+                List<Transfer.EstatTransfer> estatsInterval = Transfer.Estats.FindAll(c => c.Inici >= dataInterval && c.Inici <= dataFinalInterval);
+                if (estatsInterval.Count > 0)
+                {
+                    xAxisValues.Add(estatsInterval[0].Inici);
+                    yAxisValues.Add(estatsInterval.Last().PaletsTotals - estatsInterval[0].PaletsTotals);
+                }
+            }
 
             ChartInfo chartInfo = new ChartInfo();
-
             chartInfo.chartTitle = Recursos.Idioma.PaletsTotals;
-            List<ProductesTotalsPayload> productes = ConstruirPaletsTotals(Transfer);
-            List<DateTime> xAxisValues = ObtenirXAxis(productes);
-            List<double> yAxisValues = ObtenirYAxis(productes);
             CadenciaAranyaChart palets = new CadenciaAranyaChart(chartInfo, xAxisValues, yAxisValues);
-            Charts2.Add(palets);
-            Charts.Add(palets.GetChart());
-        }
-
-        private List<ProductesTotalsPayload> ConstruirPaletsTotals(Transfer Transfer)
-        {
-            List<ProductesTotalsPayload> chartPayload = new List<ProductesTotalsPayload>();
-            DateTime dataInterval;
-            dataInterval = Transfer.Estats[0].Inici;
-
-            while (dataInterval < Transfer.Estats[Transfer.Estats.Count() - 1].Final)
-            {
-                int suma = 0;
-                DateTime dataFinalInterval = dataInterval.AddHours(1);
-                List<Transfer.EstatTransfer> transferEstatsInterval = Transfer.Estats.FindAll(c => c.Inici >= dataInterval && c.Inici <= dataFinalInterval);
-
-                if (transferEstatsInterval.Count > 0)
-                {
-                    suma = transferEstatsInterval[transferEstatsInterval.Count() - 1].PaletsTotals - (transferEstatsInterval[0].PaletsTotals);
-                    ProductesTotalsPayload productesTotals = new ProductesTotalsPayload()
-                    {
-                        dataFinal = transferEstatsInterval[0].Inici,
-                        productesTotals = suma
-                    };
-                    chartPayload.Add(productesTotals);
-                }
-
-                dataInterval = dataInterval.AddHours(1);
-            }
-            return chartPayload;
-        }
-
-        private List<double> ObtenirYAxis(List<ProductesTotalsPayload> productes)
-        {
-            List<double> YValues = new List<double>();
-            foreach (var productesPayload in productes)
-            {
-                YValues.Add(productesPayload.productesTotals);
-            }
-            return YValues;
-        }
-
-        private List<DateTime> ObtenirXAxis(List<ProductesTotalsPayload> productes)
-        {
-            List<DateTime> XValues = new List<DateTime>();
-            foreach (var productesPayload in productes)
-            {
-                XValues.Add(productesPayload.dataFinal);
-            }
-            return XValues;
+            Charts2 = new List<CadenciaAranyaChart> { palets };
+            Charts = new List<Plotly.NET.GenericChart> { palets.GetChart() };
         }
     }
 }
