@@ -103,14 +103,15 @@ namespace IoT_Web.Maquines
             TimeSpan duracio = Final - Inici;
             string duracioStr = duracio.Days.ToString() + "d " + duracio.Hours.ToString() + "h " + duracio.Minutes.ToString() + "m " + duracio.Seconds.ToString() + "s";
             CreadorPDF = new CreadorPDF(Estats.ConvertAll<EstatMaquina>(x => x), Alarmes, EstatsFrequents, AlarmesFrequents, settings.ObtenirFabrica(), duracioStr, DadesGeneriques);
+            CreadorPDF.Linechart Comptador(string titol, Func<EstatTransfer, int> valor) => new CreadorPDF.Linechart() { TitolGrafica = titol, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = valor(e) }).ToList() };
             List<CreadorPDF.Linechart> grafiques = new List<CreadorPDF.Linechart>() {
                 new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.Cadencia, LlistaLinechart = Cadencies.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = (int)e.Valor }).ToList() },
-                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.PaletsTotals, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.PaletsTotals }).ToList() },
-                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.AgafadesSimples, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Agafades_Simples }).ToList() },
-                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.DeixadesSimples, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Deixades_Simples }).ToList() },
-                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.AgafadesDobles, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Agafades_Dobles }).ToList() },
-                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.DeixadesDobles, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Deixades_Dobles }).ToList() },
-                new CreadorPDF.Linechart(){TitolGrafica = Recursos.Idioma.Maniobres, LlistaLinechart = Estats.Select(e => new CreadorPDF.DadesLinechart { Inici = e.Inici, Final = e.Final, Duracio = e.Duracio, Valor = e.Maniobres }).ToList() }
+                Comptador(Recursos.Idioma.PaletsTotals, e => e.PaletsTotals),
+                Comptador(Recursos.Idioma.AgafadesSimples, e => e.Agafades_Simples),
+                Comptador(Recursos.Idioma.DeixadesSimples, e => e.Deixades_Simples),
+                Comptador(Recursos.Idioma.AgafadesDobles, e => e.Agafades_Dobles),
+                Comptador(Recursos.Idioma.DeixadesDobles, e => e.Deixades_Dobles),
+                Comptador(Recursos.Idioma.Maniobres, e => e.Maniobres)
             };
 
             doc.Open();
