@@ -54,6 +54,7 @@ namespace IoT_Web.Tests
             var connexio = Crear("F_Api" + tipus, tipus, nom, columnes.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
             var text = await Pdf(tipus, nom, connexio, idioma, Ara.AddDays(-1), Ara);
             Assert.Contains(nom, text);
+            Assert.Contains("F_Api" + tipus, text);
             Assert.Contains(idioma == "ca" ? "Informe de la màquina" : "Machine report", text);
             Assert.DoesNotContain(idioma == "ca" ? "Machine report" : "Informe de la màquina", text);
         }

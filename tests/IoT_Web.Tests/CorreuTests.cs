@@ -74,6 +74,7 @@ namespace IoT_Web.Tests
                 "TimeEnviament=08:15:00", "Dimarts=true", "Divendres=true", "CorreuReceptor=c@correu.example", "Idioma=en");
             Assert.Equal("/Correu", desat.Headers.Location.OriginalString);
             Assert.Equal("Entrada2;05:00:00;13:00:00;00 15 08 ? * TUE,FRI *;c@correu.example;en", Files(connexio));
+            Assert.True(Avisat(connexio));
             var llista = await navegador.GetStringAsync("/Correu");
             Assert.Contains("<td class=\"receptor\">c@correu.example</td>", llista);
             Assert.Contains("<td class=\"dies\">TUE,FRI</td>", llista);
@@ -115,6 +116,7 @@ namespace IoT_Web.Tests
             Assert.Contains("<form action=\"/Correu/ActualitzarCorreu\" method=\"post\">", formulari);
             Assert.Contains("<option selected=\"selected\" value=\"Entrada2\">", formulari);
             Assert.Equal("Tancadora1;06:00:00;14:00:00;00 30 07 ? * MON *;a@correu.example;ca", Files(connexio));
+            Assert.False(Avisat(connexio));
         }
     }
 }

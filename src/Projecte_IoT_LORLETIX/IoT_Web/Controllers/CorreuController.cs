@@ -202,11 +202,11 @@ namespace IoT_Web.Controllers.Correu
                         int rowsAffectats = command.ExecuteNonQuery();
                         if (rowsAffectats < 0)
                         {
-                            ActualitzarServeiCorreus(connexio);
                             return View();
                         }
                         else
                         {
+                            ActualitzarServeiCorreus(connexio);
                             return RedirectToAction("Index");
                         }
 

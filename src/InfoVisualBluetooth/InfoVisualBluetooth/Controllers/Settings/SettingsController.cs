@@ -210,10 +210,11 @@ namespace IoT_Web.Controllers.Settings
             {
                 connection.Open();
                 string Nom = "";
-                string query = "SELECT * FROM Fabriques";
+                string query = "SELECT * FROM Fabriques WHERE ConnexioBd = @connexio";
 
                 using (SqlCommand command = new SqlCommand(query, connection))
                 {
+                    command.Parameters.Add(CrearParametre("@connexio", Sessio.GetConnexio()));
                     SqlDataReader reader = command.ExecuteReader();
 
                     while (reader.Read())
