@@ -34,6 +34,7 @@ sealed class BaseDades : IDisposable
     readonly SqliteConnection connexio;
     readonly object clau;
     Dictionary<string, Dictionary<string, string>> esquema;
+    long versioEsquema = -1;
 
     public BaseDades(string fitxer)
     {
@@ -74,6 +75,13 @@ sealed class BaseDades : IDisposable
         catch (ErrorTSql e) { resultats.Add(new Resultat { NumError = e.Numero, Error = e.Message }); return resultats; }
         lock (clau)
         {
+            // Tables created by another process (the exec mode) since the schema was read
+            using (var cmd = connexio.CreateCommand())
+            {
+                cmd.CommandText = "PRAGMA schema_version";
+                long versio = (long)cmd.ExecuteScalar();
+                if (versio != versioEsquema) { esquema = null; versioEsquema = versio; }
+            }
             foreach (var sentencia in sentencies)
             {
                 var r = Executar(sentencia, parametres ?? capParametre);

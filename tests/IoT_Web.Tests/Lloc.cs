@@ -37,6 +37,10 @@ namespace IoT_Web.Tests
             }
         }
 
+        // The SQL Server stand-in's exec mode (the README's commands), a process of its own, on the tests' data folder.
+        public static void Exec(string baseDades, string arguments) =>
+            Executar("dotnet stubs/SqlServer/bin/SqlServer.dll exec --data run/testdata --db " + baseDades + " " + arguments, null);
+
         static string TrobarArrel()
         {
             var dir = AppDomain.CurrentDomain.BaseDirectory;

@@ -55,9 +55,28 @@ namespace IoT_Web.Tests
             Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "300"), ("numero-alarmes", "0"), ("canvis-format", "1"));
         }
 
+        // The report names the user's factory, not the first one of the users database.
         [Fact]
-        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode() =>
-            await Dades.Pdf(await Dades.Entrar("F_TancadoraPdf", Crear), "Tancadora", "Caixes totals: 700", "Canvis de format : 1");
+        public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode()
+        {
+            Crear("F_AltraTancadora");
+            await Dades.Pdf(await Dades.Entrar("F_TancadoraPdf", Crear), "Tancadora", "F_TancadoraPdf", "Caixes totals: 700", "Canvis de format : 1");
+        }
+
+        // A machine whose tables the README's exec mode (another process) creates while the site runs, after the site has
+        // served the factory's pages, shows its rows without a restart.
+        [Fact]
+        public async Task UnaMaquinaAfegidaAmbElLlocEnMarxaMostraLesSevesFiles()
+        {
+            var navegador = await Dades.Entrar("F_TancadoraAfegida", Crear);
+            await Dades.Pagina(navegador, "Tancadora");
+            var connexio = Dades.Connexio("F_TancadoraAfegida");
+            Lloc.Sql(connexio, "INSERT INTO CFG_Maquines (Id, Nom, Linia, Tipus, Conjunt, Magatzems, ca, es, en) VALUES (3, 'Tancadora3', 1, 7, 0, 1, 'Tancadora3', 'Tancadora3', 'Tancadora3')");
+            Lloc.Exec("F_TancadoraAfegida", "--file src/App_Data/Maquines/Tancadora.sql --var Nom=Tancadora3");
+            Dades.Estat(connexio, "Tancadora3", Ahir.AddHours(6), TimeSpan.FromHours(2), 4, 0, ("CaixesTotals", 10), ("CaixaId", 1));
+            Dades.Estat(connexio, "Tancadora3", Ahir.AddHours(8), TimeSpan.FromHours(2), 4, 0, ("CaixesTotals", 70), ("CaixaId", 1));
+            Dades.Xifres(await Dades.Pagina(navegador, "Tancadora", 3), ("caixes-totals", "60"));
+        }
 
         [Fact]
         public async Task PeriodesSenseFilesAbansDeLaPrimeraOMesLlargsDeSetDies()
