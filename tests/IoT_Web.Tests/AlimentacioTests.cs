@@ -56,6 +56,21 @@ namespace IoT_Web.Tests
             Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "300"), ("numero-alarmes", "0"));
         }
 
+        // Alimentacio1 with cameras 2 and 3: its jam alarm offers the clip of each camera, and its state shows the alarm.
+        [Fact]
+        public async Task LAlarmaOfereixElVideoDeCadaCamera()
+        {
+            var navegador = await Dades.Entrar("F_AlimentacioVideos", f =>
+            {
+                var connexio = Crear(f);
+                Lloc.Sql(connexio, "UPDATE CFG_Maquines SET Cameres = '2;3' WHERE Id = 1");
+                return connexio;
+            });
+            var parcial = await Dades.Parcial(navegador, "Alimentacio", 0, 23);
+            Assert.Contains("<td class=\"alarma\">9</td>", parcial);
+            await Dades.Videos(navegador, "Alimentacio", parcial, new[] { "2", "3" }, Ahir.AddHours(10));
+        }
+
         [Fact]
         public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode() =>
             await Dades.Pdf(await Dades.Entrar("F_AlimentacioPdf", Crear), "Alimentacio", "Caixes totals: 750", "Magatzem 1 : 15");

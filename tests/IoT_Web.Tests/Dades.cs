@@ -182,6 +182,22 @@ namespace IoT_Web.Tests
             foreach (var t in textos.Prepend(tipus + "1")) Assert.Contains(t, text);
         }
 
+        // The clip links of a dashboard: for each alarm's moment, one per camera, to the machine's own DescarregarVideo. The last
+        // one downloads that camera's clip of that moment (±10 s) from the Axxon stand-in.
+        public static async Task Videos(HttpClient navegador, string tipus, string pagina, string[] cameres, params DateTime[] alarmes)
+        {
+            var ca = new System.Globalization.CultureInfo("ca-ES");
+            var enllacos = Regex.Matches(pagina, "href=\"(/" + tipus + "/DescarregarVideo\\?[^\"]*)\"").Cast<Match>()
+                .Select(m => System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)).ToList();
+            Assert.Equal(alarmes.SelectMany(a => cameres.Select(c => "/" + tipus + "/DescarregarVideo?inici=" + a.ToString(ca) + "&idCamera=" + c)),
+                enllacos.Select(Uri.UnescapeDataString));
+            var resposta = await navegador.GetAsync(enllacos.Last());
+            var utc = alarmes.Last().ToUniversalTime();
+            Assert.Equal("video/mp4", resposta.Content.Headers.ContentType.MediaType);
+            Assert.Equal($"Camera{cameres.Last()}_{utc.AddSeconds(-10):yyyyMMdd'T'HHmmss}_{utc.AddSeconds(10):yyyyMMdd'T'HHmmss}.mp4",
+                resposta.Content.Headers.ContentDisposition.FileName);
+        }
+
         // The limits of a period (Maquina.ComprovarInterval) on the factory F_<tipus>Limits that <crear> makes: the page of
         // <tipus><buida>, a machine without rows, and the partial of a period without rows say so; a period from the day
         // before yesterday to <fins> h starts at the first row of <tipus>1 (<primera> h); thirteen days of <tipus>2 keep

@@ -60,6 +60,24 @@ namespace IoT_Web.Tests
             Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "300"), ("numero-alarmes", "0"), ("canvis-format", "1"));
         }
 
+        // Formadora1 with cameras 2 and 3 and a second stop, with alarm 21, at 17:00: each alarm offers the clip of each camera,
+        // and the states table shows each state's alarm.
+        [Fact]
+        public async Task CadaAlarmaOfereixElVideoDeCadaCamera()
+        {
+            var navegador = await Dades.Entrar("F_FormadoraVideos", f =>
+            {
+                var connexio = Crear(f);
+                Lloc.Sql(connexio, "UPDATE CFG_Maquines SET Cameres = '2;3' WHERE Id = 1");
+                Dades.Estat(connexio, "Formadora1", Ahir.AddHours(17), TimeSpan.FromMinutes(30), 2, 21, ("Magatzem", 2), ("CaixaId", 2),
+                    ("ProducteId_1", 2), ("CaixesTotals", 800), ("CaixesTotals_1", 420), ("CaixesTotals_2", 380));
+                return connexio;
+            });
+            var pagina = await Dades.Pagina(navegador, "Formadora");
+            Assert.Contains("<td class=\"alarma\">21</td>", pagina);
+            await Dades.Videos(navegador, "Formadora", pagina, new[] { "2", "3" }, Ahir.AddHours(10), Ahir.AddHours(17));
+        }
+
         [Fact]
         public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode() =>
             await Dades.Pdf(await Dades.Entrar("F_FormadoraPdf", Crear), "Formadora", "Caixes totals: 700", "Magatzem 2 : 340");

@@ -80,6 +80,46 @@ namespace IoT_Web.Tests
             Assert.Contains("Plotly.newPlot", pagina);
         }
 
+        // Each sub-machine (with a stacker A1 and a turner G1 on V1, without rows: their pages show their table names) opens its
+        // dashboard from a link of the palletiser's page and of its via's page.
+        [Fact]
+        public async Task LesSubmaquinesSObrenDesDeLaPaginaIDeLaVia()
+        {
+            var (connexio, _, _) = Crear("F_PalEnllacos");
+            foreach (var (id, nom, tipus) in new[] { (14, "A1", 2), (15, "G1", 1005) })
+            {
+                Lloc.Sql(connexio, "INSERT INTO CFG_SubMaquines (Id, Nom, Tipus, MaquinaPare, MaquinaMXP, MaquinaVia, ca, es, en) VALUES (@id, @n, @t, 1, 1, 10, @n, @n, @n)",
+                    ("@id", id), ("@n", nom), ("@t", tipus));
+                Dades.CrearTaules(connexio, "Pal1_V1_" + nom, tipus == 2 ? "Apilador" : "Girador");
+            }
+            var navegador = await Dades.Entrar("pal@F_PalEnllacos.example", "F_PalEnllacos");
+            var pagina = await navegador.GetStringAsync("/Paletitzador/PaletitzadorParentBaseView?nomMaquina=Pal1&idMaquina=1");
+            var via = await navegador.GetStringAsync("/Via/ViaBaseView?nomMaquina=Pal1_V1&idMaquina=10");
+            foreach (var (tipus, nom, id, titol) in new[] { ("Robot", "Pal1_R1", 11, "R1 U"), ("Entrada", "Pal1_V1_E1", 12, "E1 U"),
+                ("Sortida", "Pal1_V1_S1", 13, "S1 U"), ("Apilador", "Pal1_V1_A1", 14, "Pal1_V1_A1"), ("Girador", "Pal1_V1_G1", 15, "Pal1_V1_G1") })
+            {
+                var enllac = "/" + tipus + "/" + tipus + "BaseView?nomMaquina=" + nom + "&amp;idMaquina=" + id;
+                Assert.Contains("href=\"" + enllac + "\"", pagina);
+                Assert.Contains("href=\"" + enllac + "\"", via);
+                Assert.Contains("<h1>" + titol + "</h1>", await navegador.GetStringAsync(WebUtility.HtmlDecode(enllac)));
+            }
+            Assert.Contains("href=\"/Entrada/EntradaBaseView?nomMaquina=Pal1_V2_E2&amp;idMaquina=22\"", pagina);
+        }
+
+        // Each stop of the outfeeds, under the stops heading: its count, its share, its time and its share of the time.
+        [Fact]
+        public async Task LesParadesEsMostrenSotaLesParadesDeProduccio()
+        {
+            var (connexio, _, _) = Crear("F_PalParades");
+            Lloc.Sql(connexio, "INSERT INTO Info_Sortides_Info (Id, ca, es, en) VALUES (63, 'Falta de palets', 'Faltan palets', 'No pallets')");
+            Lloc.Sql(connexio, "UPDATE Pal1_V1_S1 SET InfoId = 63 WHERE PaletsTotals = 6");
+            Lloc.Sql(connexio, "UPDATE Pal1_V1_S1 SET InfoId = 64 WHERE PaletsTotals = 16");
+            var navegador = await Dades.Entrar("pal@F_PalParades.example", "F_PalParades");
+
+            var parcial = await navegador.GetStringAsync("/Paletitzador/PaletitzadorParentPartial?" + Dades.Periode("Pal1", 1, Ahir, Ahir.AddHours(23)));
+            Assert.Contains("<tr data-parada=\"63\"><td>Falta de palets</td><td class=\"parades\">1</td><td>50</td><td>01:00:00</td><td>50</td></tr>", parcial);
+        }
+
         [Fact]
         public async Task LaParcialMostraElPeriodeIElTornDemanats()
         {
