@@ -75,13 +75,6 @@ sealed class BaseDades : IDisposable
         catch (ErrorTSql e) { resultats.Add(new Resultat { NumError = e.Numero, Error = e.Message }); return resultats; }
         lock (clau)
         {
-            // Tables created by another process (the exec mode) since the schema was read
-            using (var cmd = connexio.CreateCommand())
-            {
-                cmd.CommandText = "PRAGMA schema_version";
-                long versio = (long)cmd.ExecuteScalar();
-                if (versio != versioEsquema) { esquema = null; versioEsquema = versio; }
-            }
             foreach (var sentencia in sentencies)
             {
                 var r = Executar(sentencia, parametres ?? capParametre);
@@ -147,7 +140,6 @@ sealed class BaseDades : IDisposable
             }
             if (rc != raw.SQLITE_DONE) return ErrorSqlite(r, raw.sqlite3_errmsg(db).utf8_to_string());
 
-            if (ordre is "CREATE" or "ALTER" or "DROP") esquema = null;
             if (n > 0)
             {
                 try { r.Columnes = Columnes(st, n, sentencia, files); }
@@ -187,6 +179,13 @@ sealed class BaseDades : IDisposable
     // Names and SQL Server types of the result columns; converts the rows' values to those types.
     List<Columna> Columnes(sqlite3_stmt st, int n, List<Token> sentencia, List<object[]> files)
     {
+        // The schema read before is stale once any process (this one, or the exec mode) has changed a table
+        using (var cmd = connexio.CreateCommand())
+        {
+            cmd.CommandText = "PRAGMA schema_version";
+            long versio = (long)cmd.ExecuteScalar();
+            if (versio != versioEsquema) { esquema = null; versioEsquema = versio; }
+        }
         var (principal, alies) = TSql.Analitzar(sentencia, TipusColumna);
         var elements = new ElementSelect[n];
         if (principal != null)
