@@ -21,19 +21,13 @@ namespace IoT_Web.Tests
             var connexio = Dades.CrearFabrica("pal@" + fabrica + ".example", fabrica, "Linia 1");
             Lloc.Sql(connexio, "INSERT INTO CFG_Maquines (Id, Nom, Linia, Tipus, Conjunt, Magatzems, ca, es, en) VALUES (1, 'Pal1', 1, 1, 1, 1, 'Paletitzador U', 'Paletizador U', 'Palletiser U')");
             Dades.CrearTaules(connexio, "Pal1", "Paletitzador");
-            void Sub(int id, string nom, int tipus, int? via, string taula, string script)
-            {
-                Lloc.Sql(connexio, "INSERT INTO CFG_SubMaquines (Id, Nom, Tipus, MaquinaPare, MaquinaMXP, MaquinaVia, ca, es, en) VALUES (@id, @n, @t, 1, 1, @v, @c, @c, @c)",
-                    ("@id", id), ("@n", nom), ("@t", tipus), ("@v", via), ("@c", nom + " U"));
-                Dades.CrearTaules(connexio, taula, script);
-            }
-            Sub(10, "V1", 1010, null, "Pal1_V1", "Via");
-            Sub(20, "V2", 1010, null, "Pal1_V2", "Via");
-            Sub(11, "R1", 5, 10, "Pal1_R1", "Robot");
-            Sub(12, "E1", 3, 10, "Pal1_V1_E1", "Entrada");
-            Sub(13, "S1", 4, 10, "Pal1_V1_S1", "Sortida");
-            Sub(22, "E2", 3, 20, "Pal1_V2_E2", "Entrada");
-            Sub(23, "S2", 4, 20, "Pal1_V2_S2", "Sortida");
+            SubMaquina(connexio, 10, "V1", 1010, null, "Pal1_V1", "Via");
+            SubMaquina(connexio, 20, "V2", 1010, null, "Pal1_V2", "Via");
+            SubMaquina(connexio, 11, "R1", 5, 10, "Pal1_R1", "Robot");
+            SubMaquina(connexio, 12, "E1", 3, 10, "Pal1_V1_E1", "Entrada");
+            SubMaquina(connexio, 13, "S1", 4, 10, "Pal1_V1_S1", "Sortida");
+            SubMaquina(connexio, 22, "E2", 3, 20, "Pal1_V2_E2", "Entrada");
+            SubMaquina(connexio, 23, "S2", 4, 20, "Pal1_V2_S2", "Sortida");
             Lloc.Sql(connexio, "INSERT INTO Info_Entrades_Alarmes (Id, grup_ca, grup_es, grup_en, ca, es, en) VALUES (3, 'Cinta', 'Cinta', 'Belt', 'Cinta aturada', 'Cinta parada', 'Belt stopped')");
             var mati = Dades.Torn(connexio, "Mati", TimeSpan.FromHours(6), TimeSpan.FromHours(14));
             var tarda = Dades.Torn(connexio, "Tarda", TimeSpan.FromHours(14), TimeSpan.FromHours(22));
@@ -50,6 +44,14 @@ namespace IoT_Web.Tests
                     Dades.Cadencia(connexio, m, inici, 2 + k % 3);
             }
             return (connexio, mati, tarda);
+        }
+
+        // A sub-machine of Pal1 (on the via <via>), with its own tables.
+        static void SubMaquina(string connexio, int id, string nom, int tipus, int? via, string taula, string script)
+        {
+            Lloc.Sql(connexio, "INSERT INTO CFG_SubMaquines (Id, Nom, Tipus, MaquinaPare, MaquinaMXP, MaquinaVia, ca, es, en) VALUES (@id, @n, @t, 1, 1, @v, @c, @c, @c)",
+                ("@id", id), ("@n", nom), ("@t", tipus), ("@v", via), ("@c", nom + " U"));
+            Dades.CrearTaules(connexio, taula, script);
         }
 
         // A figure of one sub-machine's row or block (data-maquina="<table name>").
@@ -86,12 +88,8 @@ namespace IoT_Web.Tests
         public async Task LesSubmaquinesSObrenDesDeLaPaginaIDeLaVia()
         {
             var (connexio, _, _) = Crear("F_PalEnllacos");
-            foreach (var (id, nom, tipus) in new[] { (14, "A1", 2), (15, "G1", 1005) })
-            {
-                Lloc.Sql(connexio, "INSERT INTO CFG_SubMaquines (Id, Nom, Tipus, MaquinaPare, MaquinaMXP, MaquinaVia, ca, es, en) VALUES (@id, @n, @t, 1, 1, 10, @n, @n, @n)",
-                    ("@id", id), ("@n", nom), ("@t", tipus));
-                Dades.CrearTaules(connexio, "Pal1_V1_" + nom, tipus == 2 ? "Apilador" : "Girador");
-            }
+            SubMaquina(connexio, 14, "A1", 2, 10, "Pal1_V1_A1", "Apilador");
+            SubMaquina(connexio, 15, "G1", 1005, 10, "Pal1_V1_G1", "Girador");
             var navegador = await Dades.Entrar("pal@F_PalEnllacos.example", "F_PalEnllacos");
             var pagina = await navegador.GetStringAsync("/Paletitzador/PaletitzadorParentBaseView?nomMaquina=Pal1&idMaquina=1");
             var via = await navegador.GetStringAsync("/Via/ViaBaseView?nomMaquina=Pal1_V1&idMaquina=10");
