@@ -95,9 +95,9 @@ public partial class Paletitzador : Maquina
         {
             TimeSpan h_inici, h_final;
             h_inici = sessio.IntervalTorn(torn, out h_final);
-            return $"WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM " + Nom + $" WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '{h_inici}' AND [temps] <= '{h_final}'";
+            return $"WITH CTE AS (SELECT *, cast(Inici as time)[temps] FROM " + Nom + $" WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) SELECT * FROM CTE WHERE [temps] >= '{h_inici}' {(h_inici <= h_final ? "AND" : "OR")} [temps] <= '{h_final}' ORDER BY Inici";
         }
-        return "SELECT * FROM " + Nom + $" WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
+        return "SELECT * FROM " + Nom + $" WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
     }
 
     private void ObtenirLlistaEstatsBD(string query)
