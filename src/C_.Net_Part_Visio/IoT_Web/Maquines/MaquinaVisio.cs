@@ -143,6 +143,7 @@ namespace IoT_Web.Maquines
 
         public void ObtenirLlistaCadencia()
         {
+            Cadencies = new List<Cadencia>();
 
             string query = "SELECT * from " + Identificador(this.Nom + "_Cadencies") + " WHERE Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) AND Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)";
 
@@ -285,7 +286,7 @@ namespace IoT_Web.Maquines
                             estat.Nom = (string)reader["en"];
                         }
 
-                        diccionari.Add(estat.Id, estat);
+                        diccionari[estat.Id] = estat;
                     }
                 }
             }
@@ -359,7 +360,7 @@ namespace IoT_Web.Maquines
                             projecte.Color = (string)reader["Color"];
                         }
 
-                        InfosProjecte.Add(projecte.Id, projecte);
+                        InfosProjecte[projecte.Id] = projecte;
                     }
                 }
             }
@@ -542,7 +543,7 @@ namespace IoT_Web.Maquines
             else
             {
                 // Si s'ha reiniciat el comptador guardat a la BBDD i no hi ha el valor es compta com si fos el primer registre
-                resultat = CaixesTotalsActual - valorAnterior + CaixesTotals;
+                resultat = (CaixesTotalsActual < valorAnterior ? CaixesTotalsActual : CaixesTotalsActual - valorAnterior) + CaixesTotals;
 
                 // Guarda el darrer compatdor per fer la resta quan sigui diferent
                 valorAnterior = CaixesTotalsActual;
