@@ -32,7 +32,7 @@ namespace IoT_Web.Charts
         {
             Charts = new List<GenericChart>();
             Charts2 = new List<CadenciaAranyaChart>();
-            TimeSpan duradaTotal = Sortides.First().Cadencies.Last().Final - Sortides.First().Cadencies.First().Inici;
+            TimeSpan duradaTotal = Sortides.First().Cadencies.Count() > 0 ? Sortides.First().Cadencies.Last().Final - Sortides.First().Cadencies.First().Inici : TimeSpan.Zero;
             
             if (duradaTotal.TotalDays > 1)
             {
@@ -163,6 +163,10 @@ namespace IoT_Web.Charts
         private List<CaixaTotalPayload> ConstruirCadenciesSortidaHora(Entrada Entrada)
         {
             List<CaixaTotalPayload> payloads = new List<CaixaTotalPayload>();
+            if (Entrada.Cadencies.Count() == 0)
+            {
+                return payloads;
+            }
             DateTime dataInterval = Entrada.Cadencies[0].Inici;
             while (dataInterval < Entrada.Cadencies[Entrada.Cadencies.Count() - 1].Final)
             {
@@ -199,6 +203,10 @@ namespace IoT_Web.Charts
             List<List<CaixaTotalPayload>> payloads = new List<List<CaixaTotalPayload>>();
             foreach (Entrada i in ListSortida) 
             {
+                if (i.Estats.Count() == 0)
+                {
+                    continue;
+                }
                 List<CaixaTotalPayload> payload = ConstruirProductes(i);
                 payload.Last().total = payload.Count();
                 payloads.Add(payload);
