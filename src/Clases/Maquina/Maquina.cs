@@ -794,7 +794,7 @@ namespace IoT_Web.Maquines
                 var horariLaboral = ConfigurationController.ObtenirHorariLaboral();
 
                 var listaEstatMaquinaFiltrada = llistaEstatMaquina
-                    .Where(e => e.Final.TimeOfDay >= horariLaboral.Inici && e.Final.TimeOfDay <= horariLaboral.Final)
+                    .Where(e => e.Final.TimeOfDay >= horariLaboral.Inici && e.Inici.TimeOfDay <= horariLaboral.Final)
                     .ToList();
 
                 if (listaEstatMaquinaFiltrada.Count() > 0)
