@@ -32,6 +32,10 @@ namespace IoT_Web.Charts
             Charts2 = new List<CadenciaLiniaChart>();
             foreach (Linia linia in Linies)
             {
+                if (linia.Estats.Count() == 0)
+                {
+                    continue;
+                }
                 ChartInfo i = new ChartInfo();
                 i.chartTitle = linia.NomTraduit;
 
