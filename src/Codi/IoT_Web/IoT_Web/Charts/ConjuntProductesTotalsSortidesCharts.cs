@@ -124,7 +124,7 @@ namespace IoT_Web.Charts
                 if (estats.Count > 0)
                 {
                     sumCaixes = estats[estats.Count() - 1].PaletsTotals - estats[0].PaletsTotals ;
-                    CaixaTotalPayload payload = new CaixaTotalPayload {Duracio = estats[0].Duracio, dataFinal = estats[0].Inici, caixesTotals = sumCaixes, id = estats[0].Inici.Day, nom = Sortida.NomTraduit };
+                    CaixaTotalPayload payload = new CaixaTotalPayload {Duracio = estats[0].Duracio, dataFinal = estats[0].Inici, caixesTotals = sumCaixes, id = estats[0].Inici.Year * 10000 + estats[0].Inici.Month * 100 + estats[0].Inici.Day, nom = Sortida.NomTraduit };
                     productes.Add(payload);
                 }
                 
