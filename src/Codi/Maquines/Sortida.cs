@@ -198,14 +198,14 @@ public class Sortida : Maquina{
                 "SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, MosaicId, PaletsTotals, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] " +
                 $"FROM { NomTaulaSql(Nom) } " +
                 $"WHERE (Inici >= Convert(datetime, '{ Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{ Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND" +
-                $" (Inici <= Convert(datetime, '{ Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{ Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) " +
+                $" (Inici <= Convert(datetime, '{ Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{ Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) " +
             "SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, MosaicId, PaletsTotals, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] " +
-            $"FROM CTE WHERE [temps] >= '{inici.ToString()}' AND [temps] <= '{final.ToString()}'";
+            $"FROM CTE WHERE [temps] >= '{inici.ToString()}' {(inici <= final ? "AND" : "OR")} [temps] <= '{final.ToString()}' ORDER BY Inici";
         }
         else
         {
             return $"SELECT * FROM { NomTaulaSql(Nom) } WHERE (Inici >= Convert(datetime, '{ Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{ Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND" +
-                $" (Inici <= Convert(datetime, '{ Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{ Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
+                $" (Inici <= Convert(datetime, '{ Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{ Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
         }
     }
     private static string NomTaulaSql(string nomTaula)
