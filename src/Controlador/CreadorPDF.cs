@@ -552,7 +552,7 @@ namespace IoT_Web
                 Titol = new PdfPCell(new Phrase(Recursos.Idioma.Magatzem + " " + c + " : " + llistaCaixes[c])) { HorizontalAlignment = 1 };
                 table.AddCell(Titol);
 
-                if (c == 1)
+                if (c == llistaCaixes.Count - 1)
                 {
                     for (int i = 0; i < LlistaGrupEstats.Count(); i++)
                     {

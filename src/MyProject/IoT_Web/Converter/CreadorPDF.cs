@@ -87,7 +87,6 @@ namespace IoT_Web
 
                 //double imatge
                 double x = 218;
-                double y = startYPieChart + LlistaAlarmesFreq.Count() * 10 - 5;
                 //Afagim l'alçada de la taula
                 float higherTable = 0;
                 int MaxValoresItems = 6;
@@ -95,6 +94,7 @@ namespace IoT_Web
                 {
                     MaxValoresItems = LlistaAlarmesFreq.Count();
                 }
+                double y = startYPieChart + MaxValoresItems * 10 - 5;
 
                 for (int i = 0; i < MaxValoresItems; i++)
                 {
