@@ -15,7 +15,7 @@ namespace IoT_Web.Controllers.Maquines
             Strapex strapex = new Strapex { IdMaquina  = idMaquina, Nom = nomMaquina, IniciStr = inici.ToString(), FinalStr = DateTime.Now.ToString(), IniciAnteriorStr = DateTime.Now.AddDays(-1).ToString(), FinalAnteriorStr = DateTime.Now.ToString(), TipusMaquina = "Strapex" };
             HttpCookie cInici = Request.Cookies["inici"];
             HttpCookie cFinal = Request.Cookies["final"];
-            if ((cInici != null && !String.IsNullOrEmpty(cInici.Value)) || (cFinal != null && !String.IsNullOrEmpty(cFinal.Value)))
+            if ((cInici != null && !String.IsNullOrEmpty(cInici.Value)) && (cFinal != null && !String.IsNullOrEmpty(cFinal.Value)))
             {
                 strapex.IniciStr = cInici.Value;
                 strapex.IniciAnteriorStr = strapex.IniciStr;
