@@ -134,7 +134,7 @@ public class Via : IoT_Web.Maquines.Maquina
             if (robot.DataMaxima != DateTime.MinValue)
             {
                 //Típic. Si arriba algún filtre no serà èl que hi havia, si no, el que calgui
-                if (!string.IsNullOrEmpty(inici) || string.IsNullOrEmpty(final))
+                if (!string.IsNullOrEmpty(inici) && !string.IsNullOrEmpty(final))
                 {
                     robot.FinalStr = final;
                     robot.IniciStr = inici;
@@ -205,7 +205,7 @@ public class Via : IoT_Web.Maquines.Maquina
             if (entrada.DataMaxima != DateTime.MinValue)
             {
                 //Típic. Si arriba algún filtre no serà èl que hi havia, si no, el que calgui
-                if (!string.IsNullOrEmpty(inici) || string.IsNullOrEmpty(final))
+                if (!string.IsNullOrEmpty(inici) && !string.IsNullOrEmpty(final))
                 {
                     entrada.FinalStr = final;
                     entrada.IniciStr = inici;
@@ -276,7 +276,7 @@ public class Via : IoT_Web.Maquines.Maquina
             if (sortida.DataMaxima != DateTime.MinValue)
             {
                 //Típic. Si arriba algún filtre no serà èl que hi havia, si no, el que calgui
-                if (!string.IsNullOrEmpty(inici) || string.IsNullOrEmpty(final))
+                if (!string.IsNullOrEmpty(inici) && !string.IsNullOrEmpty(final))
                 {
                     sortida.FinalStr = final;
                     sortida.IniciStr = inici;
@@ -347,7 +347,7 @@ public class Via : IoT_Web.Maquines.Maquina
             if (apilador.DataMaxima != DateTime.MinValue)
             {
                 //Típic. Si arriba algún filtre no serà èl que hi havia, si no, el que calgui
-                if (!string.IsNullOrEmpty(inici) || string.IsNullOrEmpty(final))
+                if (!string.IsNullOrEmpty(inici) && !string.IsNullOrEmpty(final))
                 {
                     apilador.FinalStr = final;
                     apilador.IniciStr = inici;
@@ -418,7 +418,7 @@ public class Via : IoT_Web.Maquines.Maquina
             if (girador.DataMaxima != DateTime.MinValue)
             {
                 //Típic. Si arriba algún filtre no serà èl que hi havia, si no, el que calgui
-                if (!string.IsNullOrEmpty(inici) || string.IsNullOrEmpty(final))
+                if (!string.IsNullOrEmpty(inici) && !string.IsNullOrEmpty(final))
                 {
                     girador.FinalStr = final;
                     girador.IniciStr = inici;
