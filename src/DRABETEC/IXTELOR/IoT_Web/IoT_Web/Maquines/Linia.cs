@@ -120,10 +120,10 @@ namespace IoT_Web
             if (torn != 0)
             {
                 TimeSpan diferenciaTorn = sessio.IntervalTorn(torn, out TimeSpan diferenciaTornFinal);
-                return "WITH CTE AS (SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, CaixesTotals, cast(Inici as time)[temps] FROM " + Nom + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, CaixesTotals, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + diferenciaTorn.ToString() + "' AND [temps] <= '" + diferenciaTornFinal.ToString() + "'";
+                return "WITH CTE AS (SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, CaixesTotals, cast(Inici as time)[temps] FROM " + Nom + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, CaixesTotals, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + diferenciaTorn.ToString() + "' " + (diferenciaTorn <= diferenciaTornFinal ? "AND" : "OR") + " [temps] <= '" + diferenciaTornFinal.ToString() + "' ORDER BY Inici";
 
             }
-            return "SELECT * FROM " + Nom + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) ORDER BY Inici";
+            return "SELECT * FROM " + Nom + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) ORDER BY Inici";
 
         }
 
@@ -154,6 +154,8 @@ namespace IoT_Web
                             InfoId = (Int16)reader["InfoId"],
                             AlarmaId = (Int16)reader["AlarmaId"],
                             ProductesTotals = (int)reader["CaixesTotals"],
+                            ProducteId = reader["ProducteId"].ToString(),
+                            RebuigTotal = reader["RebuigTotal"] is DBNull ? 0 : (int)reader["RebuigTotal"],
                             Visible = true,
                             ConveyorStatus = ColumnesEstats.Contains("Conveyor_Status") ? reader["Conveyor_Status"] is DBNull ? 0 : (int)reader["Conveyor_Status"] : 0,
                             ProductesActuals = ColumnesEstats.Contains("ProductesActuals") ? (int)reader["ProductesActuals"] : 0,
@@ -847,8 +849,8 @@ namespace IoT_Web
             }
             else
             {
-                caixes.NomLinia_1 = "L" + (linia.LlistaAlimentacio.FirstOrDefault().Nom.Contains("1") ? 1 : 3).ToString();
-                caixes.NomLinia_2 = "L" + (linia.LlistaAlimentacio.FirstOrDefault().Nom.Contains("1") ? 2 : 4).ToString();
+                caixes.NomLinia_1 = "L" + (linia.LlistaAlimentacio.FirstOrDefault()?.Nom.Contains("1") == true ? 1 : 3).ToString();
+                caixes.NomLinia_2 = "L" + (linia.LlistaAlimentacio.FirstOrDefault()?.Nom.Contains("1") == true ? 2 : 4).ToString();
                 caixes.CaixesTotals_1 = 0;
                 caixes.CaixesTotals_2 = 0;
             }
