@@ -86,7 +86,7 @@ public partial class Paletitzador : Maquina
         {
             if (Via.DataMaxima != default(DateTime))
             {
-                if (!String.IsNullOrEmpty(inici) || String.IsNullOrEmpty(final))
+                if (!String.IsNullOrEmpty(inici) && !String.IsNullOrEmpty(final))
                 {
                     Via.FinalStr = final;
                     Via.IniciStr = inici;
@@ -240,12 +240,12 @@ public partial class Paletitzador : Maquina
                             }
                             else
                             {
-                                estadistiquesViaGlobal.Add(producte);
+                                estadistiquesViaGlobal.Add(CopiarProducte(producte));
                             }
                         }
                         else
                         {
-                            estadistiquesViaGlobal = sortida.ProductesFrequents;
+                            estadistiquesViaGlobal = sortida.ProductesFrequents.Select(CopiarProducte).ToList();
                             break;
                         }
                     }
@@ -291,6 +291,10 @@ public partial class Paletitzador : Maquina
             alarmesTotals = alarmesTotals.OrderByDescending(a => a.Percentatge).ToList();
         }
         return alarmesTotals;
+    }
+    private static EstadistiquesProducte CopiarProducte(EstadistiquesProducte p)
+    {
+        return new EstadistiquesProducte { ProducteId = p.ProducteId, PaletsTotals = p.PaletsTotals, Duracio = p.Duracio };
     }
     /// <summary>
     /// Genera tota la estructura del pdf del paletitzador
