@@ -30,7 +30,7 @@ namespace IoT_Web.Controllers.Settings
             using (SqlConnection connection = new SqlConnection(Constants.CONNECTION_USUARIS))
             {
                 connection.Open();
-                query = "SELECT * FROM AspNetUsers WHERE Email LIKE @email";
+                query = "SELECT * FROM AspNetUsers WHERE Email = @email";
                 string idUsuari = ObtenirIdUsuari(connection, query, CrearParametre("@email", emailUser));
                 query = "SELECT * FROM Fabriques f where f.Id IN(SELECT FabricaId FROM UsuarisFabriques WHERE UserId LIKE @idUsuari)";
                 llistaFabriquesUsuari = ObtenirLlistaFabriques(connection, query, CrearParametre("@idUsuari", idUsuari));
@@ -101,7 +101,7 @@ namespace IoT_Web.Controllers.Settings
             using (SqlConnection connection = new SqlConnection(Constants.CONNECTION_USUARIS))
             {
                 connection.Open();
-                query = "SELECT * FROM AspNetUsers WHERE Email LIKE @email";
+                query = "SELECT * FROM AspNetUsers WHERE Email = @email";
                 string idUsuari = ObtenirIdUsuari(connection, query, CrearParametre("@email", emailUser));
                 query = "SELECT Count(*) as numeroFabriques from UsuarisFabriques WHERE UserId LIKE @idUsuari";
 
@@ -313,6 +313,9 @@ namespace IoT_Web.Controllers.Settings
                 SqlDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
+                    camereMaquinaAct = "";
+                    numMagatzems = 0;
+                    nomTraduitMaquinaAct = "";
                     nomMaquinaAct = (string)reader["Nom"];
                     if (reader["Cameres"] != DBNull.Value)
                     {
@@ -459,7 +462,7 @@ namespace IoT_Web.Controllers.Settings
             using (SqlConnection connection = new SqlConnection(Constants.CONNECTION_USUARIS))
             {
                 connection.Open();
-                query = "SELECT * FROM AspNetUsers WHERE Email LIKE @email";
+                query = "SELECT * FROM AspNetUsers WHERE Email = @email";
                 string idUsuari = ObtenirIdUsuari(connection, query, CrearParametre("@email", emailUser));
                 query = "SELECT * FROM Fabriques f where f.Nom LIKE @fabrica AND f.Id IN(SELECT FabricaId FROM UsuarisFabriques WHERE UserId LIKE @idUsuari)";
                 string connexio = ObtenirConnexioBD(out bool multilinia, connection, query, CrearParametre("@fabrica", fabrica), CrearParametre("@idUsuari", idUsuari));
@@ -510,7 +513,7 @@ namespace IoT_Web.Controllers.Settings
             using (SqlConnection connection = new SqlConnection(Constants.CONNECTION_USUARIS))
             {
                 connection.Open();
-                query = "SELECT * FROM AspNetUsers WHERE Email LIKE @email";
+                query = "SELECT * FROM AspNetUsers WHERE Email = @email";
                 idUsuari = ObtenirIdUsuari(connection, query, CrearParametre("@email", emailUser));
                 SqlParameter[] parametres;
                 if (Sessio.GetFabrica() != null)
