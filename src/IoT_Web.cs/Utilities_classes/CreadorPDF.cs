@@ -82,7 +82,7 @@ namespace IoT_Web
                         reducciox += 20;
                     }
 
-                    else if (necessitaDual < valorPerSeparar && valorPerSeparar <= altresRestaY)
+                    else if (necessitaDual < valorPerSeparar && necessitaDual < altresRestaY)
                     {
                         cell = new PdfPCell(new Phrase(data.NomProducte + " : " + data.Quantitat.ToString()));
                         cell.HorizontalAlignment = Element.ALIGN_CENTER;
@@ -343,6 +343,7 @@ namespace IoT_Web
                     AddLogoText(doc, DataInici, DataFinal, durationString, cb, writer);
                     positionY = 760;
                     tableMaquina.WriteSelectedRows(0, -1, 30, positionY, cb);
+                    positionY = positionY - 150;
                 }
                 else
                 {
