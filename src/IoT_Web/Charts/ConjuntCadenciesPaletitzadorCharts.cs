@@ -101,6 +101,8 @@ namespace IoT_Web.Charts
         {
             List<CadenciaPayload> cadenciasPerMinut = new List<CadenciaPayload>();
 
+            if (Robot.Cadencies.Count == 0)
+                return cadenciasPerMinut;
             DateTime dataInterval = Robot.Cadencies[0].Inici;
             CadenciaPayload c = new CadenciaPayload() { dataInici = Robot.Cadencies[0].Inici, dataFinal = dataInterval, cadencia = Robot.Cadencies[0].Valor };
             cadenciasPerMinut.Add(c);
@@ -126,6 +128,8 @@ namespace IoT_Web.Charts
         {
             List<CadenciaPayload> cadenciasPerMinut = new List<CadenciaPayload>();
 
+            if (Entrada.Cadencies.Count == 0)
+                return cadenciasPerMinut;
             DateTime dataInterval = Entrada.Cadencies[0].Inici;
             CadenciaPayload c = new CadenciaPayload() { dataInici = Entrada.Cadencies[0].Inici, dataFinal = dataInterval, cadencia = Entrada.Cadencies[0].Valor };
             cadenciasPerMinut.Add(c);
@@ -151,6 +155,8 @@ namespace IoT_Web.Charts
         {
             List<CadenciaPayload> cadenciasPerMinut = new List<CadenciaPayload>();
 
+            if (Sortida.Cadencies.Count == 0)
+                return cadenciasPerMinut;
             DateTime dataInterval = Sortida.Cadencies[0].Inici;
             CadenciaPayload c = new CadenciaPayload() { dataInici = Sortida.Cadencies[0].Inici, dataFinal = dataInterval, cadencia = Sortida.Cadencies[0].Valor };
             cadenciasPerMinut.Add(c);
@@ -176,6 +182,8 @@ namespace IoT_Web.Charts
         {
             List<CadenciaPayload> cadenciasPerMinut = new List<CadenciaPayload>();
 
+            if (Apilador.Cadencies.Count == 0)
+                return cadenciasPerMinut;
             DateTime dataInterval = Apilador.Cadencies[0].Inici;
             CadenciaPayload c = new CadenciaPayload() { dataInici = Apilador.Cadencies[0].Inici, dataFinal = dataInterval, cadencia = Apilador.Cadencies[0].Valor };
             cadenciasPerMinut.Add(c);
