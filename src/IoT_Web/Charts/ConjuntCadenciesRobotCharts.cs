@@ -41,6 +41,9 @@ namespace IoT_Web.Charts
             {
                 foreach (Robot r in Robots)
                 {
+                    if (r.Cadencies.Count() == 0)
+                    { continue; }
+                    horaString = false;
                     ChartInfo info = new ChartInfo();
                     info.chartTitle = r.NomTraduit;
                     var anys = r.Cadencies.Last().Final.Year - r.Cadencies.First().Inici.Year;
@@ -83,7 +86,7 @@ namespace IoT_Web.Charts
 
         private List<Maquina.Cadencia> ObtenirCadenciaPerDia(List<Maquina.Cadencia> cadencies)
         {
-            var cadenciesPerDia = cadencies.ToLookup(x => x.Inici.Day);
+            var cadenciesPerDia = cadencies.ToLookup(x => x.Inici.Date);
             List<Maquina.Cadencia> nuevasCadencias = new List<Maquina.Cadencia>();
 
             foreach (var cadenciesDelDia in cadenciesPerDia)
@@ -114,7 +117,7 @@ namespace IoT_Web.Charts
         }
         private List<Maquina.Cadencia> ObtenirCadenciaPerHora(List<Maquina.Cadencia> cadencies)
         {
-            var cadenciesPerHora = cadencies.ToLookup(x => new { x.Inici.Day, x.Inici.Hour });
+            var cadenciesPerHora = cadencies.ToLookup(x => new { x.Inici.Date, x.Inici.Hour });
             List<Maquina.Cadencia> nuevasCadencias = new List<Maquina.Cadencia>();
 
             foreach (var cadenciesDelDia in cadenciesPerHora)
