@@ -129,7 +129,7 @@ namespace IoT_Web.Maquines
                     " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))" +
                     " AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)))" +
                     " SELECT Duracio, Inici, Final, EstatId, InfoId, AlarmaId, CaixaId, CaixesTotals, ProducteId_1, ProducteId_2, cast(Inici as time)[temps]" +
-                    " FROM CTE WHERE [temps] >= '" + inici.ToString() + "' AND [temps] <= '" + final.ToString() + "'";
+                    " FROM CTE WHERE [temps] >= '" + inici.ToString() + "' " + (inici <= final ? "AND" : "OR") + " [temps] <= '" + final.ToString() + "' ORDER BY Inici";
             }
             else
             {
