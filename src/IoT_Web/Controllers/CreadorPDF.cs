@@ -85,6 +85,7 @@ namespace IoT_Web
                     }
                     counter1++;
                 }
+                for (int k = c.Count(); k < llistaP.First().Count(); k++) Table.AddCell(new PdfPCell(new Phrase("")) { HorizontalAlignment = 1 });
             }
             int counter2 = 0;
             foreach (CaixaTotalPayload c in LlistaPF)
