@@ -21,7 +21,7 @@ using System.Web.Mvc;
 
             //Si no es troben les cookies, s'asumeix que no s'ha invocat cap botó principal que estableixi aquests valors, aquest control evita un error al no tenir un
             //valor assignat a les cookies
-            if ((cInici != null && !string.IsNullOrEmpty(cInici.Value)) || (cFinal != null && !string.IsNullOrEmpty(cFinal.Value)))
+            if ((cInici != null && !string.IsNullOrEmpty(cInici.Value)) && (cFinal != null && !string.IsNullOrEmpty(cFinal.Value)))
             {
 
 
