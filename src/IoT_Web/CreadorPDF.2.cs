@@ -216,6 +216,7 @@ namespace IoT_Web
 			if (average)
 			{
 				tamUnitatX = 60;
+				average_height = dades.Count() > 0 ? lineHeight * dades.Average(d => d.Valor) / maxValue : 0;
 				cb.SetRGBColorStroke(0, 0, 255);
 				cb.SetLineWidth(1f);
 				cb.MoveTo(tamUnitatX, positionY + average_height);
@@ -419,6 +420,7 @@ namespace IoT_Web
 
 				cb.MoveTo(xActual, positionY);
 				double sumaTotal = 0;
+				double maxTendencia = Math.Max(maxValue, deltaDades.Max(d => Math.Abs(d.Valor)));
 
 				// Represento evolucion valor general en cada timestamp
 
@@ -426,7 +428,7 @@ namespace IoT_Web
 				{
 					sumaTotal += dada.Valor;
 
-					double y = positionY + (sumaTotal / maxValue) * lineHeight; 
+					double y = positionY + (sumaTotal / maxTendencia) * lineHeight; 
 
 					cb.LineTo((float)(xActual + barraWidth / 2), (float)y);
 					xActual += barraWidth + espaiEntreBarres;
