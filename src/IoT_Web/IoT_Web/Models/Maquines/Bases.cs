@@ -59,15 +59,16 @@ public class Bases : MaquinaVisio
                 + "ProjecteId, ProductesTotals, Producte_1, Producte_2, Producte_3, "
                 + "Producte_4, Producte_5, Producte_6, Producte_7, Producte_8, cast(Inici as time)[temps] FROM "
                 + NomTaula() + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND "
-                + "(Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '"
+                + "(Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '"
                 + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) "
                 + "SELECT Inici, Duracio, Final, EstatVisio, EstatRebutjador, EstatMaquina, Cadencia, ProjecteId, ProductesTotals, Producte_1, Producte_2, Producte_3, "
                 + "Producte_4, Producte_5, Producte_6, Producte_7, Producte_8, cast(Inici as time)[temps] FROM CTE "
-                + "WHERE [temps] >= '" + horaInici.ToString() + "' AND [temps] <= '" + horaFinal.ToString() + "'";
+                + "WHERE [temps] >= '" + horaInici.ToString() + "' " + (horaInici <= horaFinal ? "AND" : "OR") + " [temps] <= '" + horaFinal.ToString() + "' "
+                + "ORDER BY Inici";
         }
 
         return "SELECT * FROM " + NomTaula() + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) " +
-                    "AND (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) " +
+                    "AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) " +
                     "ORDER BY Inici";
     }
 
