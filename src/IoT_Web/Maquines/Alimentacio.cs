@@ -215,17 +215,17 @@ public class Alimentacio : IoT_Web.Maquines.Maquina
                 {
                     if (Inici < e.Inici)
                     {
-                        LlistaNoReads.Add(AfegirEstatFuncionant(Inici, e.Inici, e.Inici - Inici, EnllacAxxonBase + Inici.ToString()));
+                        LlistaNoReads.Add(AfegirEstatFuncionant(Inici, e.Inici, e.Inici - Inici, EnllacAxxonBase + Inici.ToString("yyyy;MM;dd;HH;mm;ss")));
 
                     }
-                    LlistaNoReads.Add(AfegirEstatError(e.Inici, e.Final, e.Final - e.Inici, EnllacAxxonBase + e.Inici.ToString(), RetornNomScannerNoRead(e)));
+                    LlistaNoReads.Add(AfegirEstatError(e.Inici, e.Final, e.Final - e.Inici, EnllacAxxonBase + e.Inici.ToString("yyyy;MM;dd;HH;mm;ss"), RetornNomScannerNoRead(e)));
                 }
                 else
                 {
                     var element = LlistaNoReads.LastOrDefault();
 
-                    LlistaNoReads.Add(AfegirEstatFuncionant(element.Final, e.Inici, e.Inici - element.Final, EnllacAxxonBase + element.Final.ToString()));
-                    LlistaNoReads.Add(AfegirEstatError(e.Inici, e.Final, e.Final - e.Inici, EnllacAxxonBase + e.Inici.ToString(), RetornNomScannerNoRead(e)));
+                    LlistaNoReads.Add(AfegirEstatFuncionant(element.Final, e.Inici, e.Inici - element.Final, EnllacAxxonBase + element.Final.ToString("yyyy;MM;dd;HH;mm;ss")));
+                    LlistaNoReads.Add(AfegirEstatError(e.Inici, e.Final, e.Final - e.Inici, EnllacAxxonBase + e.Inici.ToString("yyyy;MM;dd;HH;mm;ss"), RetornNomScannerNoRead(e)));
 
                 }
 
@@ -234,7 +234,7 @@ public class Alimentacio : IoT_Web.Maquines.Maquina
 
             if (Final > el.Final)
             {
-                LlistaNoReads.Add(AfegirEstatFuncionant(el.Final, Final, Final - el.Final, EnllacAxxonBase + el.Final.ToString()));
+                LlistaNoReads.Add(AfegirEstatFuncionant(el.Final, Final, Final - el.Final, EnllacAxxonBase + el.Final.ToString("yyyy;MM;dd;HH;mm;ss")));
 
             }
 
@@ -445,17 +445,17 @@ public class Alimentacio : IoT_Web.Maquines.Maquina
            "(SELECT *, cast(Inici as time)[temps] FROM " + Nom +
            " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") +
            "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND " +
-           "(Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
+           "(Inici <= Convert(datetime, '" + temp.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
            "Final <= Convert(datetime, '" + temp.ToString("yyyy-MM-dd HH:mm:ss") +
            "', 120))) " + "SELECT *, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '"
-           + iniciTorn.ToString() + "' AND [temps] <= '" + finalTorn.ToString() + "'";
+           + iniciTorn.ToString() + "' " + (iniciTorn <= finalTorn ? "AND" : "OR") + " [temps] <= '" + finalTorn.ToString() + "' ORDER BY Inici";
         }
         else
         {
             return "SELECT * FROM " + Nom +
            " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") +
            "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND " +
-           "(Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
+           "(Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
            "Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) ORDER BY Inici";
 
         }
