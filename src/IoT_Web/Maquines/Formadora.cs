@@ -230,15 +230,15 @@ public class Formadora : Maquina
             return "WITH CTE AS " +
                 "(SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, Magatzem, CaixaId, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, CaixesTotals, CaixesTotals_1, CaixesTotals_2, CaixesTotals_3, CaixesTotals_4, cast(Inici as time)[temps] " +
                 "FROM " + NomTaula(Nom) + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND" +
-                " (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) " +
+                " (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) " +
                 "SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, Magatzem, CaixaId, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, CaixesTotals, CaixesTotals_1, CaixesTotals_2, CaixesTotals_3, CaixesTotals_4, cast(Inici as time)[temps] FROM CTE " +
-                "WHERE [temps] >= '" + horaInici.ToString() + "' AND [temps] <= '" + horaFi.ToString() + "'";
+                "WHERE [temps] >= '" + horaInici.ToString() + "' " + (horaInici <= horaFi ? "AND" : "OR") + " [temps] <= '" + horaFi.ToString() + "' ORDER BY Inici";
         }
         else
         {
             return "SELECT * FROM " + NomTaula(Nom) + " WHERE " +
                 "(Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND" +
-                " (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) ORDER BY Inici";
+                " (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) ORDER BY Inici";
         }
 
     }
