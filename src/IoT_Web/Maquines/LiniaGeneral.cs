@@ -269,7 +269,7 @@ namespace IoT_Web.Maquines
             ok.Id = 0;
             ok.Nom = Recursos.Idioma.CaixesTotals + " OK";
             ok.Color = "#FFC300";
-            ok.Percentatge = Math.Round( caixesOk / caixesTotals * 100, 2);
+            ok.Percentatge = caixesTotals > 0 ? Math.Round( caixesOk / caixesTotals * 100, 2) : 0;
             ok.QuantitatCaixes = (int)(caixesOk);
             PercentatgesNoReads.Add(ok);
 
@@ -277,7 +277,7 @@ namespace IoT_Web.Maquines
             noRead.Id = 1;
             noRead.Nom = Recursos.Idioma.NoLlegits;
             noRead.Color = "#C70039";
-            noRead.Percentatge = Math.Round(caixesNoRead / caixesTotals * 100, 2);
+            noRead.Percentatge = caixesTotals > 0 ? Math.Round(caixesNoRead / caixesTotals * 100, 2) : 0;
             noRead.QuantitatCaixes = (int)(caixesNoRead);
             PercentatgesNoReads.Add(noRead);
         }
@@ -395,22 +395,22 @@ namespace IoT_Web.Maquines
                 return $"SELECT * FROM {Nom} WHERE (Inici >= " +
                         $"Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= " +
                         $"Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= " +
-                        $"Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= " +
+                        $"Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= " +
                         $"Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
             }
             else
             {
                 var torns = sessio.IntervalTorn(torn, out TimeSpan final);
                 return "WITH CTE AS (" +
-                    $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, " +
+                    $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, RebuigId, WarningId, CaixesTotals, RebuigTotal, " +
                     $"AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM {Nom} " +
                     $"WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= " +
                         $"Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= " +
-                        $"Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= " +
+                        $"Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= " +
                         $"Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))" +
-                $") SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, " +
+                $") SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, RebuigId, WarningId, CaixesTotals, RebuigTotal, " +
                     $"AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE " +
-                $"WHERE [temps] >= '{torns.ToString()}' AND [temps] <= '{final.ToString()}'";
+                $"WHERE [temps] >= '{torns.ToString()}' {(torns <= final ? "AND" : "OR")} [temps] <= '{final.ToString()}' ORDER BY Inici";
             }
         }
 
