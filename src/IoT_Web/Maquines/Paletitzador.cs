@@ -278,7 +278,7 @@ public partial class Paletitzador : Maquina
         //Afegim els productes del robot
         if (robot.ProductesAlarmaFrequents.Count() > 0)
         {
-            productesAux = robot.ProductesAlarmaFrequents;
+            productesAux = robot.ProductesAlarmaFrequents.Select(p => new Maquina.EstadistiquesProducte { ProducteId = p.ProducteId, Quantitat = p.Quantitat, Duracio = p.Duracio }).ToList();
         }
 
         //Afegim els productes de la resta de màquines
@@ -624,7 +624,7 @@ public partial class Paletitzador : Maquina
                     ParadaId = item.Key
                 };
 
-                if (sortides.First().InfosDescripcions.ContainsKey(aux2.ParadaId))
+                if (sortides.Count() > 0 && sortides.First().InfosDescripcions.ContainsKey(aux2.ParadaId))
                 {
                     aux2.Nom = sortides.First().InfosDescripcions[aux2.ParadaId].Descripcio;
                 }
