@@ -192,11 +192,11 @@ namespace IoT_Web.Maquines
                 TimeSpan inici = sessio.IntervalTorn(torn, out TimeSpan final);
                 parametres.Add(new SqlParameter("@iniciTorn", SqlDbType.NVarChar) { Value = inici.ToString() });
                 parametres.Add(new SqlParameter("@finalTorn", SqlDbType.NVarChar) { Value = final.ToString() });
-                query = @"WITH CTE AS (SELECT *, cast(Inici as time)[temps] FROM " + Nom + " WHERE (Inici >= Convert(datetime, @inici, 120) OR Final >= Convert(datetime, @inici, 120)) AND (Inici <= Convert(datetime, @inici, 120) OR Final <= Convert(datetime, @final, 120))) SELECT *, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= @iniciTorn AND [temps] <= @finalTorn";
+                query = @"WITH CTE AS (SELECT *, cast(Inici as time)[temps] FROM " + Nom + " WHERE (Inici >= Convert(datetime, @inici, 120) OR Final >= Convert(datetime, @inici, 120)) AND (Inici <= Convert(datetime, @final, 120) OR Final <= Convert(datetime, @final, 120))) SELECT *, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= @iniciTorn " + (inici <= final ? "AND" : "OR") + " [temps] <= @finalTorn ORDER BY Inici";
             }
             else
             {
-                query = "SELECT * FROM " + Nom + " WHERE (Inici >= Convert(datetime, @inici, 120) OR Final >= Convert(datetime, @inici, 120)) AND (Inici <= Convert(datetime, @inici, 120) OR Final <= Convert(datetime, @final, 120)) ORDER BY Inici";
+                query = "SELECT * FROM " + Nom + " WHERE (Inici >= Convert(datetime, @inici, 120) OR Final >= Convert(datetime, @inici, 120)) AND (Inici <= Convert(datetime, @final, 120) OR Final <= Convert(datetime, @final, 120)) ORDER BY Inici";
             }
 
             return query;
