@@ -138,7 +138,7 @@ namespace IoT_Web.Charts
             p = new ProductesTotalsPayload
             {
                 dataFinal = Aranya.Estats[Aranya.Estats.Count() - 1].Final,
-                productesTotals = (int)(Aranya.Estats.Max(e => e.RebuigTotal) - Aranya.Estats.Min(e => e.RebuigTotal)),
+                productesTotals = Aranya.Estats[Aranya.Estats.Count() - 1].RebuigTotal,
             };
             productesTotals.Add(p);
 
