@@ -116,7 +116,7 @@ namespace IoT_Web.Charts
                     {
                         dataFinal = estatsDef[0].Inici,
                         caixesTotals = sumaCaixesTotals,
-                        id = estatsDef[0].Inici.Day,
+                        id = estatsDef[0].Inici.Year * 10000 + estatsDef[0].Inici.Month * 100 + estatsDef[0].Inici.Day,
                         nom = Entrada.NomTraduit,
                     };
                     caixes.Add(p);
