@@ -174,9 +174,9 @@ public class Agrupador : Maquina
             TimeSpan iniciTorn = sessio.IntervalTorn(torn, out TimeSpan finalTorn);
 
             return
-                $"WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, ProductesTotals, RebuigTotal, ProducteId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM {Nom} WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) " + $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, ProductesTotals, RebuigTotal, ProducteId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '{iniciTorn.ToString()}' AND [temps] <= '{finalTorn.ToString()}'";
+                $"WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, ProductesTotals, RebuigTotal, ProducteId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM {Nom} WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) " + $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, ProductesTotals, RebuigTotal, ProducteId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '{iniciTorn.ToString()}' {(iniciTorn <= finalTorn ? "AND" : "OR")} [temps] <= '{finalTorn.ToString()}' ORDER BY Inici";
         }
-        return $"SELECT * FROM {Nom} WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
+        return $"SELECT * FROM {Nom} WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) AND (Inici <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
     }
 
     /// <summary>
@@ -749,6 +749,7 @@ public class Agrupador : Maquina
         double Rebuig = 0;
         foreach (Agrupador p in Agrupadors)
         {
+            if (p.Estats.Count() == 0) continue;
             if (p.Estats[p.Estats.Count() - 1].ProductesTotals < 0)
             {
                 Rebuig += p.Estats[p.Estats.Count() - 1].ProductesTotals * -1;
@@ -764,13 +765,13 @@ public class Agrupador : Maquina
         foreach (Agrupador p in Agrupadors)
         {
             int ProducteTotal = 0;
-            if (p.Estats[p.Estats.Count() - 1].ProductesTotals < 0)
+            if (p.Estats.Count() > 0 && p.Estats[p.Estats.Count() - 1].ProductesTotals < 0)
             {
                 ProducteTotal = p.Estats[p.Estats.Count() - 1].ProductesTotals * -1;
             }
             else
             {
-                ProducteTotal = p.Estats[p.Estats.Count() - 1].ProductesTotals;
+                ProducteTotal = p.Estats.Count() > 0 ? p.Estats[p.Estats.Count() - 1].ProductesTotals : 0;
             }
 
             AgrupadorsTotals productesTotals = new AgrupadorsTotals
