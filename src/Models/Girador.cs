@@ -135,7 +135,7 @@ public class Girador : IoT_Web.Maquines.Maquina
             inici = sessio.IntervalTorn(torn, out final);
 
             //Crear la consulta
-            string query = "WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM " + NomTaulaSql() + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + inici.ToString() + "' AND [temps] <= '" + final.ToString() + "'";
+            string query = "WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM " + NomTaulaSql() + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + inici.ToString() + "' " + (inici <= final ? "AND" : "OR") + " [temps] <= '" + final.ToString() + "' ORDER BY Inici";
 
             return query;
         }
@@ -340,7 +340,7 @@ public class Girador : IoT_Web.Maquines.Maquina
                     Productes.Last().PaletsTotals = Prod.PaletsTotals - paletAnterior;
                 }
                 idProducteAnteriorAux = Prod.ProducteId;
-                paletAnterior = Prod.CaixesTotals;
+                paletAnterior = Prod.PaletsTotals;
                 Productes.Add(Prod);
             }
 
