@@ -395,7 +395,7 @@ namespace IoT_Web
 
             table.WriteSelectedRows(0, -1, 20, positionY, cb);
 
-            positionY -= 150;
+            positionY -= Math.Max(150, table.TotalHeight);
 
             cb.SetRGBColorFill(0, 0, 0);
         }
