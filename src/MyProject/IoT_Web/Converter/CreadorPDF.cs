@@ -214,7 +214,6 @@ namespace IoT_Web
 
                 //double imatge
                 double x = 228;
-                double y = startYPieChart + LlistaAlarmesFreq.Count() * 10 - 5;
                 //Afagim l'alçada de la taula
                 float higherTable = 0;
                 int MaxValoresItems = 7;
@@ -223,6 +222,7 @@ namespace IoT_Web
                 {
                     MaxValoresItems = LlistaAlarmesFreq.Count();
                 }
+                double y = startYPieChart + MaxValoresItems * 10 - 5;
 
 
                 for (int i = 0; i < MaxValoresItems; i++)
@@ -364,7 +364,6 @@ namespace IoT_Web
 
                 //double imatge
                 double x = 228;
-                double y = startYPieChart + LlistaAlarmesFreq.Count() * 10 - 5;
                 //Afagim l'alçada de la taula
                 float higherTable = 0;
                 int MaxValoresItems = 7;
@@ -373,6 +372,7 @@ namespace IoT_Web
                 {
                     MaxValoresItems = LlistaAlarmesFreq.Count();
                 }
+                double y = startYPieChart + MaxValoresItems * 10 - 5;
 
                 for (int i = 0; i < MaxValoresItems; i++)
                 {
