@@ -24,7 +24,7 @@ namespace WMS_UI.Dades.ImplementacioBDDLocal
                     {
                         Type t = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;                     
                         object safeValue = (row[prop.Name] == DBNull.Value) ? null : row[prop.Name];
-                        object valorConvertit = safeValue == null ? null : prop.PropertyType.IsEnum ? Enum.ToObject(t, safeValue) : Convert.ChangeType(safeValue, t);
+                        object valorConvertit = safeValue == null ? null : t.IsEnum ? Enum.ToObject(t, safeValue) : Convert.ChangeType(safeValue, t);
 
                         prop.SetValue(obj, valorConvertit, null);
                     }
