@@ -159,7 +159,7 @@ public class RobotPiP: Maquina
         if(torn == 0)
         {
             return "SELECT * FROM "+taula+ " WHERE (Inici >= Convert(datetime, '"+Inici.ToString("yyyy-MM-dd HH:mm:ss")+"', 120) OR Final >= Convert(datetime, '"+Inici.ToString("yyyy-MM-dd HH:mm:ss")+"', 120))"+
-                " AND (Inici <= Convert(datetime, '"+Inici.ToString("yyyy-MM-dd HH:mm:ss")+"', 120) OR Final <= Convert(datetime, '"+Final.ToString("yyyy-MM-dd HH:mm:ss")+"', 120)) ORDER BY Inici";
+                " AND (Inici <= Convert(datetime, '"+Final.ToString("yyyy-MM-dd HH:mm:ss")+"', 120) OR Final <= Convert(datetime, '"+Final.ToString("yyyy-MM-dd HH:mm:ss")+"', 120)) ORDER BY Inici";
         }
         else
         {
@@ -168,9 +168,9 @@ public class RobotPiP: Maquina
 
             return "WITH CTE AS (SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, Magatzem, CaixaId, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, CaixesTotals, CaixesTotals_1, CaixesTotals_2, CaixesTotals_3, CaixesTotals_4, " +
                 "cast(Inici as time)[temps] FROM " +taula+" WHERE (Inici >= Convert(datetime, '"+Inici.ToString("yyyy-MM-dd HH:mm:ss")+"', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))"+
-                " AND (Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss")+"', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) "+
+                " AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss")+"', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) "+
                 "SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, Magatzem, CaixaId, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, CaixesTotals, CaixesTotals_1, CaixesTotals_2, CaixesTotals_3, CaixesTotals_4, cast(Inici as time)[temps] "+
-                "FROM CTE WHERE [temps] >= '"+horaInici.ToString()+"' AND [temps] <= '"+horaFinal.ToString()+"'";
+                "FROM CTE WHERE [temps] >= '"+horaInici.ToString()+"' "+(horaInici <= horaFinal ? "AND" : "OR")+" [temps] <= '"+horaFinal.ToString()+"' ORDER BY Inici";
         }
     }
 
