@@ -144,7 +144,7 @@ namespace IoT_Web
         return "SELECT * FROM " + NomTaula() + " WHERE " +
           "(Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
           "Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND " +
-          "(Inici <= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
+          "(Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
           "Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) " +
           "ORDER BY Inici";
       }
@@ -161,13 +161,13 @@ namespace IoT_Web
             "', 120) OR Final >= Convert(datetime, '" +
             Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND " +
             "(Inici <= Convert(datetime, '" +
-            Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
+            Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR " +
             "Final <= Convert(datetime, '" +
             Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) " +
             "SELECT Duracio, Inici, Final, EstatId, InfoId, Magatzem, " +
             "AlarmaId, EnllacVideo, ProducteId, AgafadesTotals, " +
             "cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + horesTorns.ToString() +
-            "' AND [temps] <= '" + fiTorn.ToString() + "'";
+            "' " + (horesTorns <= fiTorn ? "AND" : "OR") + " [temps] <= '" + fiTorn.ToString() + "' ORDER BY Inici";
       }
     }
 
