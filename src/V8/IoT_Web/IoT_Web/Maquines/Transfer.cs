@@ -160,13 +160,13 @@ namespace IoT_Web.Maquines
                     $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, AgafadesSimples, DeixadesSimples, AgafadesDobles, DeixadesDobles, Maniobres, PaletsTotals, cast(Inici as time)[temps] " +
                     $"FROM {taula} " +
                     $"WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) " +
-                    $"AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) " +
+                    $"AND (Inici <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120))) " +
                     $"SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, AgafadesSimples, DeixadesSimples, AgafadesDobles, DeixadesDobles, Maniobres, PaletsTotals, cast(Inici as time)[temps] FROM CTE " +
-                    $"WHERE [temps] >= '{sincronitzacioInici.ToString()}' AND [temps] <= '{sincronitzacioFinal.ToString()}'";
+                    $"WHERE [temps] >= '{sincronitzacioInici.ToString()}' {(sincronitzacioInici <= sincronitzacioFinal ? "AND" : "OR")} [temps] <= '{sincronitzacioFinal.ToString()}' ORDER BY Inici";
             }
 
             return $"SELECT * FROM {taula} WHERE (Inici >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final >= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) " +
-                    $"AND (Inici <= Convert(datetime, '{Inici.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
+                    $"AND (Inici <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120) OR Final <= Convert(datetime, '{Final.ToString("yyyy-MM-dd HH:mm:ss")}', 120)) ORDER BY Inici";
         }
         private void ObtenirLlistaEstatsBD(string query)
         {
