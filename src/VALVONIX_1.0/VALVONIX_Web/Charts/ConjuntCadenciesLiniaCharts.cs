@@ -54,9 +54,9 @@ namespace IoT_Web.Charts
 
         private List<Cadencia> ObtenirCadenciaPerHora(List<Cadencia> cadencies)
         {
-            ILookup<(int, int), Cadencia> llookup = cadencies.ToLookup(x => (x.Inici.Day, x.Inici.Hour));
+            ILookup<(DateTime, int), Cadencia> llookup = cadencies.ToLookup(x => (x.Inici.Date, x.Inici.Hour));
             var llistaCadenciesXhora = new List<Cadencia>();
-            foreach (IGrouping<(int, int), Cadencia> hores in llookup)
+            foreach (IGrouping<(DateTime, int), Cadencia> hores in llookup)
             {
                 var iniciHora = hores.FirstOrDefault().Inici;
                 DateTime dataEnPuntHora = new DateTime(iniciHora.Year, iniciHora.Month, iniciHora.Day, iniciHora.Hour, 0, 0);
