@@ -37,7 +37,12 @@ namespace IoT_Web.Charts
             Charts2 = new List<CadenciaAranyaChart>();
 
             //per aconseguir el rang del grafic
-            var rang_data = Sortides.First().Cadencies.Last().Final - Sortides.First().Cadencies.First().Inici;
+            var sortidaRang = Sortides.FirstOrDefault(s => s.Cadencies.Count() > 0);
+            if (sortidaRang == null)
+            {
+                return;
+            }
+            var rang_data = sortidaRang.Cadencies.Last().Final - sortidaRang.Cadencies.First().Inici;
 
             if (rang_data.TotalDays > 1)
             {
@@ -175,6 +180,10 @@ namespace IoT_Web.Charts
         private List<CaixaTotalPayload> ConstruirCadenciesSortidaHora(Sortida Entrada)
         {
             List<CaixaTotalPayload> Pecis = new List<CaixaTotalPayload>();
+            if (Entrada.Cadencies.Count() == 0)
+            {
+                return Pecis;
+            }
             var dataInterval = Entrada.Cadencies[0].Inici;
             while (dataInterval < Entrada.Cadencies[Entrada.Cadencies.Count() - 1].Final)
             {
@@ -216,6 +225,10 @@ namespace IoT_Web.Charts
             List<List<CaixaTotalPayload>> final = new List<List<CaixaTotalPayload>>();
             foreach (var l in ListSortida)
             {
+                if (l.Estats.Count() == 0)
+                {
+                    continue;
+                }
                 var totsProds = ConstruirProductes(l);
                 totsProds.Last().total = totsProds.Count();
                 final.Add(totsProds);
@@ -247,7 +260,7 @@ namespace IoT_Web.Charts
                         Duracio = caixesDur,
                         dataFinal = jornada[0].Inici,
                         caixesTotals = CaixesTot,
-                        id = jornada[0].Inici.Day,
+                        id = jornada[0].Inici.Year * 10000 + jornada[0].Inici.Month * 100 + jornada[0].Inici.Day,
                         nom = Sortida.NomTraduit
 
                     };
