@@ -23,7 +23,7 @@ namespace IoT_Web.Controllers.Maquines
             HttpCookie galletaInici = Request.Cookies["inici"];
             HttpCookie galletaFinal = Request.Cookies["final"];
 
-            if ((galletaInici != null && !string.IsNullOrEmpty(galletaInici.Value)) || (galletaFinal != null && !string.IsNullOrEmpty(galletaFinal.Value)))
+            if ((galletaInici != null && !string.IsNullOrEmpty(galletaInici.Value)) && (galletaFinal != null && !string.IsNullOrEmpty(galletaFinal.Value)))
             {
                 LiniaGeneral.IniciStr = galletaInici.Value;
 
@@ -73,7 +73,7 @@ namespace IoT_Web.Controllers.Maquines
             HttpCookie galletaInici = Request.Cookies["inici"];
             HttpCookie galletaFinal = Request.Cookies["final"];
 
-            if ((galletaInici != null && !string.IsNullOrEmpty(galletaInici.Value)) || (galletaFinal != null && !string.IsNullOrEmpty(galletaFinal.Value)))
+            if ((galletaInici != null && !string.IsNullOrEmpty(galletaInici.Value)) && (galletaFinal != null && !string.IsNullOrEmpty(galletaFinal.Value)))
             {
                 LiniaGeneral.IniciStr = galletaInici.Value;
 
