@@ -16,7 +16,7 @@ namespace IoT_Web.Controllers.Maquines
             HttpCookie galletaInici = Request.Cookies["inici"];
             HttpCookie galletaFinal = Request.Cookies["final"];
 
-            if ((galletaInici != null && !string.IsNullOrEmpty(galletaInici.Value)) || (galletaFinal != null && !string.IsNullOrEmpty(galletaFinal.Value)))
+            if ((galletaInici != null && !string.IsNullOrEmpty(galletaInici.Value)) && (galletaFinal != null && !string.IsNullOrEmpty(galletaFinal.Value)))
             {
                 Linia.IniciStr = galletaInici.Value;
 
@@ -67,7 +67,7 @@ namespace IoT_Web.Controllers.Maquines
             HttpCookie galletaInici = Request.Cookies["inici"];
             HttpCookie galletaFinal = Request.Cookies["final"];
 
-            if ((galletaInici != null && !string.IsNullOrEmpty(galletaInici.Value)) || (galletaFinal != null && !string.IsNullOrEmpty(galletaFinal.Value)))
+            if ((galletaInici != null && !string.IsNullOrEmpty(galletaInici.Value)) && (galletaFinal != null && !string.IsNullOrEmpty(galletaFinal.Value)))
             {
                 string ini = galletaInici.Value;
                
