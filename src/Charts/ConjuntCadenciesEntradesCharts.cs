@@ -234,7 +234,7 @@ namespace IoT_Web.Charts
                         Duracio = duracio,
                         dataFinal = TrobadesAQuestaData[0].Inici,
                         caixesTotals = caixestotals,
-                        id = TrobadesAQuestaData[0].Inici.Day,
+                        id = TrobadesAQuestaData[0].Inici.Year * 10000 + TrobadesAQuestaData[0].Inici.Month * 100 + TrobadesAQuestaData[0].Inici.Day,
                         nom = Sortida.NomTraduit
                     };
                     if (TrobadesAQuestaData[TrobadesAQuestaData.Count() - 1].ProducteId == "-")

@@ -529,7 +529,7 @@ namespace IoT_Web.Maquines
         public void ObtenirCadenciaPerHora()
         {
             var porductesAgrupatsPerDia =
-                Cadencies.ToLookup(x => new Tuple<int, int>(x.Inici.Day, x.Inici.Hour));
+                Cadencies.ToLookup(x => new Tuple<DateTime, int>(x.Inici.Date, x.Inici.Hour));
 
             foreach (var producte in porductesAgrupatsPerDia)
             {

@@ -268,7 +268,7 @@ namespace IoT_Web
                 if (llistaDays.Count > 0)
                 {
                     produccio = llistaDays[llistaDays.Count() - 1].PaletsTotals - llistaDays[0].PaletsTotals;
-                    CaixaTotalPayload p = new CaixaTotalPayload() { dataFinal = llistaDays[0].Inici, caixesTotals = produccio, id = llistaDays[0].Inici.Day, nom = Sortida.NomTraduit };
+                    CaixaTotalPayload p = new CaixaTotalPayload() { dataFinal = llistaDays[0].Inici, caixesTotals = produccio, id = llistaDays[0].Inici.Year * 10000 + llistaDays[0].Inici.Month * 100 + llistaDays[0].Inici.Day, nom = Sortida.NomTraduit };
                     LlistaP.Add(p);
                 }
                 DataInterval = DataInterval.AddDays(1);
@@ -322,7 +322,7 @@ namespace IoT_Web
                 if (llistaDays.Count > 0)
                 {
                     produccio = llistaDays[llistaDays.Count() - 1].CaixesTotals - llistaDays[0].CaixesTotals;
-                    CaixaTotalPayload p = new CaixaTotalPayload() { dataFinal = llistaDays[0].Inici, caixesTotals = produccio, id = llistaDays[0].Inici.Day, nom = Entrada.NomTraduit };
+                    CaixaTotalPayload p = new CaixaTotalPayload() { dataFinal = llistaDays[0].Inici, caixesTotals = produccio, id = llistaDays[0].Inici.Year * 10000 + llistaDays[0].Inici.Month * 100 + llistaDays[0].Inici.Day, nom = Entrada.NomTraduit };
                     LlistaP.Add(p);
                 }
                 DataInterval = DataInterval.AddDays(1);

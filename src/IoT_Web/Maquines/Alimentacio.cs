@@ -98,7 +98,7 @@ public class Alimentacio : IoT_Web.Maquines.Maquina
 
     private void ObtenirCadenciaPerHoraPerLinia()
     {
-        var agrupatPerHora = Estats.ToLookup(x => new { x.Inici.Day, x.Inici.Hour });
+        var agrupatPerHora = Estats.ToLookup(x => new { x.Inici.Date, x.Inici.Hour });
 
         foreach (var g in agrupatPerHora)
         {

@@ -203,7 +203,7 @@ namespace IoT_Web.Maquines
         private void ObtenirCadenciaPerHoraPerEstats()
         {
             var estats = from e in Estats
-                           group e by e.Inici.Day into estatPerDia
+                           group e by e.Inici.Date into estatPerDia
                             select estatPerDia;
             List<Cadencia> cadencies = new List<Cadencia>();
             foreach (var estatPerDia in estats)

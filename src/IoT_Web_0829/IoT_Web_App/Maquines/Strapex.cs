@@ -101,7 +101,7 @@ namespace IoT_Web.Maquines
         }
         private void ObtenirRebuigPerHora()
         {
-            var agrupacioMaquinaPerDia = Estats.GroupBy(x => x.Inici.Day);
+            var agrupacioMaquinaPerDia = Estats.GroupBy(x => x.Inici.Date);
             foreach (var dia in agrupacioMaquinaPerDia)
             {
                 var agrupacioMaquinaPerDiaHora = dia.GroupBy(x => x.Inici.Hour);
