@@ -99,7 +99,7 @@ namespace IoT_Web.InfoSessio
             {
                 using (var conn = new SqlConnection(Constants.CONNECTION_USUARIS))
                 {
-                    using (var cmd = new SqlCommand("SELECT Language FROM AspNetUsers WHERE Email LIKE @email", conn))
+                    using (var cmd = new SqlCommand("SELECT Language FROM AspNetUsers WHERE Email = @email", conn))
                     {
                         cmd.Parameters.AddWithValue("@email", email);
                         conn.Open();
