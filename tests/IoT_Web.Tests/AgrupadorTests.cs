@@ -53,7 +53,7 @@ namespace IoT_Web.Tests
         {
             var navegador = await Dades.Entrar("F_AgrupadorParcial", Crear);
             Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Agrupador", inici, final, torn);
-            Dades.Xifres(await Parcial(8, 20.5), ("productes-totals", "800"), ("rebuig-totals", "7"));
+            Dades.Xifres(await Parcial(8, 20.5), ("productes-totals", "900"), ("rebuig-totals", "8"));
             Dades.Xifres(await Parcial(0, 23, 1), ("productes-totals", "300"), ("numero-alarmes", "1"));
             Dades.Xifres(await Parcial(0, 23, 2), ("productes-totals", "100"), ("rebuig-totals", "1"), ("canvis-format", "0"));
         }

@@ -51,7 +51,7 @@ namespace IoT_Web.Tests
         {
             var navegador = await Dades.Entrar("F_AlimentacioParcial", Crear);
             Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Alimentacio", inici, final, torn);
-            Dades.Xifres(await Parcial(9, 12), ("caixes-totals", "150"));
+            Dades.Xifres(await Parcial(9, 12), ("caixes-totals", "450"));
             Dades.Xifres(await Parcial(0, 23, 1), ("caixes-totals", "450"), ("numero-alarmes", "1"));
             Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "300"), ("numero-alarmes", "0"));
         }
@@ -79,7 +79,7 @@ namespace IoT_Web.Tests
         public async Task PeriodesSenseFilesAbansDeLaPrimeraOMesLlargsDeSetDies()
         {
             var (abans, llarg) = await Dades.Limits("Alimentacio", Crear, 3, (1, 20, 22), 12);
-            Dades.Xifres(abans, ("caixes-totals", "150"));
+            Dades.Xifres(abans, ("caixes-totals", "450"));
             Dades.Xifres(llarg, ("caixes-totals", "80"));
         }
     }

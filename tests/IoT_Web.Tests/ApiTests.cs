@@ -60,8 +60,8 @@ namespace IoT_Web.Tests
         }
 
         // Yesterday 8-10 h and 15-18 h, the counter going 100 -> 160 and 400 -> 500. The shift is the report's own,
-        // read with the connection given; before the first row the period starts there and keeps its end; after the
-        // last row there is no state for the report's last figures (Estats.Last()) and the call fails.
+        // read with the connection given; before the first row or after the last one there is no state for the
+        // report's last figures (Estats.Last()) and the call fails.
         [Fact]
         public async Task ElTornIUnPeriodeSenseFiles()
         {
@@ -75,9 +75,8 @@ namespace IoT_Web.Tests
             var text = await Pdf("Tancadora", "Tancadora1", connexio, "ca", ahir, ahir.AddDays(1), tarda);
             Assert.Contains("Caixes totals: 100", text);
             Assert.Contains("Temps total de funcionament: 2h 0min 0s", text);
-            Assert.Contains("Durada: -9d -8h", await Pdf("Tancadora", "Tancadora1", connexio, "ca", ahir.AddDays(-10), ahir.AddDays(-9)));
-            var despres = await Lloc.Navegador().GetAsync(Url("Tancadora", "Tancadora1", connexio, "ca", ahir.AddHours(20), ahir.AddHours(22)));
-            Assert.Equal(500, (int)despres.StatusCode);
+            foreach (var (inici, final) in new[] { (ahir.AddDays(-10), ahir.AddDays(-9)), (ahir.AddHours(20), ahir.AddHours(22)) })
+                Assert.Equal(500, (int)(await Lloc.Navegador().GetAsync(Url("Tancadora", "Tancadora1", connexio, "ca", inici, final))).StatusCode);
         }
 
         [Fact]

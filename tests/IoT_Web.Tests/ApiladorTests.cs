@@ -6,6 +6,6 @@ namespace IoT_Web.Tests
     [Collection("Lloc")]
     public class ApiladorTests : MaquinesVia
     {
-        public ApiladorTests() : base("Apilador", "Apiladors", null, null, Xifres.TempsFuncionament(abans: "2h 0min 0s")) { }
+        public ApiladorTests() : base("Apilador", "Apiladors", null, null, Xifres.TempsFuncionament(abans: "3h 30min 0s")) { }
     }
 }

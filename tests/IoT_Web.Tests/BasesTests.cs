@@ -53,7 +53,7 @@ namespace IoT_Web.Tests
         {
             var navegador = await Dades.Entrar("F_BasesParcial", Crear);
             Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Bases", inici, final, torn);
-            Dades.Xifres(await Parcial(8, 20.5), ("productes-totals", "800"));
+            Dades.Xifres(await Parcial(8, 20.5), ("productes-totals", "900"));
             Dades.Xifres(await Parcial(0, 23, 1), ("productes-totals", "300"), ("productes-rebutjats", "3"));
             Dades.Xifres(await Parcial(0, 23, 2), ("productes-totals", "100"), ("productes-rebutjats", "1"));
         }

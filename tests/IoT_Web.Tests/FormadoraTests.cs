@@ -55,7 +55,7 @@ namespace IoT_Web.Tests
         {
             var navegador = await Dades.Entrar("F_FormadoraParcial", Crear);
             Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Formadora", inici, final, torn);
-            Dades.Xifres(await Parcial(9, 12), ("caixes-totals", "200"));
+            Dades.Xifres(await Parcial(9, 12), ("caixes-totals", "400"));
             Dades.Xifres(await Parcial(0, 23, 1), ("caixes-totals", "400"), ("caixes-magatzem", "240"));
             Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "300"), ("numero-alarmes", "0"), ("canvis-format", "1"));
         }
@@ -86,7 +86,7 @@ namespace IoT_Web.Tests
         public async Task PeriodesSenseFilesAbansDeLaPrimeraOMesLlargsDeSetDies()
         {
             var (abans, llarg) = await Dades.Limits("Formadora", Crear, 3, (1, 20, 22), 12, magatzems: 1);
-            Dades.Xifres(abans, ("caixes-totals", "200"));
+            Dades.Xifres(abans, ("caixes-totals", "400"));
             Dades.Xifres(llarg, ("caixes-totals", "80"));
         }
     }

@@ -46,7 +46,7 @@ namespace IoT_Web.Tests
         {
             var n = await Entrar("F_LiniaGeneralParcial");
 
-            Dades.Xifres(await Parcial(n, 9.5, 11.5), ("caixes-totals", "30"), ("rebuig-totals", "1"));
+            Dades.Xifres(await Parcial(n, 9.5, 11.5), ("caixes-totals", "60"), ("rebuig-totals", "2"));
             Dades.Xifres(await Parcial(n, 0, 23, 1), ("rebuig-totals", "4"));
             Dades.Xifres(await Parcial(n, 20, 22), ("caixes-totals", "0"));
         }

@@ -67,7 +67,7 @@ namespace IoT_Web.Tests
         {
             var navegador = await Dades.Entrar("F_LiniaParcial", Crear);
             Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Linia", inici, final, torn);
-            Dades.Xifres(await Parcial(9.5, 11.5), ("productes-totals", "100"));
+            Dades.Xifres(await Parcial(9.5, 11.5), ("productes-totals", "110"));
             Dades.Xifres(await Parcial(0, 23, 1), ("productes-totals", "120"), ("numero-alarmes", "1"));
             var tarda = await Parcial(0, 23, 2);
             Dades.Xifres(tarda, ("productes-totals", "170"));
@@ -92,7 +92,7 @@ namespace IoT_Web.Tests
 
             async Task<string> Parcial(double inici, double final, int torn) => await navegador.GetStringAsync(
                 "/Linia/LiniaParentPartial?" + Dades.Periode("Linies", 3, Ahir.AddHours(inici), Ahir.AddHours(final), torn));
-            Assert.Equal("30", Dades.Valor(await Parcial(9.5, 11.5, 0), "caixes-totals"));
+            Assert.Equal("60", Dades.Valor(await Parcial(9.5, 11.5, 0), "caixes-totals"));
             Assert.Equal("4", Dades.Valor(await Parcial(0, 23, 1), "rebuig-totals"));
             Assert.Equal("0", Dades.Valor(await Parcial(20, 22, 0), "caixes-totals"));
         }

@@ -27,7 +27,7 @@ namespace IoT_Web.Tests
             public static Xifres Comptador(string classe) => new Xifres
             {
                 Classe = classe, Dia = "800", Segona = "80", Tarda = "500", ParcialInici = 14, ParcialFinal = 18, Parcial = "500",
-                Matins = "600", Tardes = "200", Abans = "50", Llarg = "80", Pdf = "Caixes totals: 800"
+                Matins = "600", Tardes = "200", Abans = "300", Llarg = "80", Pdf = "Caixes totals: 800"
             };
 
             public static Xifres TempsFuncionament(string abans) => new Xifres

@@ -61,7 +61,7 @@ namespace IoT_Web.Tests
         [Fact]
         public async Task LaPaginaMostraLesSubmaquinesDelPeriodeDeLesGaletes()
         {
-            Crear("F_PalPagina");
+            var (connexio, _, _) = Crear("F_PalPagina");
             var galetes = new CookieContainer();
             galetes.Add(new Uri(Lloc.Adreca), new Cookie("inici", Dades.Data(Ahir.AddHours(6))));
             galetes.Add(new Uri(Lloc.Adreca), new Cookie("final", Dades.Data(Ahir.AddHours(20))));
@@ -80,6 +80,11 @@ namespace IoT_Web.Tests
             Assert.Equal("7h 0min 0s", Xifra(pagina, "Pal1_V1_E1", "temps-funcionament"));
             Assert.Equal("6", Dades.Valor(pagina, "alarmes-vies"));
             Assert.Contains("Plotly.newPlot", pagina);
+
+            // The first via's infeed did not run in the period: the page shows the others.
+            Lloc.Sql(connexio, "DELETE FROM [Pal1_V1_E1]");
+            pagina = await navegador.GetStringAsync("/Paletitzador/PaletitzadorParentBaseView?nomMaquina=Pal1&idMaquina=1");
+            Assert.Equal("450", Xifra(pagina, "Pal1_V2_E2", "productes-totals"));
         }
 
         // Each sub-machine (with a stacker A1 and a turner G1 on V1, without rows: their pages show their table names) opens its
@@ -169,7 +174,7 @@ namespace IoT_Web.Tests
             // Abans de la primera fila: el període comença a la primera fila
             var abans = await Parcial(Ahir.AddDays(-1), Ahir.AddHours(12));
             Assert.StartsWith(Ahir.AddHours(8).ToString(ca) + " ", Dades.Valor(abans, "periode-dades"));
-            Assert.Equal("300", Xifra(abans, "Pal1_V1_E1", "productes-totals"));
+            Assert.Equal("400", Xifra(abans, "Pal1_V1_E1", "productes-totals"));
 
             var llarg = await Parcial(Ahir.AddDays(-12), Ahir.AddDays(1));
             // Més de set dies: la via el retalla als darrers set dies i cada submàquina, a les seves files

@@ -51,7 +51,7 @@ namespace IoT_Web.Tests
         {
             var navegador = await Dades.Entrar("F_StrapexParcial", Crear);
             Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Strapex", inici, final, torn);
-            Dades.Xifres(await Parcial(8, 20.5), ("caixes-totals", "800"), ("rebuig-totals", "7"));
+            Dades.Xifres(await Parcial(8, 20.5), ("caixes-totals", "900"), ("rebuig-totals", "8"));
             Dades.Xifres(await Parcial(0, 23, 1), ("caixes-totals", "300"), ("numero-alarmes", "1"));
             Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "100"), ("rebuig-totals", "1"), ("strappex-error", "00:15:00"));
         }

@@ -43,6 +43,12 @@ namespace IoT_Web.Tests
             Assert.Contains("Falta cinta", pagina);
             Assert.Contains("<td>95</td>", pagina); // disponibilitat: 9 h 30 min funcionant de 10 h disponibles
             Dades.Xifres(await Dades.Pagina(navegador, "Tancadora", 2), ("caixes-totals", "80"));
+
+            // Only the start of a period chosen before (its end cookie gone): the page still shows the last day.
+            var galetes = new System.Net.CookieContainer();
+            galetes.Add(new Uri(Lloc.Adreca), new System.Net.Cookie("inici", Dades.Data(Ahir)));
+            var nomesInici = await Dades.Entrar("usuari@F_TancadoraPagina.example", "F_TancadoraPagina", galetes: galetes);
+            Dades.Xifres(await Dades.Pagina(nomesInici, "Tancadora"), ("caixes-totals", "700"));
         }
 
         [Fact]
@@ -50,9 +56,12 @@ namespace IoT_Web.Tests
         {
             var navegador = await Dades.Entrar("F_TancadoraParcial", Crear);
             Task<string> Parcial(double inici, double final, int torn = 0) => Dades.Parcial(navegador, "Tancadora", inici, final, torn);
-            Dades.Xifres(await Parcial(9, 12), ("caixes-totals", "200"));
+            Dades.Xifres(await Parcial(9, 12), ("caixes-totals", "400"));
             Dades.Xifres(await Parcial(0, 23, 1), ("caixes-totals", "400"), ("numero-alarmes", "1"));
             Dades.Xifres(await Parcial(0, 23, 2), ("caixes-totals", "300"), ("numero-alarmes", "0"), ("canvis-format", "1"));
+            // A night shift, 14:00 to 2:00, holds the afternoon's rows.
+            var nit = Dades.Torn(Dades.Connexio("F_TancadoraParcial"), "Nit", TimeSpan.FromHours(14), TimeSpan.FromHours(2));
+            Dades.Xifres(await Parcial(0, 23, nit), ("caixes-totals", "300"), ("canvis-format", "1"));
         }
 
         // The report names the user's factory, not the first one of the users database.
@@ -82,7 +91,7 @@ namespace IoT_Web.Tests
         public async Task PeriodesSenseFilesAbansDeLaPrimeraOMesLlargsDeSetDies()
         {
             var (abans, llarg) = await Dades.Limits("Tancadora", Crear, 3, (1, 20, 22), 12);
-            Dades.Xifres(abans, ("caixes-totals", "200"));
+            Dades.Xifres(abans, ("caixes-totals", "400"));
             Dades.Xifres(llarg, ("caixes-totals", "80"));
         }
     }

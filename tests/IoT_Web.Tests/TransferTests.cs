@@ -64,7 +64,7 @@ namespace IoT_Web.Tests
             async Task<string> Parcial(double inici, double final, int torn) => await navegador.GetStringAsync(
                 "/Transfer/TransferPartial?" + Dades.Periode("Transfer1", 1, Ahir.AddHours(inici), Ahir.AddHours(final), torn));
 
-            Assert.Equal("10", Dades.Valor(await Parcial(9.5, 11.5, 0), "palets-totals"));
+            Assert.Equal("20", Dades.Valor(await Parcial(9.5, 11.5, 0), "palets-totals"));
             var mati = await Parcial(0, 23, 1);
             Assert.Equal("40", Dades.Valor(mati, "palets-totals"));
             Assert.Equal("1", Dades.Valor(mati, "numero-alarmes"));
