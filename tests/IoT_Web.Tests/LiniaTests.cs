@@ -102,7 +102,7 @@ namespace IoT_Web.Tests
         {
             var (abans, llarg) = await Dades.Limits("Linia", Crear, 4, (1, 20, 22), 23, 8);
             Dades.Xifres(abans, ("numero-alarmes", "2"));
-            Assert.DoesNotContain(Ahir.AddDays(-9).ToString("d", new System.Globalization.CultureInfo("ca-ES")), llarg);
+            Assert.DoesNotMatch("(?<!\\d)" + Ahir.AddDays(-9).ToString("d", new System.Globalization.CultureInfo("ca-ES")), llarg);
             Dades.Xifres(llarg, ("numero-alarmes", "2"));
         }
     }
