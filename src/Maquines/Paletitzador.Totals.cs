@@ -553,7 +553,7 @@ public partial class Paletitzador : Maquina
     public static List<ParadesTotals> ObtenirParadesFrequentsTotals(List<Sortida> sortides, Robot robot)
     {
         List<ParadesTotals> aux = new List<ParadesTotals>();
-        List<ParadesTotals> auxMañoso = new List<ParadesTotals>();
+        List<ParadesTotals> paradesMaquines = new List<ParadesTotals>();
         int n = 0;
         int cantidadTotal = 0;
 
@@ -587,7 +587,7 @@ public partial class Paletitzador : Maquina
                             PercentatgeDuracio = p.PercentatgeDuracio,
                             Duracio = p.Duracio
                         };
-                        auxMañoso.Add(aux2);
+                        paradesMaquines.Add(aux2);
                     }
                 }
             }
@@ -606,12 +606,12 @@ public partial class Paletitzador : Maquina
                         PercentatgeDuracio = p.PercentatgeDuracio,
                         Duracio = p.Duracio
                     };
-                    auxMañoso.Add(aux2);
+                    paradesMaquines.Add(aux2);
                 }
             }
 
 
-            IEnumerable<IGrouping<int, ParadesTotals>> idsUnicos = auxMañoso.GroupBy(a => a.ParadaId);
+            IEnumerable<IGrouping<int, ParadesTotals>> idsUnicos = paradesMaquines.GroupBy(a => a.ParadaId);
 
             foreach (var item in idsUnicos)
             {
