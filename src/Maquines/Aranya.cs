@@ -204,8 +204,7 @@ public class Aranya : IoT_Web.Maquines.Maquina
             finalTorn = final;
             return $"WITH CTE AS" +
                 $" (SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, cast(Inici as time)[temps] FROM {Nom} WHERE (Inici >= @inici OR Final >= @inici) AND (Inici <= @final OR Final <= @final))" +
-            $" SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, cast(Inici as time)[temps] FROM CTE WHERE (@iniciTorn <= @finalTorn AND [temps] >= @iniciTorn AND [temps] <= @finalTorn) OR (@iniciTorn > @finalTorn AND ([temps] >= @iniciTorn OR [temps] <= @finalTorn))" +
-            $" ORDER BY Inici";
+            $" SELECT Inici, Duracio, Final, EstatId, InfoId, AlarmaId, ProducteId, ProductesTotals, RebuigTotal, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= @iniciTorn {(inici <= final ? "AND" : "OR")} [temps] <= @finalTorn ORDER BY Inici";
         }
         return $"SELECT * FROM {Nom} " +
             $"WHERE (Inici >= @inici OR Final >= @inici) AND (Inici <= @final OR Final <= @final) " +
