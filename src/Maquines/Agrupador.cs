@@ -769,9 +769,9 @@ public class Agrupador : Maquina
             {
                 ProducteTotal = p.Estats[p.Estats.Count() - 1].ProductesTotals * -1;
             }
-            else
+            else if (p.Estats.Count() > 0)
             {
-                ProducteTotal = p.Estats.Count() > 0 ? p.Estats[p.Estats.Count() - 1].ProductesTotals : 0;
+                ProducteTotal = p.Estats[p.Estats.Count() - 1].ProductesTotals;
             }
 
             AgrupadorsTotals productesTotals = new AgrupadorsTotals
