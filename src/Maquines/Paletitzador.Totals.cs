@@ -278,7 +278,7 @@ public partial class Paletitzador : Maquina
         //Afegim els productes del robot
         if (robot.ProductesAlarmaFrequents.Count() > 0)
         {
-            productesAux = robot.ProductesAlarmaFrequents.Select(p => new Maquina.EstadistiquesProducte { ProducteId = p.ProducteId, Quantitat = p.Quantitat, Duracio = p.Duracio }).ToList();
+            productesAux = robot.ProductesAlarmaFrequents.Select(CopiarProducte).ToList();
         }
 
         //Afegim els productes de la resta de màquines

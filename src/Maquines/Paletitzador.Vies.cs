@@ -294,7 +294,7 @@ public partial class Paletitzador : Maquina
     }
     private static EstadistiquesProducte CopiarProducte(EstadistiquesProducte p)
     {
-        return new EstadistiquesProducte { ProducteId = p.ProducteId, PaletsTotals = p.PaletsTotals, Duracio = p.Duracio };
+        return new EstadistiquesProducte { ProducteId = p.ProducteId, Quantitat = p.Quantitat, PaletsTotals = p.PaletsTotals, Duracio = p.Duracio };
     }
     /// <summary>
     /// Genera tota la estructura del pdf del paletitzador
