@@ -261,9 +261,9 @@ public class Bases : MaquinaVisio
         // Obtenir dades dels comptadors.
         Comptadors.ProductesTotals = Estats.Max(e => e.ProductesTotals);
         Comptadors.ProductesRebutjats = Errors.Count();
-        Comptadors.RebuigData = Errors.Where(e => e.NumError > 4 && e.NumError < 12).Count();
-        Comptadors.RebuigSerigrafia = Errors.Where(e => e.NumError > 2 && e.NumError < 5).Count();
-        Comptadors.RebuigSellat = Errors.Where(e => e.NumError < 3 || e.NumError > 11).Count();
+        Comptadors.RebuigData = Errors.Where(e => e.NumError >= 400 && e.NumError <= 499).Count();
+        Comptadors.RebuigSerigrafia = Errors.Where(e => e.NumError >= 300 && e.NumError <= 399).Count();
+        Comptadors.RebuigSellat = Errors.Where(e => e.NumError >= 500 && e.NumError <= 599).Count();
     }
 
     /// <summary>

@@ -44,6 +44,7 @@ namespace IoT_Web.Tests
             var navegador = await Dades.Entrar("F_BasesPagina", Crear);
             var pagina = await Dades.Pagina(navegador, "Bases");
             Dades.Xifres(pagina, ("productes-totals", "900"), ("productes-rebutjats", "4"), ("productes-acceptats", "896"), ("rebuig-data", "1"), ("percentatge", "95,31"));
+            Dades.Xifres(pagina, ("rebuig-serigrafia", "1"), ("rebuig-sellat", "0")); // 301; 5 (General) and 1001 (Fatal) are none of the three
             Dades.Xifres(pagina.Substring(pagina.IndexOf("data-projecte=\"2\" data-via=\"3\"")), ("rebuig-via", "1"));
             Dades.Xifres(await Dades.Pagina(navegador, "Bases", 2), ("productes-totals", "80"));
         }
