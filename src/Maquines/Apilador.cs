@@ -133,9 +133,9 @@ public class Apilador : Maquina
             IniciTorn = sessio.IntervalTorn(torn, out FinalTorn);
 
             //Episodis completament dins del torn + episodis a mitges
-            return "WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM " + DelimitarNomTaula(Nom) + " " +
+            return "WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId, CaixesTotals, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM " + DelimitarNomTaula(Nom) + " " +
                    "WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) " +
-                   "SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE " +
+                   "SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId, CaixesTotals, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE " +
                    "WHERE [temps] >= '" + IniciTorn.ToString() + "' " + (IniciTorn <= FinalTorn ? "AND" : "OR") + " [temps] <= '" + FinalTorn.ToString() + "' ORDER BY Inici";
         } else return "SELECT * FROM " + DelimitarNomTaula(Nom) + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) ORDER BY Inici";
     }
@@ -165,6 +165,7 @@ public class Apilador : Maquina
                         Inici = (DateTime)myReader["Inici"],
                         Duracio = (TimeSpan)myReader["Duracio"],
                         Final = (DateTime)myReader["Final"],
+                        ProducteId = myReader["ProducteId"] is DBNull ? "-" : myReader["ProducteId"].ToString(),
                         Visible = true,
                     };
 
@@ -174,12 +175,14 @@ public class Apilador : Maquina
                         estat.EstatId = Convert.ToInt32((byte)myReader["EstatId"]);
                         estat.InfoId = (short)myReader["InfoId"];
                         estat.AlarmaId = (short)myReader["AlarmaId"];
+                        estat.CaixesTotals = (int)myReader["CaixesTotals"];
                     }
                     catch (Exception e)
                     {
                         estat.EstatId = 0;
                         estat.InfoId = 0;
                         estat.AlarmaId = 0;
+                        estat.CaixesTotals = 0;
                     }
 
                     estat.EnllacVideo = EnllacAxxonBase + estat.Inici.AddSeconds(-30).ToString("yyyy;MM;dd;HH;mm;ss");

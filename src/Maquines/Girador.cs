@@ -135,7 +135,7 @@ public class Girador : IoT_Web.Maquines.Maquina
             inici = sessio.IntervalTorn(torn, out final);
 
             //Crear la consulta
-            string query = "WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM " + NomTaulaSql() + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + inici.ToString() + "' " + (inici <= final ? "AND" : "OR") + " [temps] <= '" + final.ToString() + "' ORDER BY Inici";
+            string query = "WITH CTE AS (SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId, CaixesTotals, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM " + NomTaulaSql() + " WHERE (Inici >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final >= Convert(datetime, '" + Inici.ToString("yyyy-MM-dd HH:mm:ss") + "', 120)) AND (Inici <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120) OR Final <= Convert(datetime, '" + Final.ToString("yyyy-MM-dd HH:mm:ss") + "', 120))) SELECT Duracio, Inici, Final, EstatId, InfoId, Cadencia, Magatzem, AlarmaId, EnllacVideo, ProducteId, CaixesTotals, ProducteId_1, ProducteId_2, ProducteId_3, ProducteId_4, cast(Inici as time)[temps] FROM CTE WHERE [temps] >= '" + inici.ToString() + "' " + (inici <= final ? "AND" : "OR") + " [temps] <= '" + final.ToString() + "' ORDER BY Inici";
 
             return query;
         }
@@ -177,6 +177,7 @@ public class Girador : IoT_Web.Maquines.Maquina
                     Inici = (DateTime)reader["Inici"],
                     Duracio = (TimeSpan)reader["Duracio"],
                     Final = (DateTime)reader["Final"],
+                    ProducteId = reader["ProducteId"] is DBNull ? "-" : reader["ProducteId"].ToString(),
 
                     Visible = true
                 };
@@ -186,12 +187,14 @@ public class Girador : IoT_Web.Maquines.Maquina
                     nouestat.EstatId = Convert.ToInt32((byte)reader["EstatId"]);
                     nouestat.InfoId = (short)reader["InfoId"];
                     nouestat.AlarmaId = (short)reader["AlarmaId"];
+                    nouestat.CaixesTotals = (int)reader["CaixesTotals"];
                 }
                 catch (Exception ex)
                 {
                     nouestat.EstatId = 0;
                     nouestat.InfoId = 0;
                     nouestat.AlarmaId = 0;
+                    nouestat.CaixesTotals = 0;
                 }
 
                 nouestat.EnllacVideo = EnllacAxxonBase + nouestat.Inici.AddSeconds(-30).ToString("yyyy;MM;dd;HH;mm;ss");

@@ -43,7 +43,7 @@ namespace IoT_Web.Tests
         [InlineData("Aranya", "Aranya1", "ca", "ProductesTotals,RebuigTotal")]
         [InlineData("Entrada", "Pal1_Via1_Entrada1", "en", "CaixesTotals,ProducteId")]
         [InlineData("Formadora", "Formadora1", "ca", "Magatzem,CaixaId,ProducteId_1,CaixesTotals,CaixesTotals_1")]
-        [InlineData("Girador", "Pal1_Via1_Girador1", "en", "")]
+        [InlineData("Girador", "Pal1_Via1_Girador1", "en", "CaixesTotals,ProducteId")]
         [InlineData("Linia", "Linia1", "en", "CaixesTotals")]
         [InlineData("Robot", "Pal1_Via1_Robot1", "ca", "AgafadesTotals,ProducteId,Magatzem")]
         [InlineData("Sortida", "Pal1_Via1_Sortida1", "en", "PaletsTotals,MosaicId")]

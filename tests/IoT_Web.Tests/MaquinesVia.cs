@@ -18,7 +18,7 @@ namespace IoT_Web.Tests
         public static readonly DateTime Ahir = DateTime.Today.AddDays(-1);
 
         // The figures the type shows (under the class Classe) for those rows: its counter, or the running time for
-        // types without counters.
+        // types whose counter is not kept from the period's first row (their PDF's figure given).
         public class Xifres
         {
             public string Classe, Dia, Segona, Tarda, Parcial, Matins, Tardes, Abans, Llarg, Pdf;
@@ -30,12 +30,12 @@ namespace IoT_Web.Tests
                 Matins = "600", Tardes = "200", Abans = "300", Llarg = "80", Pdf = "Caixes totals: 800"
             };
 
-            public static Xifres TempsFuncionament(string abans) => new Xifres
+            public static Xifres TempsFuncionament(string abans, string pdf = "Temps total de funcionament: 8h 0min 0s") => new Xifres
             {
                 Classe = "temps-funcionament", Dia = "8h 0min 0s", Segona = "8h 30min 0s", Tarda = "3h 30min 0s",
                 ParcialInici = 9, ParcialFinal = 13, Parcial = "3h 30min 0s", // 9:00-10:00 i 10:30-13:00
                 Matins = "6h 30min 0s", Tardes = "3h 30min 0s", Abans = abans, Llarg = "8h 30min 0s",
-                Pdf = "Temps total de funcionament: 8h 0min 0s"
+                Pdf = pdf
             };
         }
 

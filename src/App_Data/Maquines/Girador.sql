@@ -5,7 +5,7 @@
 -- Els textos d'InfoId i AlarmaId són a Info_Giradors_Info i Info_Giradors_Alarmes.
 -- S'executa un cop per màquina, per exemple: sqlcmd -S 127.0.0.1,14330 -d Fabrica1 -v Nom="Paletitzador1_Via1_Girador1" -i Maquines/Girador.sql
 
--- Un registre per estat de la màquina (EstatId: Info_Estats)
+-- Un registre per estat de la màquina (EstatId: Info_Estats). CaixesTotals: comptador de caixes; ProducteId: codi del producte
 CREATE TABLE [$(Nom)] (
     [Inici] datetime NOT NULL PRIMARY KEY,
     [Duracio] time NOT NULL,
@@ -13,6 +13,8 @@ CREATE TABLE [$(Nom)] (
     [EstatId] tinyint NOT NULL,
     [InfoId] smallint NOT NULL,
     [AlarmaId] smallint NOT NULL,
+    [CaixesTotals] int NOT NULL,
+    [ProducteId] smallint NULL,
     [Cadencia] float NULL,
     [Magatzem] tinyint NULL,
     [EnllacVideo] nvarchar(255) NULL,
