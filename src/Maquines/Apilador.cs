@@ -370,7 +370,7 @@ public class Apilador : Maquina
             productes.Duracio = duracioAcumulada;
             productes.Quantitat = llistaAlarmes.Count();
 
-            productes.Percentatge = Math.Round(((double)productes.Quantitat / Productes.Count()) * 100, 2);
+            productes.Percentatge = Math.Round(((double)productes.Quantitat / Alarmes.Count()) * 100, 2);
 
             ProductesAlarmaFrequents.Add(productes);
         }

@@ -566,7 +566,7 @@ public class Entrada : Maquina
             alarmaFrequent.Duracio = total;
 
             alarmaFrequent.Quantitat = agrupats.Count();
-            alarmaFrequent.Percentatge = Math.Round(alarmaFrequent.Quantitat / (double)Productes.Count() * 100, 2);
+            alarmaFrequent.Percentatge = Math.Round(alarmaFrequent.Quantitat / (double)Alarmes.Count() * 100, 2);
 
             ProductesAlarmaFrequents.Add(alarmaFrequent);
         }

@@ -428,7 +428,7 @@ public class Girador : IoT_Web.Maquines.Maquina
             alar.maquina = Nom;
             alar.Duracio = temps;
             alar.Quantitat = alarmes.Count();
-            alar.Percentatge = Math.Round((double)alar.Quantitat / (double)Productes.Count() * 100, 2);
+            alar.Percentatge = Math.Round((double)alar.Quantitat / (double)Alarmes.Count() * 100, 2);
 
 
             //Resultat final

@@ -575,7 +575,7 @@ namespace IoT_Web
         producte.maquina = Nom;
         producte.Duracio = durada;
         producte.Quantitat = alarmes.Count();
-        producte.Percentatge = Math.Round(((double)producte.Quantitat / (double)Productes.Count()) * 100, 2);
+        producte.Percentatge = Math.Round(((double)producte.Quantitat / (double)Alarmes.Count()) * 100, 2);
         ProductesAlarmaFrequents.Add(producte);
       }
     }

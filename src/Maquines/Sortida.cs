@@ -425,7 +425,7 @@ public class Sortida : Maquina{
             ProducteGrup.maquina = NomTraduit;
             ProducteGrup.Duracio = TempsProducteGrup;
             ProducteGrup.Quantitat = grup_.Count();
-            ProducteGrup.Percentatge = Math.Round((double)ProducteGrup.Quantitat / (double)Productes.Count() * 100, 2);
+            ProducteGrup.Percentatge = Math.Round((double)ProducteGrup.Quantitat / (double)Alarmes.Count() * 100, 2);
             ProductesAlarmaFrequents.Add(ProducteGrup);
         }
     }

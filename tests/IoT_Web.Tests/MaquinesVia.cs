@@ -130,6 +130,21 @@ namespace IoT_Web.Tests
             Assert.DoesNotContain("Encallament", tardes);
         }
 
+        // Each product's share of the alarms: with the format change at 13:00 made a third alarm (5), on product 2.
+        [Fact]
+        public async Task CadaProducteTeLaSevaPartDeLesAlarmes()
+        {
+            var fabrica = "F_" + tipus + "AlarmesProducte";
+            var (connexio, _, _) = Crear(fabrica);
+            Lloc.Sql(connexio, "UPDATE [Pal1_Via1_" + tipus + "1] SET EstatId = 2, AlarmaId = 5 WHERE EstatId = 5");
+            var navegador = await Dades.Entrar(Usuari(fabrica), fabrica);
+
+            var parcial = await navegador.GetStringAsync(AdrecaParcial(11, Ahir, Ahir.AddHours(23)));
+            var taula = parcial.Substring(parcial.IndexOf("class=\"productes-alarma\""));
+            Assert.Contains("<td class=\"quantitat\">1</td><td>33,33</td>", taula);
+            Assert.Contains("<td class=\"quantitat\">2</td><td>66,67</td>", taula);
+        }
+
         [Fact]
         public async Task ElPdfEsDescarregaAmbLesXifresDelPeriode()
         {
