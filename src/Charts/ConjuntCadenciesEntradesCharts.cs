@@ -139,7 +139,9 @@ namespace IoT_Web.Charts
                     {
                         try
                         {
-                            caixestotals[i].cadencia += caixestotals2[j][i].cadencia;
+                            var mateixaHora = caixestotals.Find(c => c.id == caixestotals2[j][i].id);
+                            if (mateixaHora != null) mateixaHora.cadencia += caixestotals2[j][i].cadencia;
+                            else caixestotals.Add(caixestotals2[j][i]);
                         }
                         catch (Exception)
                         { 
@@ -147,6 +149,7 @@ namespace IoT_Web.Charts
                         
                     }
                 }
+                caixestotals = caixestotals.OrderBy(c => c.dataFinal).ToList();
                 ChartInfo info2 = new ChartInfo()
                 {
                     chartTitle = Recursos.Idioma.Total

@@ -155,7 +155,9 @@ namespace IoT_Web.Charts
                 {
                     try
                     {
-                        finalPer[i].cadencia += LlistaPeci[k][i].cadencia;
+                        var mateixaHora = finalPer.Find(c => c.id == LlistaPeci[k][i].id);
+                        if (mateixaHora != null) mateixaHora.cadencia += LlistaPeci[k][i].cadencia;
+                        else finalPer.Add(LlistaPeci[k][i]);
                     }
                     catch (System.Exception e)
                     {
@@ -163,6 +165,8 @@ namespace IoT_Web.Charts
                     }
                 }
             }
+
+            finalPer = finalPer.OrderBy(c => c.dataFinal).ToList();
 
             {
                 ChartInfo chartData = new ChartInfo();

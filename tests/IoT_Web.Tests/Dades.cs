@@ -108,6 +108,11 @@ namespace IoT_Web.Tests
         public static string Valor(string html, string classe) =>
             System.Net.WebUtility.HtmlDecode(Regex.Match(html, "class=\"" + classe + "\"[^>]*>([^<]*)<").Groups[1].Value);
 
+        // The values (y) of a page's chart traces with that name, each as "2;3;8" (the data Plotly.NET writes).
+        public static List<string> Series(string html, string nom) =>
+            Regex.Matches(html, @"var data = (\[.*?\]);").Cast<Match>().SelectMany(m => Newtonsoft.Json.Linq.JArray.Parse(m.Groups[1].Value))
+                .Where(t => (string)t["name"] == nom).Select(t => string.Join(";", t["y"].Select(y => (double)y))).ToList();
+
         // Text of every page of a PDF: the strings its pages show (the reports use the standard fonts, WinAnsi),
         // one line per string.
         public static string TextPdf(byte[] pdf)

@@ -109,6 +109,22 @@ namespace IoT_Web.Tests
             Assert.Contains("href=\"/Entrada/EntradaBaseView?nomMaquina=Pal1_V2_E2&amp;idMaquina=22\"", pagina);
         }
 
+        // The infeeds' and the outfeeds' total cadence, hour by hour: V1's machines at 8:20 ... 17:20 but 12:20, V2's
+        // from 10:20 (2 + k % 3 at 8 + k h).
+        [Fact]
+        public async Task ElTotalDeCadenciesSumaCadaHora()
+        {
+            var (connexio, _, _) = Crear("F_PalCadencies");
+            for (int k = 0; k < 10; k++)
+                foreach (var m in k == 4 ? new[] { "Pal1_V2_E2", "Pal1_V2_S2" } : k < 2 ? new[] { "Pal1_V1_E1", "Pal1_V1_S1" } :
+                    new[] { "Pal1_V1_E1", "Pal1_V1_S1", "Pal1_V2_E2", "Pal1_V2_S2" })
+                    Dades.Cadencia(connexio, m, Ahir.AddHours(8 + k).AddMinutes(20), 2 + k % 3);
+            var navegador = await Dades.Entrar("pal@F_PalCadencies.example", "F_PalCadencies");
+
+            var parcial = await navegador.GetStringAsync("/Paletitzador/PaletitzadorParentPartial?" + Dades.Periode("Pal1", 1, Ahir, Ahir.AddHours(23)));
+            Assert.Equal(new[] { "2;3;8;4;3;8;4;6;8;4", "2;3;8;4;3;8;4;6;8;4" }, Dades.Series(parcial, "Total"));
+        }
+
         // Each stop of the outfeeds, under the stops heading: its count, its share, its time and its share of the time.
         [Fact]
         public async Task LesParadesEsMostrenSotaLesParadesDeProduccio()
