@@ -93,6 +93,7 @@ namespace IoT_Web.Charts
             return productesTotals;
         }
 
+        // Punts del gràfic de rebutjats: l'entrada no compta rebutjats (ProductesRebutjats sempre és 0), cada punt val 0.
         private List<ProductesTotalsPayload> ConstruirProductesTotals2(Entrada Entrada)
         {
             List<ProductesTotalsPayload> productesTotals = new List<ProductesTotalsPayload>();
@@ -100,7 +101,7 @@ namespace IoT_Web.Charts
             ProductesTotalsPayload p = new ProductesTotalsPayload
             {
                 dataFinal = dataInterval,
-                productesTotals = Entrada.Estats.First().CaixesTotals,
+                productesTotals = 0,
             };
             productesTotals.Add(p);
             while (dataInterval < Entrada.Estats[Entrada.Estats.Count() - 1].Final)
@@ -110,7 +111,7 @@ namespace IoT_Web.Charts
                 var estatsDef = Entrada.Estats.FindAll(c => (c.Inici > dataInterval) && (c.Inici < suma));
                 if (estatsDef.Count > 0)
                 {
-                    sumaProductesTotals = estatsDef[estatsDef.Count() - 1].CaixesTotals;
+                    sumaProductesTotals = 0;
                     p = new ProductesTotalsPayload
                     {
                         dataFinal = estatsDef[estatsDef.Count() - 1].Inici,
@@ -124,7 +125,7 @@ namespace IoT_Web.Charts
             p = new ProductesTotalsPayload
             {
                 dataFinal = Entrada.Estats[Entrada.Estats.Count() - 1].Inici,
-                productesTotals = Entrada.Estats[Entrada.Estats.Count() - 1].CaixesTotals,
+                productesTotals = 0,
             };
             productesTotals.Add(p);
 

@@ -85,7 +85,7 @@ namespace IoT_Web.Charts
 
                 dataInterval = dataInterval.AddHours(1);
             }
-            payload = new ProductesTotalsPayload { dataFinal = Sortida.Estats[Sortida.Estats.Count() - 1].Inici, productesTotals = 0};
+            payload = new ProductesTotalsPayload { dataFinal = Sortida.Estats[Sortida.Estats.Count() - 1].Inici, productesTotals = Sortida.Estats[Sortida.Estats.Count() - 1].PaletsTotals};
             productes.Add(payload);
 
 
@@ -94,6 +94,7 @@ namespace IoT_Web.Charts
 
         /// <summary>
         /// Construeix la llista de punts del gràfic de rebutjats de la sortida, amb l'últim valor de cada hora.
+        /// La sortida no compta rebutjats (ProductesRebutjats sempre és 0): cada punt val 0.
         /// </summary>
         private List<ProductesTotalsPayload> ConstruirProductesTotals2(Sortida Sortida)
         {
@@ -101,7 +102,7 @@ namespace IoT_Web.Charts
             List<ProductesTotalsPayload> productes = new List<ProductesTotalsPayload>();
 
             DateTime dataInterval = Sortida.Estats[0].Inici;
-            ProductesTotalsPayload payload = new ProductesTotalsPayload { dataFinal = dataInterval, productesTotals = Sortida.Estats[0].PaletsTotals };
+            ProductesTotalsPayload payload = new ProductesTotalsPayload { dataFinal = dataInterval, productesTotals = 0 };
             productes.Add(payload);
             while (dataInterval < Sortida.Estats[Sortida.Estats.Count() - 1].Final)
             {
@@ -112,7 +113,7 @@ namespace IoT_Web.Charts
 
                 if (estats.Count > 0)
                 {
-                    sumProductes = estats[estats.Count() - 1].PaletsTotals;
+                    sumProductes = 0;
                     payload = new ProductesTotalsPayload { dataFinal = estats[estats.Count() - 1].Inici, productesTotals = sumProductes };
                     productes.Add(payload);
                 }

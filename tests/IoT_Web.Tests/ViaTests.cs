@@ -28,6 +28,9 @@ namespace IoT_Web.Tests
             Assert.Equal("2", PaletitzadorTests.Xifra(pagina, "Pal1_V1_E1", "quantitat"));
             Assert.Contains("Cinta aturada", pagina);
             Assert.Contains("Plotly.newPlot", pagina);
+            // The infeed's and the outfeed's totals charts (first and last value), and their rejects, none counted.
+            Assert.Equal(new[] { "0;900", "0;18" }, Dades.Series(pagina, "Palets totals"));
+            Assert.Equal(new[] { "0;0", "0;0" }, Dades.Series(pagina, "Rebutjats"));
             var segona = await navegador.GetStringAsync("/Via/ViaBaseView?nomMaquina=Pal1_V2&idMaquina=20");
             Assert.Equal("450", PaletitzadorTests.Xifra(segona, "Pal1_V2_E2", "productes-totals"));
             Assert.DoesNotContain("Pal1_R1", segona);
