@@ -66,7 +66,7 @@ namespace IoT_Web.Charts
                     List<double> Y = ObtenirYAxis(ProductesOrdenats);
                     CadenciaAranyaChart chart = new CadenciaAranyaChart(info, X, Y);
                     Charts2.Add(chart);
-                    Charts.Add(chart.GetChart());
+                    Charts.Add(chart.GetChart2());
 
                     foreach(CaixaTotalPayload c in ProductesOrdenats)
                     {
@@ -82,7 +82,7 @@ namespace IoT_Web.Charts
                 List<double> Y2 = ObtenirYAxis(totals);
                 CadenciaAranyaChart chart2 = new CadenciaAranyaChart(info2, X2, Y2);
                 Charts2.Add(chart2);
-                Charts.Add(chart2.GetChart());
+                Charts.Add(chart2.GetChart2());
             }
             else
             {
@@ -128,7 +128,7 @@ namespace IoT_Web.Charts
                         List<double> Y = ObtenirYAxis(caix);
                         CadenciaAranyaChart chart = new CadenciaAranyaChart(info, X, Y);
                         Charts2.Add(chart);
-                        Charts.Add(chart.GetChart());
+                        Charts.Add(chart.GetChart2());
                     }
                 }
                 caixestotals = caixestotals2.First();
@@ -158,7 +158,7 @@ namespace IoT_Web.Charts
                 List<double> Y2 = ObtenirYAxis(caixestotals);
                 CadenciaAranyaChart chart2 = new CadenciaAranyaChart(info2, X2, Y2);
                 Charts2.Add(chart2);
-                Charts.Add(chart2.GetChart());
+                Charts.Add(chart2.GetChart2());
             }
 
             

@@ -79,7 +79,7 @@ namespace IoT_Web.Charts
                     CadenciaAranyaChart chart = new CadenciaAranyaChart(info, XAxis, YAxis);
                     Charts2.Add(chart);
 
-                    Charts.Add(chart.GetChart());
+                    Charts.Add(chart.GetChart2());
                 }
             }
         }

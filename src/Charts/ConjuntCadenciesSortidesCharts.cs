@@ -74,7 +74,7 @@ namespace IoT_Web.Charts
 
                     CadenciaAranyaChart CadenciaAranyaChart = new CadenciaAranyaChart(chartData, xList, yList);
                     Charts2.Add(CadenciaAranyaChart);
-                    Charts.Add(CadenciaAranyaChart.GetChart());
+                    Charts.Add(CadenciaAranyaChart.GetChart2());
 
                     foreach (var t in final)
                     {
@@ -92,7 +92,7 @@ namespace IoT_Web.Charts
 
                 CadenciaAranyaChart CadenciaAranyaChart2 = new CadenciaAranyaChart(chartData2, xList2, yList2);
                 Charts2.Add(CadenciaAranyaChart2);
-                Charts.Add(CadenciaAranyaChart2.GetChart());
+                Charts.Add(CadenciaAranyaChart2.GetChart2());
 
                 return;
             }
@@ -142,7 +142,7 @@ namespace IoT_Web.Charts
 
                     CadenciaAranyaChart CadenciaAranyaChart2 = new CadenciaAranyaChart(chartData2, xList2, yList2);
                     Charts2.Add(CadenciaAranyaChart2);
-                    Charts.Add(CadenciaAranyaChart2.GetChart());
+                    Charts.Add(CadenciaAranyaChart2.GetChart2());
                 }
             }
 
@@ -177,7 +177,7 @@ namespace IoT_Web.Charts
 
                 CadenciaAranyaChart CadenciaAranyaChart = new CadenciaAranyaChart(chartData, xList, yList);
                 Charts2.Add(CadenciaAranyaChart);
-                Charts.Add(CadenciaAranyaChart.GetChart());
+                Charts.Add(CadenciaAranyaChart.GetChart2());
             }
         }
 

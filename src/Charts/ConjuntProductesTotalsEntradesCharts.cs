@@ -58,7 +58,7 @@ namespace IoT_Web.Charts
                 List<double> yAxis = ObtenirYAxis(caixesOrdre);
                 CadenciaAranyaChart chart = new CadenciaAranyaChart(chartInfo, xAxis, yAxis);
                 Charts2.Add(chart);
-                Charts.Add(chart.GetChart());
+                Charts.Add(chart.GetChart2());
                 foreach (CaixaTotalPayload p in caixesOrdre)
                     caixes.Add(p);
             }
@@ -70,7 +70,7 @@ namespace IoT_Web.Charts
             List<double> yAxisCaixesTotals = ObtenirYAxis(caixesTotals);
             CadenciaAranyaChart chart2 = new CadenciaAranyaChart(chartCaixesTotals, xAxisCaixesTotals, yAxisCaixesTotals);
             Charts2.Add(chart2);
-            Charts.Add(chart2.GetChart());
+            Charts.Add(chart2.GetChart2());
         }
 
         private class CaixaTotalPayload

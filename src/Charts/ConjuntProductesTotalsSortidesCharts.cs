@@ -68,7 +68,7 @@ namespace IoT_Web.Charts
 
                 CadenciaAranyaChart chart = new CadenciaAranyaChart(i, xAxis, yAxis);
                 Charts2.Add(chart);
-                Charts.Add(chart.GetChart());
+                Charts.Add(chart.GetChart2());
 
                 foreach (CaixaTotalPayload caixa in productes)
                 {
@@ -87,7 +87,7 @@ namespace IoT_Web.Charts
 
                 CadenciaAranyaChart chart2 = new CadenciaAranyaChart(j, xAxis2, yAxis2);
                 Charts2.Add(chart2);
-                Charts.Add(chart2.GetChart());
+                Charts.Add(chart2.GetChart2());
             
         }
 

@@ -108,10 +108,10 @@ namespace IoT_Web.Tests
         public static string Valor(string html, string classe) =>
             System.Net.WebUtility.HtmlDecode(Regex.Match(html, "class=\"" + classe + "\"[^>]*>([^<]*)<").Groups[1].Value);
 
-        // The values (y) of a page's chart traces with that name, each as "2;3;8" (the data Plotly.NET writes).
+        // The values (y) that a page's chart traces with that name draw, one per x, each as "2;3;8" (the data Plotly.NET writes).
         public static List<string> Series(string html, string nom) =>
             Regex.Matches(html, @"var data = (\[.*?\]);").Cast<Match>().SelectMany(m => Newtonsoft.Json.Linq.JArray.Parse(m.Groups[1].Value))
-                .Where(t => (string)t["name"] == nom).Select(t => string.Join(";", t["y"].Select(y => (double)y))).ToList();
+                .Where(t => (string)t["name"] == nom).Select(t => string.Join(";", t["x"].Zip(t["y"], (x, y) => (double)y))).ToList();
 
         // Text of every page of a PDF: the strings its pages show (the reports use the standard fonts, WinAnsi),
         // one line per string.
